@@ -1,0 +1,167 @@
+using System.Collections.Generic;
+using System;
+using Brimeto.Notelib;
+using Brimeto.SCS900.Framework.Data;
+using Brimeto.Vce.Data.RawData;
+using Brimeto.Vce.Geometry;
+using Brimeto.Vce.Units;
+using Brimeto.Vce.Utility;
+using nm = Brimeto.Notelib;
+
+namespace Brimeto.SCS900.Data.VclData
+{
+    class UtilityRunAdapter : IGCUtilityRun, INLFormattableSmartString
+    {
+        
+		private List<UtilityLinePolyline> links;
+		
+		private UtilityRun utilityRun;
+		
+		private VclDocument document;
+		public double StartStation {
+			get { return utilityRun.StartStation; }
+		}
+
+		
+		public double GetStation (NLLocation s) {
+			Point3D ap = new Point3D (s.x, s.y, s.z);
+			double v = utilityRun.Station (ap, true);
+			if (double.IsNaN (v))
+				return -9.99e+27;
+			return v;
+		}
+		
+		public Guid ProjectGuid {
+			get { return utilityRun.UtilityNetwork.Guid; }
+		}
+
+		
+		public Guid ObjectGuid {
+			get { return utilityRun.Guid; }
+		}
+
+		
+		public string Name {
+			get { return utilityRun.Name; }
+		}
+
+		
+		public string Description {
+			get { return utilityRun.Description; }
+		}
+
+		
+		public IEnumerable<UtilityLinePolyline> Links {
+			get { return links; }
+		}
+
+		
+		public UtilityRunAdapter (VclDocument d, UtilityRun s) {
+			document = d;
+			utilityRun = s;
+			links = new List<UtilityLinePolyline> ();
+		}
+
+		
+		public nm.NLSmartString ToSmartString () {
+			return NLSmartString.FromFixedText (Name);
+		}
+
+		public override string ToString () {
+			return Name;
+		}
+
+		
+		internal void AddLink (UtilityLinePolyline bg) {
+			links.Add (bg);
+		}
+
+		
+		internal bool MatchesRun (object ay) {
+			return utilityRun == ay;
+		}
+
+		internal AlignmentPolyline BuildAlignment (Dictionary<UtilityNode, ShapePoint> acc) {
+			IApplicationLogger log = ApplicationLoggerHolder.Logger;
+			string msg = XorCharTransform.Transform ("", 61039) + Name;
+			LoggingLevels level = LoggingLevels.Debug;
+			log.Log (level, msg);
+			AlignmentPolyline utilityRunVCL = null;
+			if (!utilityRun.IsSorted ()) {
+				ApplicationLoggerHolder.Logger.Log (LoggingLevels.Debug, XorCharTransform.Transform ("", 62710));
+				utilityRun.SortRun ();
+			}
+			if (utilityRun.IsSorted ()) {
+				List<IGCSegment> segList = new List<IGCSegment> ();
+				List<IVCLPolyseg> polys = new List<IVCLPolyseg> ();
+				List<UtilityLinePolyline> arcs = new List<UtilityLinePolyline> ();
+				IGCSegment segment = null;
+				int num = 0;
+				UtilityLine line = null;
+				int arrayIndex;
+				while (num < utilityRun.Count) {
+					line = utilityRun.At (num) as UtilityLine;
+					if (line != null) {
+						ApplicationLoggerHolder.Logger.Log (LoggingLevels.Debug, XorCharTransform.Transform ("", 63238) + line.Name + XorCharTransform.Transform ("", 62068));
+						bool lineContainsObjects = false;
+						using (List<UtilityLinePolyline>.Enumerator enumerator = links.GetEnumerator ()) {
+							while (enumerator.MoveNext ()) {
+								UtilityLinePolyline vclArc = enumerator.Current;
+								if (vclArc.IsSameUtilityLine (line)) {
+									lineContainsObjects = true;
+									UtilityNode startNode = vclArc.UtilityLine.StartNode;
+									ShapePoint startPoint = acc.ContainsKey (startNode) ? acc [startNode] : null;
+									UtilityNode endNode = vclArc.UtilityLine.EndNode;
+									ShapePoint endPoint = acc.ContainsKey (endNode) ? acc [endNode] : null;
+									vclArc.SetPoints (startPoint, endPoint);
+									arcs.Add (vclArc);
+									polys.AddRange (vclArc.Polysegs);
+									arrayIndex = 0;
+									while (arrayIndex < vclArc.SegmentCount) {
+										segment = vclArc.GetSegment (arrayIndex);
+										segList.Add (segment);
+										arrayIndex++;
+									}
+									break;
+								}
+							}
+						}
+						if (!lineContainsObjects) {
+							ApplicationLoggerHolder.Logger.Log (LoggingLevels.Warning, XorCharTransform.Transform ("", 59460) + line.Name + XorCharTransform.Transform ("", 60032));
+						}
+					} else {
+						ApplicationLoggerHolder.Logger.Log (LoggingLevels.Warning, XorCharTransform.Transform ("", 62942) + num);
+					}
+					int num3 = num;
+					num = num3 + 1;
+				}
+				utilityRunVCL = new AlignmentPolyline (document, polys.ToArray (), this, arcs);
+				using (List<IGCSegment>.Enumerator enumerator2 = segList.GetEnumerator ()) {
+					while (enumerator2.MoveNext ()) {
+						IGCSegment seg = enumerator2.Current;
+						utilityRunVCL.AddSegment (seg);
+					}
+				}
+			} else {
+				ApplicationLoggerHolder.Logger.Log (LoggingLevels.Debug, XorCharTransform.Transform ("", 62188));
+			}
+			return utilityRunVCL;
+		}
+
+		
+		public bool ContainsObject (IGCShapeObject shapeObj) {
+			using (List<UtilityLinePolyline>.Enumerator enumerator = links.GetEnumerator()) {
+				while (enumerator.MoveNext ()) {
+					UtilityLinePolyline current = enumerator.Current;
+					if (current == shapeObj) {
+						return true;
+					}
+					if (!current.ContainsObject (shapeObj))
+						continue;
+					return true;
+				}
+			}
+			return false;
+		}
+    }
+}
