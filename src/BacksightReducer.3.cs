@@ -61,12 +61,12 @@ internal partial class BacksightReducer
         double height = double.NaN;
         Brimeto.Vce.Coordinates.Component horizontal = transformed.GetComponent(Brimeto.Vce.Coordinates.CoordComponentType.CentimetersHorzErr);
         Brimeto.Vce.Coordinates.Component ellipsHeight = transformed.GetComponent(Brimeto.Vce.Coordinates.CoordComponentType.CentimetersGPSHtErr);
-        if (this.Adjuster.adu(point.PointNumber, Brimeto.Vce.Coordinates.CoordSystem.GPS_SpatialWGS84, horizontal))
+        if (this.Adjuster.SetComponent(point.PointNumber, Brimeto.Vce.Coordinates.CoordSystem.GPS_SpatialWGS84, horizontal))
         {
             firstAxis = horizontal[0];
             secondAxis = horizontal[1];
         }
-        if (this.Adjuster.adu(point.PointNumber, Brimeto.Vce.Coordinates.CoordSystem.GPS_SpatialWGS84, ellipsHeight))
+        if (this.Adjuster.SetComponent(point.PointNumber, Brimeto.Vce.Coordinates.CoordSystem.GPS_SpatialWGS84, ellipsHeight))
         {
             height = ellipsHeight[0];
         }
@@ -86,21 +86,21 @@ internal partial class BacksightReducer
         SurveyCoordinate coordinate = (SurveyCoordinate)point.Clone();
         if (coordinate.HasHorizontal)
         {
-            if (!this.Adjuster.adu(coordinate.PointNumber, Brimeto.Vce.Coordinates.CoordSystem.LocalGridNorthEast_cm, coordinate.GetComponent(Brimeto.Vce.Coordinates.CoordComponentType.CentimetersHorzErr)))
+            if (!this.Adjuster.SetComponent(coordinate.PointNumber, Brimeto.Vce.Coordinates.CoordSystem.LocalGridNorthEast_cm, coordinate.GetComponent(Brimeto.Vce.Coordinates.CoordComponentType.CentimetersHorzErr)))
             {
                 coordinate.ResetHorizontal();
             }
         }
         if (coordinate.HasElevation)
         {
-            if (!this.Adjuster.adu(coordinate.PointNumber, Brimeto.Vce.Coordinates.CoordSystem.LocalGridNorthEast_cm, coordinate.GetComponent(Brimeto.Vce.Coordinates.CoordComponentType.CentimetersVertErr)))
+            if (!this.Adjuster.SetComponent(coordinate.PointNumber, Brimeto.Vce.Coordinates.CoordSystem.LocalGridNorthEast_cm, coordinate.GetComponent(Brimeto.Vce.Coordinates.CoordComponentType.CentimetersVertErr)))
             {
                 coordinate.ResetElevation();
             }
         }
         if (coordinate.EllipsHeightKnown)
         {
-            if (!this.Adjuster.adu(coordinate.PointNumber, Brimeto.Vce.Coordinates.CoordSystem.LocalGridNorthEast_cm, coordinate.GetComponent(Brimeto.Vce.Coordinates.CoordComponentType.CentimetersGPSHtErr)))
+            if (!this.Adjuster.SetComponent(coordinate.PointNumber, Brimeto.Vce.Coordinates.CoordSystem.LocalGridNorthEast_cm, coordinate.GetComponent(Brimeto.Vce.Coordinates.CoordComponentType.CentimetersGPSHtErr)))
             {
                 coordinate.ResetEllipsHeight();
             }
@@ -170,6 +170,15 @@ internal partial class BacksightReducer
             }
         }
         return found;
+    }
+
+    /// <summary>
+    /// The whole computation: the stage loop, then the steps that follow it.
+    /// </summary>
+    internal void ExecuteComputation()
+    {
+        this.RunComputation();
+        this.Run(this.ActiveProject);
     }
 
     internal void RunComputation()

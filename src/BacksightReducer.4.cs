@@ -204,7 +204,7 @@ internal partial class BacksightReducer
 		{
 			throw new ArgumentException();
 		}
-		return new Brimeto.Vce.Data.Results.ComputationEngine.BearingMean(Brimeto.Vce.Data.RawData.RawDataKey.Observations.Azimuth, d, FindPoint(d), e, FindPoint(e));
+		return (Brimeto.Vce.Data.Results.ComputationEngine.BearingMean)ProcessState.GetCachedCalculateFeatureObject(Brimeto.Vce.Data.RawData.RawDataKey.Observations.Azimuth, d, FindPoint(d), e, FindPoint(e));
 	}
 
 	/// <summary>

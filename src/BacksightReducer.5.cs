@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Brimeto.Geodetic.Math;
 using Brimeto.Geodetic.Optical;
-using Brimeto.Geodetic.Optical.Library;
 using Brimeto.Vce.Coordinates;
 using Brimeto.Vce.Data.RawData;
 using Brimeto.Vce.Data.Results;
@@ -122,6 +121,89 @@ internal partial class BacksightReducer
             this.TryDerivePointFromStation(datum, cpsObservation2, orientationAngle, targetK, 0.0);
         }
         list3.Clear();
+        return true;
+    }
+
+    /// <summary>
+    /// The mean horizontal direction of face readings, each corrected for collimation: a normal
+    /// face reading r gives r + c, a reverse face reading r - pi - c.
+    /// </summary>
+    internal bool TryGetMeanHorizontalAngle(List<RDTSObservation> readings, double collimation, out double mean)
+    {
+        List<double> directions = new List<double>();
+        foreach (RDTSObservation reading in readings)
+        {
+            if (double.IsNaN(reading.HzCircleReading) || reading.Status == RawDataStatus.Unused)
+            {
+                continue;
+            }
+            if (reading.ObservationType == RDTSObservationType.Reverse)
+            {
+                directions.Add(reading.HzCircleReading - Math.PI - collimation);
+            }
+            else
+            {
+                directions.Add(reading.HzCircleReading + collimation);
+            }
+        }
+        mean = directions.Count == 0 ? double.NaN : Angle.AngleMeanValue(directions.ToArray());
+        return directions.Count > 0;
+    }
+
+    /// <summary>
+    /// Derives the target of an observation from the station: the azimuth is the orientation plus
+    /// the horizontal direction, the position is the scaled grid distance along it, the elevation
+    /// the station's plus the height difference.
+    /// </summary>
+    internal bool TryDerivePointFromStation(CoordinateComponent station, ITSObservation obs, double orientation, double scale, double collimation)
+    {
+        if (obs.Status == RawDataStatus.Unused || !station.IsHorizontalKnown)
+        {
+            return false;
+        }
+        Point targetPoint = this.rawDataCache.FindPoint(obs as RDPoint);
+        CoordinateComponent target = targetPoint == null ? null : this.FindPoint(targetPoint.SerialNumber);
+        if (target == null)
+        {
+            return false;
+        }
+        double direction;
+        if (obs is RDMeanTurnedAngle)
+        {
+            if (!this.TryGetMeanHorizontalAngle(obs.HorizontalAngle.HzAngleBackReadings, collimation, out direction))
+            {
+                return false;
+            }
+        }
+        else
+        {
+            List<RDTSObservation> reading = new List<RDTSObservation>();
+            reading.Add((RDTSObservation)obs);
+            if (!this.TryGetMeanHorizontalAngle(reading, collimation, out direction))
+            {
+                return false;
+            }
+        }
+        double distance;
+        double heightDifference;
+        this.ComputeGridAndElevation(station, target, obs, out distance, out heightDifference);
+        if (double.IsNaN(distance))
+        {
+            return false;
+        }
+        double azimuth = Angle.WholeCircle(orientation + direction);
+        SurveyCoordinate derived = new SurveyCoordinate(this.Transformer.ITransformer);
+        derived.SetHorizontal(station.Easting4 + scale * distance * Math.Cos(azimuth), station.Northing4 + scale * distance * Math.Sin(azimuth), CombineQuality(station.HorizontalQuality, obs.Quality), 0.1f);
+        if (station.HasElevation && !double.IsNaN(heightDifference))
+        {
+            derived.SetElevation(station.Elevation + heightDifference, CombineQuality(station.ElevationQuality, obs.Quality), 0.1f);
+        }
+        CoordComponentType components = target.ComputeComponentTypes(derived);
+        if (components == CoordComponentType.None)
+        {
+            return false;
+        }
+        this.AddEvent(new PointDerivedFromSingleStation(target.PointNumber, derived.BuildCoordinate(), components, station.PointNumber, new ReducedTSObservation((RDGenericObs)obs, azimuth, distance, heightDifference), this.IsPreFinalStage));
         return true;
     }
 
@@ -363,7 +445,7 @@ internal partial class BacksightReducer
         // defines one. Otherwise NaN is passed on to the elevation calculation.
         if (double.IsNaN(num))
         {
-            prism = Manager.GetPrism(obs.PrismType);
+            prism = Library.Manager.GetPrism(obs.PrismType);
             if (prism.IsDefaultHeight)
             {
                 num = prism.DefaultHeight;
@@ -372,12 +454,12 @@ internal partial class BacksightReducer
         double sd = obs.SlopeDistance;
         // The EDM offset is applied before the atmospheric ppm correction, and the corrected slope
         // distance feeds both the grid distance and the elevation difference.
-        double sd2 = Reductions.ApplyEDMOffsetCorrection(obs, sd);
+        double sd2 = Brimeto.Vce.Data.RawData.Reductions.ApplyEDMOffsetCorrection(obs, sd);
         sd = sd2;
-        sd = Reductions.ApplyAtmosphericPPMCorrection(obs, sd);
-        GridCalculator.CalculateGridHorizontalDistance(CoordinateServices.ITransformer, monument, ts, num2, CoordinateServices.ApplySeaLevelReduction, ProjectConstants.MeanProjectElevation, ((RDImageStation)obs.TSStation).RefractionCoefficient, ((RDImageStation)obs.TSStation).ApplyCurvature, sd, out distanceK);
+        sd = Brimeto.Vce.Data.RawData.Reductions.ApplyAtmosphericPPMCorrection(obs, sd);
+        Reductions.CalculateGridHorizontalDistance(Transformer.ITransformer, monument, ts, num2, Transformer.ApplySeaLevelReduction, CompSettings.MeanProjectElevation, ((RDImageStation)obs.TSStation).RefractionCoefficient, ((RDImageStation)obs.TSStation).ApplyCurvature, sd, out distanceK);
         // The grid horizontal distance computed above is an input here, so the two calls must stay
         // in this order.
-        GridCalculator.CalculateElevationDifference(CoordinateServices.ITransformer, monument, ts, num2, sd, distanceK, ((InstrumentHeightStation)obs.TSStation).InstrumentHeight, num, CoordinateServices.ApplySeaLevelReduction, ProjectConstants.MeanProjectElevation, ProjectConstants.DefaultEarthRadius, ((RDImageStation)obs.TSStation).RefractionCoefficient, ((RDImageStation)obs.TSStation).ApplyCurvature, out elevationK);
+        Reductions.CalculateElevationDifference(Transformer.ITransformer, monument, ts, num2, sd, distanceK, ((InstrumentHeightStation)obs.TSStation).InstrumentHeight, num, Transformer.ApplySeaLevelReduction, CompSettings.MeanProjectElevation, CompSettings.DefaultEarthRadius, ((RDImageStation)obs.TSStation).RefractionCoefficient, ((RDImageStation)obs.TSStation).ApplyCurvature, out elevationK);
     }
 }

@@ -45,6 +45,11 @@ internal class TerrObservationRecord3 : RecordBase, ICurrentRecord, IBounds
 		}
 	}
 
+	double IBounds.Pressure { get { return PrimaryValue; } }
+	double IBounds.Temperature { get { return SecondaryValue; } }
+	double IBounds.Ppm { get { return MissingValue; } }
+	double IBounds.Refraction { get { return BlockValue; } }
+
 	public virtual double BlockValue
 	{
 		get

@@ -228,6 +228,20 @@ internal class CoordinateRegistry
 		return null;
 	}
 
+	/// <summary>
+	/// Tells whether a point may take the component: false when the registry holds a better one of
+	/// that kind for the point.
+	/// </summary>
+	public bool SetComponent(uint id, CoordSystem coordSystem, Component component)
+	{
+		if (!managers.TryGetValue(id, out var manager))
+		{
+			return true;
+		}
+		Component best = ((CoordinateManager_NoCoordinateTransformation)manager).GetBestComponent_NoCoordinateTransformation(coordSystem, component.ComponentType);
+		return best == null || (int)best.CoordQuality >= (int)component.CoordQuality;
+	}
+
 	public bool TryGetQuality(uint id, CoordSystem coordSystem, CoordComponentType componentType, out CoordQuality quality)
 	{
 		quality = (CoordQuality)9000;

@@ -179,7 +179,7 @@ internal class CoordinateSystemImporter : RecordProcessor
 				{
 					continue;
 				}
-				CoordSystem coordSystem = record.cmf;
+				CoordSystem coordSystem = record.CoordinateSystem;
 				if (coordSystem == CoordSystem.GROUND)
 				{
 					if (referenceLocation != ProjectionMode.Default && referenceLocation != ProjectionMode.Geographic && referenceLocation != ProjectionMode.Custom)
@@ -279,9 +279,9 @@ internal class CoordinateSystemImporter : RecordProcessor
 		if (this.IsBusy)
 		{
 			this.IsBusy = false;
-			this.Reader.CalibrationPairSource.cdp();
+			this.Reader.CalibrationPairSource.ClearObservations();
 		}
-		this.Reader.CalibrationPairSource.cdo(d);
+		this.Reader.CalibrationPairSource.AddObservation(d);
 	}
 
 	public string GridName

@@ -157,7 +157,7 @@ internal class CoordinateSystemRecord : AttributeRecordBase,
 
             default:
                 {
-                    Csd.Projection projection = BuildProjection(importer, importer.Reader.FileContainer.Version);
+                    Csd.Projection projection = BuildProjection(importer, importer.Reader.FileContainer.TargetFileVersion);
 
                     ReadProjectionParameters(importer, index, projection);
                     importer.CoordinateDefinition.Projection = projection;
@@ -168,7 +168,7 @@ internal class CoordinateSystemRecord : AttributeRecordBase,
 
     internal static void ReadProjectionParameters(CoordinateSystemImporter importer, int index, Csd.Projection projection)
     {
-        ProjectionSettingsRecord settings = (ProjectionSettingsRecord)importer.ProjectDatabase.FindRecord(typeof(ProjectionSettingsRecord), index);
+        ProjectionSettingsRecord settings = (ProjectionSettingsRecord)importer.ProjectDatabase.FindPrevious(typeof(ProjectionSettingsRecord), index);
 
         if (projection != null && settings != null)
         {
@@ -177,7 +177,7 @@ internal class CoordinateSystemRecord : AttributeRecordBase,
             projection.IncreaseEast = settings.EastIncreases;
         }
 
-        ShiftGridRecord shiftGrid = (ShiftGridRecord)importer.ProjectDatabase.FindRecord(typeof(ShiftGridRecord), index);
+        ShiftGridRecord shiftGrid = (ShiftGridRecord)importer.ProjectDatabase.FindPrevious(typeof(ShiftGridRecord), index);
 
         if (shiftGrid != null && shiftGrid.HasShiftGrid)
             projection.ShiftGrid = shiftGrid.ShiftGridDefinition;
@@ -492,5 +492,10 @@ internal class CoordinateSystemRecord : AttributeRecordBase,
         Kind22 = 22,
         Kind23 = 23,
         Kind24 = 24,
+        None = Kind1,
+        ObliqueMercator = Kind8,
+        UnitedKingdomNationalGrid = Kind20,
+        DenmarkZone = Kind21,
+        ProjectionGrid = Kind24,
     }
 }

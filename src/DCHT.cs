@@ -17,7 +17,7 @@ internal class SiteCalibrationRecord : AttributeRecordBase, IItemProcessor
                                     20,
                                     16);
     private Field m_pM = new
-        Field(Field.FieldKind.Double,
+        Field(Field.FieldKind.Distance,
                                     36,
                                     16);
     private Field m_pN = new
@@ -25,11 +25,11 @@ internal class SiteCalibrationRecord : AttributeRecordBase, IItemProcessor
                                     52,
                                     16);
     private Field m_pO =
-        new Field(Field.FieldKind.Double,
+        new Field(Field.FieldKind.Distance,
                                     68,
                                     16);
     private Field m_pP =
-        new Field(Field.FieldKind.Double,
+        new Field(Field.FieldKind.Distance,
                                     84,
                                     16);
 

@@ -1,4 +1,3 @@
-using CoordinateSystemDefinition = Brimeto.Vce.Coordinates.CoordinateSystemDefinition;
 using Brimeto.Vce.Units;
 using Brimeto.Vce.Data.DC;
 using Brimeto.Vce.Data.DC.Records;

@@ -11,6 +11,7 @@ using Brimeto.Vce.Data.DC.Records;
 using Brimeto.Vce.Data.FeatureCoding;
 using Brimeto.Vce.Data.LogMessage;
 using Brimeto.Vce.Data.RawData;
+using AzimuthType = Brimeto.Vce.Data.RawData.AzimuthType;
 using Brimeto.Vce.Features.FeatureCoding;
 using Brimeto.Vce.Interfaces.Client;
 using Brimeto.Vce.Interfaces.FeatureCoding;
@@ -78,7 +79,7 @@ internal class DcImporter : RecordProcessor
                 RawDataContainer container = RawDataContainer.ProvideRawDataContainer((IProject)Reader.Project);
                 dataBlock = (DCDataBlock)container.Add(typeof(DCDataBlock));
                 dataBlock.FileProperties.FullName = Reader.OriginalFileName != string.Empty ? Reader.OriginalFileName : Reader.FileName;
-                dataBlock.FileProperties.CreationTimeString = Reader.FileContainer.cqi;
+                dataBlock.FileProperties.CreationTimeString = Reader.FileContainer.DateStamp;
             }
             return dataBlock;
         }
@@ -287,7 +288,7 @@ internal class DcImporter : RecordProcessor
         if (coordinate == null)
         {
             string messageKey = XorCharTransform.Transform("", 63129);
-            switch (record.cmf)
+            switch (record.CoordinateSystem)
             {
                 case (CoordSystem)2:
                     messageKey = XorCharTransform.Transform("", 58413);
@@ -744,5 +745,9 @@ internal class DcImporter : RecordProcessor
         Trimmed = 1,
         Adjusted = 2,
         Reversed = 4,
+        HasPointId = Trimmed,
+        HasInstrument = Adjusted,
+        HasAtmosphere = Reversed,
+        BacksightFromAzimuth = 8,
     }
 }

@@ -22,7 +22,7 @@ internal class Field
     public enum FieldKind
     {
         Plain,
-        Distance,
+        Angle,
         Latitude,
         Longitude,
         ScaledLength,
@@ -32,6 +32,14 @@ internal class Field
         Pressure,
         Fahrenheit,
         Integer,
+        Text = Label, String = Label, CString = Label,
+        Character = Plain, Digit = Plain, Byte = Plain,
+        Distance = ScaledLength, Float = ScaledLength, Float32 = ScaledLength, Height = ScaledLength, Elevation = ScaledLength, Length = ScaledLength,
+        Scalar = Real, Scale = Real, ScaleFactor = Real, Float48 = Real, double48 = Real,
+        Double = Angle, Float64 = Angle,
+        Short = Unsigned,
+        Northing = Latitude, Easting = Longitude,
+        double64 = Pressure, double64Angle = Fahrenheit,
     }
 
     public Field(FieldKind type, int s, int l)
@@ -81,7 +89,7 @@ internal class Field
             switch (vaType)
             {
                 case Field.FieldKind.Real:
-                case Field.FieldKind.Distance:
+                case Field.FieldKind.Angle:
                 case Field.FieldKind.ScaledLength:
                 case Field.FieldKind.Latitude:
                 case Field.FieldKind.Longitude:
@@ -267,7 +275,7 @@ internal class Field
             return;
         }
 
-        if (vaType == Field.FieldKind.Distance)
+        if (vaType == Field.FieldKind.Angle)
         {
             if (valEd == string.Empty)
             {
@@ -275,7 +283,7 @@ internal class Field
                 return;
             }
             double num0 = System.Convert.ToDouble(valEd, System.Globalization.NumberFormatInfo.InvariantInfo);
-            Content = num0 * fileReader.FileContainer.cqd;
+            Content = num0 * fileReader.FileContainer.RadiansPerAngularUnit;
             Content = Brimeto.Vce.Units.Angular.SingleRevolution(default(Brimeto.Vce.Units.SingleRevolutionMode), (double)Content);
             return;
         }
@@ -288,7 +296,7 @@ internal class Field
                 return;
             }
             double num0 = System.Convert.ToDouble(valEd, System.Globalization.NumberFormatInfo.InvariantInfo);
-            Content = num0 * fileReader.FileContainer.cqe;
+            Content = num0 * fileReader.FileContainer.LinearToMetresFactor;
             return;
         }
 
@@ -352,7 +360,7 @@ internal class Field
                 return;
             }
             double num0 = System.Convert.ToDouble(valEd, System.Globalization.NumberFormatInfo.InvariantInfo);
-            switch (fileReader.FileContainer.cqh)
+            switch (fileReader.FileContainer.PressureDisplay)
             {
                 case UnitKind.InchesMercury:
                     num0 /= inchesHgPerPascal;
@@ -378,7 +386,7 @@ internal class Field
                 return;
             }
             double num0 = System.Convert.ToDouble(valEd, System.Globalization.NumberFormatInfo.InvariantInfo);
-            switch (fileReader.FileContainer.cqg)
+            switch (fileReader.FileContainer.TemperatureDisplay)
             {
                 case ScaleKind.Fahrenheit:
                     num0 = (num0 - 32.0) * 5.0 / 9.0;

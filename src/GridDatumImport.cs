@@ -23,9 +23,9 @@ internal class GridDatumImport : AttributeRecordBase, IItemProcessor
     private void ConstructETIdRecord()
     {
         GridDatum d;
-        if (ProjectContext.SourceCSD.Datum is GridDatum)
+        if (writer.SourceCSD.Datum is GridDatum)
         {
-            d = (GridDatum)ProjectContext.SourceCSD.Datum;
+            d = (GridDatum)writer.SourceCSD.Datum;
             m_ID_StationName.Value = ((Datum)d).Name;
             m_ID_ManufRadio.Value = "";
         }

@@ -117,6 +117,13 @@ internal enum GeometryKind
     Chord = 6,
     Radial = 7,
     Spiral = 8,
+    HzCircleReading = Horizontal, Hz = Horizontal, ConnectionLine = Horizontal, Azimuth = Horizontal,
+    VtCircleReading = Vertical, Vt = Vertical, NorthShift = Vertical, Zenith = Vertical,
+    EdmDistance = Slant, Slope = Slant, EastShift = Slant, Heading = Slant,
+    HzStdDev = Diagonal, SideshotData = Diagonal, Dip = Diagonal, Tilt = Diagonal,
+    VtStdDev = Arc, HzCollimation = Arc, DipRadius = Arc, TargetDistance = Arc,
+    DistStdDev = Chord, VtFace2 = Chord, DipScale = Chord, HorizontalTargetDistance = Chord,
+    DistPpm = Radial, VtMean = Radial, DirectionOfSlope = Radial, VerticalTargetDistance = Radial,
 }
 
 internal interface IObservationInfo
@@ -147,19 +154,19 @@ internal interface IObservationInfo
 
 internal interface IBounds
 {
-    double MinX
+    double Pressure
     {
         get;
     }
-    double MaxX
+    double Temperature
     {
         get;
     }
-    double MinY
+    double Ppm
     {
         get;
     }
-    double MaxY
+    double Refraction
     {
         get;
     }
@@ -201,12 +208,17 @@ internal enum AxisKind
     Option1 = 1,
     Option2 = 2,
     Option3 = 3,
+    Default = Option1,
+    Reversed = Option2,
+    XYAsNorthEast = Option2,
 }
 
 internal enum ScaleKind
 {
     Option1 = 1,
     Option2 = 2,
+    Celsius = Option1,
+    Fahrenheit = Option2,
 }
 
 internal enum UnitKind
@@ -214,6 +226,11 @@ internal enum UnitKind
     Option1 = 1,
     Option2 = 2,
     Option3 = 3,
+    Millibars = Option1,
+    MilliBar = Option1,
+    Pascals = Option1,
+    InchesMercury = Option2,
+    MillimetresMercury = Option3,
 }
 
 internal interface IInstrumentLocation
@@ -258,6 +275,20 @@ internal enum FeatureCodeKind
     Code14 = 14,
     Code15 = 15,
     Code16 = 16,
+    Normal = Code1,
+    Point = Code1,
+    Check = Code2,
+    Backsight = Code2,
+    Missing = Code3,
+    Hidden = Code3,
+    Unused = Code4,
+    ReverseFace = Code5,
+    Reset = Code5,
+    NormalRemoved = Code6,
+    CheckRemoved = Code7,
+    SideShot = Code8,
+    SideShotRemoved = Code9,
+    MissingRemoved = Code10,
 }
 
 internal enum BeamKind
@@ -299,14 +330,24 @@ internal enum ErrorCodes
     Code12 = 12,
     Code13 = 13,
     Code14 = 14,
+    RtkVector = Code4,
+    Intersection = Code5,
+    Backsight = Code6,
+    Laser = Code7,
+    GroundVector = Code8,
+    TotalStation = Code9,
+    GeometricEnvironmentEstablished = Code13,
 }
 
 internal interface IComputationEngine
 {
     Brimeto.Vce.Data.Results.ComputationEngine.CompResult Compute(Brimeto.Vce.Data.RawData.RawDataKey key, uint stationIndex, SurveyCoordinate stationCoordinate, uint targetIndex, SurveyCoordinate targetCoordinate);
-    Brimeto.Vce.Data.Results.ComputationEngine.CompResult Compute(Brimeto.Vce.Data.RawData.RawDataKey key, Brimeto.Vce.Data.RawData.RDStationBase station, SurveyCoordinate stationCoordinate, uint targetIndex, SurveyCoordinate targetCoordinate);
-    Brimeto.Vce.Data.Results.ComputationEngine.CompResult ComputeAlternate(Brimeto.Vce.Data.RawData.RawDataKey key, uint stationIndex, SurveyCoordinate stationCoordinate, uint targetIndex, SurveyCoordinate targetCoordinate);
-    Brimeto.Vce.Data.Results.ComputationEngine.CompResult ComputeAlternate(Brimeto.Vce.Data.RawData.RawDataKey key, Brimeto.Vce.Data.RawData.RDStationBase station, SurveyCoordinate stationCoordinate, Brimeto.Vce.Data.RawData.RDStationBase target, SurveyCoordinate targetCoordinate);
+    Brimeto.Vce.Data.Results.ComputationEngine.CompResult Solve(Brimeto.Vce.Data.RawData.RawDataKey key, Brimeto.Vce.Data.RawData.RDStationBase station, SurveyCoordinate stationCoordinate, uint targetIndex, SurveyCoordinate targetCoordinate);
+    Brimeto.Vce.Data.Results.ComputationEngine.CompResult Solve(Brimeto.Vce.Data.RawData.RawDataKey key, uint stationIndex, SurveyCoordinate stationCoordinate, uint targetIndex, SurveyCoordinate targetCoordinate);
+    Brimeto.Vce.Data.Results.ComputationEngine.CompResult Compute(Brimeto.Vce.Data.RawData.RawDataKey key, Brimeto.Vce.Data.RawData.RDStationBase station, SurveyCoordinate stationCoordinate, Brimeto.Vce.Data.RawData.RDStationBase target, SurveyCoordinate targetCoordinate);
+    Brimeto.Vce.Data.Results.ComputationEngine.CompResult ComputeMean(Brimeto.Vce.Data.RawData.RawDataKey key, uint stationIndex, SurveyCoordinate stationCoordinate, uint targetIndex, SurveyCoordinate targetCoordinate);
+    Brimeto.Vce.Data.Results.ComputationEngine.CompResult GetMean(Brimeto.Vce.Data.RawData.RawDataKey key, uint stationIndex, SurveyCoordinate stationCoordinate, uint targetIndex, SurveyCoordinate targetCoordinate);
+    Brimeto.Vce.Data.Results.ComputationEngine.CompResult GetCachedCalculateFeatureObject(Brimeto.Vce.Data.RawData.RawDataKey key, uint stationIndex, SurveyCoordinate stationCoordinate, uint targetIndex, SurveyCoordinate targetCoordinate);
 }
 
 internal interface IInstrumentSpec
@@ -323,27 +364,27 @@ internal interface IInstrumentSpec
     {
         get;
     }
-    Brimeto.Geodetic.Optical.InstrumentMountType MountType
+    Brimeto.Geodetic.Optical.InstrumentMountType InstrumentMountType
     {
         get;
     }
-    double Height
+    double EdmOffsetCorrection
     {
         get;
     }
-    double Collimation
+    double JConstant
     {
         get;
     }
-    double IndexError
+    double NConstant
     {
         get;
     }
-    double TrunnionError
+    double HzCollimation
     {
         get;
     }
-    double VerticalOffset
+    double VCollimation
     {
         get;
     }

@@ -1,5 +1,6 @@
 using System.Collections;
 using Brimeto.Vce.Data.Results.ComputationEngine;
+using Brimeto.SCS900.Data.VclData;
 
 internal class MeanResultDispatcher
 {

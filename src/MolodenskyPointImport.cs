@@ -12,7 +12,7 @@ using Brimeto.Vce.Coordinates;
 internal class MolodenskyPointImport : AttributeRecordBase, IItemProcessor
 {
     private Field m_dblSemiMajorAxis = new Field(Field.FieldKind.Length, 4, 16);
-    private Field m_dblFlattening = new Field(Field.FieldKind.Number, 20, 16);
+    private Field m_dblFlattening = new Field(Field.FieldKind.Real, 20, 16);
 	public MolodenskyPointImport(FileWriter writer) : base(writer, XorCharTransform.Transform("", 61301), XorCharTransform.Transform("", 63027), 36, XorCharTransform.Transform("", 58690))
     {
 		ConstructEllipsoidRecord();
@@ -20,7 +20,7 @@ internal class MolodenskyPointImport : AttributeRecordBase, IItemProcessor
 
 	private void ConstructEllipsoidRecord()
 	{
-        CSDefinition csd = ProjectContext.SourceCSD;
+        CSDefinition csd = writer.SourceCSD;
         m_dblSemiMajorAxis.Value = csd.Datum.Ellipsoid.SemiMajorAxis;
         m_dblFlattening.Value = 1.0 / csd.Datum.Ellipsoid.Flattening;
 	}

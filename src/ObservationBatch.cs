@@ -158,15 +158,15 @@ internal class ObservationBatch : RecordProcessor
 		Imported result = null;
 		if (!double.IsNaN(coordinate.Northing5) && !double.IsNaN(coordinate.Easting5) && !double.IsNaN(coordinate.Elevation))
 		{
-			result = new Imported(coordinate.cmf, coordinate.Northing5, coordinate.Easting5, quality, coordinate.Elevation, quality, coordinate.ComponentKind, status);
+			result = new Imported(coordinate.CoordinateSystem, coordinate.Northing5, coordinate.Easting5, quality, coordinate.Elevation, quality, coordinate.ComponentKind, status);
 		}
 		else if (!double.IsNaN(coordinate.Northing5) && !double.IsNaN(coordinate.Easting5))
 		{
-			result = new Imported(coordinate.cmf, coordinate.Northing5, coordinate.Easting5, quality, status);
+			result = new Imported(coordinate.CoordinateSystem, coordinate.Northing5, coordinate.Easting5, quality, status);
 		}
 		else if (!double.IsNaN(coordinate.Elevation))
 		{
-			result = new Imported(coordinate.cmf, coordinate.Elevation, quality, coordinate.ComponentKind, status);
+			result = new Imported(coordinate.CoordinateSystem, coordinate.Elevation, quality, coordinate.ComponentKind, status);
 		}
 		return result;
 	}

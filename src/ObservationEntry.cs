@@ -204,10 +204,10 @@ internal class ObservationEntry : IComparable
             // an adjusted elevation that passes validation.
             if (!fp.HasVertical)
             {
-                if (!converter.Adjuster.adp(fp.PointNumber, CoordSystem.Adjusted))
+                if (!converter.Adjuster.HasSecondaryOnly(fp.PointNumber, CoordSystem.Adjusted))
                     continue;
 
-                ICoordinate coordOfFP = converter.Adjuster.adr(fp.PointNumber, CoordSystem.Adjusted, CoordComponentType.Elevation);
+                ICoordinate coordOfFP = converter.Adjuster.GetCoordinate(fp.PointNumber, CoordSystem.Adjusted, CoordComponentType.Elevation);
                 if (coordOfFP == null)
                     continue;
                 if (!coordOfFP.HasElevation)
@@ -230,9 +230,9 @@ internal class ObservationEntry : IComparable
                 if (fp.ElevationQuality > sp.ElevationQuality)
                     continue;
             }
-            else if (converter.Adjuster.adp(sp.PointNumber, CoordSystem.Adjusted))
+            else if (converter.Adjuster.HasSecondaryOnly(sp.PointNumber, CoordSystem.Adjusted))
             {
-                ICoordinate coordOfSP = converter.Adjuster.adr(sp.PointNumber, CoordSystem.Adjusted, CoordComponentType.Elevation);
+                ICoordinate coordOfSP = converter.Adjuster.GetCoordinate(sp.PointNumber, CoordSystem.Adjusted, CoordComponentType.Elevation);
                 if (coordOfSP != null)
                     if ((int)fp.ElevationQuality >= (int)coordOfSP.GetComponent(CoordComponentType.Elevation).CoordQuality)
                         continue;

@@ -18,7 +18,7 @@ internal class PointRecord : AttributeRecordBase, ICurrentRecord, IItemHandler, 
 
 	public PointRecord(ByteBuffer d, FileReader e) : base("[BaseFileVersion]", "[ReferenceVersion]", 86, "[InstrumentModelName]")
 	{ReadFields(d, e);
-		axisKind = e.FileContainer.AxisOrder;
+		axisKind = e.FileContainer.AngularDisplay;
 	}
 
 	public override bool Accepts(ObservationFileReader d, ObservationList e, int t)
@@ -37,6 +37,16 @@ internal class PointRecord : AttributeRecordBase, ICurrentRecord, IItemHandler, 
 	{
 		d.ImportRecord(this);
 	}
+
+	string ICoordinateRecord.CoordName { get { return PointId; } }
+	double ICoordinateRecord.Northing5 { get { return Northing3; } }
+	double ICoordinateRecord.Easting5 { get { return Easting3; } }
+	double ICoordinateRecord.Elevation { get { return Elevation3; } }
+	CoordSystem ICoordinateRecord.CoordinateSystem { get { return SystemType; } }
+	CoordComponentType ICoordinateRecord.ComponentKind { get { return ComponentType; } }
+	string ICoordinateRecord.Description3 { get { return FeatureCode; } }
+	FeatureCodeKind ICoordinateRecord.Category { get { return ComponentKind2; } }
+	CoordQuality ICoordinateRecord.Quality { get { return Quality2; } }
 
 	public string PointId
 	{

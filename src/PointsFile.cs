@@ -198,6 +198,12 @@ internal class TerrObservationRecord5 : ObservationRecordBase, IItemHandler, IOb
                 string.Format(AssemblyContext.GetResourceText("InvalidECTMTAPair"), Description5, ObservationId), 0u);
     }
 
+    string IObservationInfo.Name { get { return ObservationId; } }
+    bool IObservationInfo.IsValid { get { return IsFlagged; } }
+    TerrObservationRecord IObservationInfo.Source { get { return Station; } }
+    ObservationType IObservationInfo.Kind { get { return RecordType3; } }
+    IList IObservationInfo.Items { get { return Entries; } }
+
     public double SlopeDistance
     {
         get
@@ -310,7 +316,7 @@ internal class ExtendedTerrObservation : TerrObservationRecord5
                 this.matchedRecords.Add(recordFromType);
                 if (recordFromType.IsEnabled(GeometryKind.ConnectionLine))
                 {
-                    if (recordFromType.FaceType == FaceType.Face1)
+                    if (recordFromType.FaceType == ObservationType.Face1)
                         count++;
                 }
                 if (recordFromType.IsEnabled(GeometryKind.EastShift))

@@ -8,9 +8,9 @@ internal class PointsRecord : RecordBase, IItemHandler
 {
     private Field kindField = new Field(Field.FieldKind.Character, 4, 1);
 
-    private Field weekField = new Field(Field.FieldKind.Integer, 5, 4);
+    private Field weekField = new Field(Field.FieldKind.Unsigned, 5, 4);
 
-    private Field secondsField = new Field(Field.FieldKind.Decimal, 9, 16);
+    private Field secondsField = new Field(Field.FieldKind.Real, 9, 16);
 
     private Field groupField = new Field(Field.FieldKind.Character, 25, 1);
 

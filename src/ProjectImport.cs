@@ -44,6 +44,8 @@ class ProjectImport : RecordBase, IItemHandler, ILabeled
 		get { return this.FMSConfig.AsString.Trim(); }
 	}
 
+	string ILabeled.Label { get { return ProjectPath; } }
+
 	public string ProjectPath
 	{
 		get { return this.FMSFileName.Trim(); }

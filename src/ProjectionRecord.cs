@@ -1,6 +1,7 @@
 using System;
 using Brimeto.Vce.Data.DC;
 using Brimeto.Vce.Data.RawData;
+using AzimuthType = Brimeto.Vce.Data.RawData.AzimuthType;
 using Brimeto.Vce.Coordinates.CoordinateSystemDefinition;
 
 [ ImportType(ImportType.Points)]
@@ -9,7 +10,7 @@ internal class ProjectionRecord : CoordinateSystemRecord
 {
 	private Field originField = new Field(Field.FieldKind.Digit, 149, 1);
 	private Field azimuthSourceField = new Field(Field.FieldKind.Digit, 150, 1);
-	private Field variantField = new Field(Field.FieldKind.Number, 151, 1);
+	private Field variantField = new Field(Field.FieldKind.Unsigned, 151, 1);
 	private Field denmarkZoneField = new Field(Field.FieldKind.Digit, 152, 1);
 	private Field northGridFileField = new Field(Field.FieldKind.Text, 153, 32);
 	private Field eastGridFileField = new Field(Field.FieldKind.Text, 185, 32);
@@ -49,7 +50,7 @@ internal class ProjectionRecord : CoordinateSystemRecord
 		denmarkZoneField.Value = DenmarkZoneKind.Unset;
 		azimuthSourceField.Value = AzimuthSource.Standard;
 		originField.Value = OriginKind.OffEquator;
-		ProjectionMethodKind method = MapProjectionMethod(writer.SourceCSD.Projection.ProjectionMethod);
+		ProjectionMethodKind method = GetProjectionMethodKind(writer.SourceCSD.Projection.ProjectionMethod);
 		switch (method)
 		{
 		case ProjectionMethodKind.ObliqueMercator:
@@ -123,8 +124,8 @@ internal class ProjectionRecord : CoordinateSystemRecord
 		{
 			return;
 		}
-		Projection projection = BuildProjection(d, d.Reader.FileContainer.Version);
-		ProjectionSettingsRecord settings = (ProjectionSettingsRecord)d.ProjectDatabase.FindRecord(typeof(ProjectionSettingsRecord), e);
+		Projection projection = BuildProjection(d, d.Reader.FileContainer.TargetFileVersion);
+		ProjectionSettingsRecord settings = (ProjectionSettingsRecord)d.ProjectDatabase.FindPrevious(typeof(ProjectionSettingsRecord), e);
 		if (projection != null && settings != null)
 		{
 			projection.SouthAzimuthSystem = settings.UsesSouthAzimuth;
@@ -229,10 +230,10 @@ internal class ProjectionRecord : CoordinateSystemRecord
 		}
 	}
 
-	protected override ProjectionMethodKind MapProjectionMethod(ProjectionID d)
+	protected override ProjectionMethodKind GetProjectionMethodKind(ProjectionID d)
 	{
 		string message = "";
-		ProjectionMethodKind method = base.MapProjectionMethod(d);
+		ProjectionMethodKind method = base.GetProjectionMethodKind(d);
 		if (method != ProjectionMethodKind.None)
 		{
 			return method;

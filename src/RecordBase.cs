@@ -75,6 +75,11 @@ internal abstract class RecordBase
     protected int recordType;
     protected string description;
 
+    // Placeholder ids and description of the records that do not name their own.
+    protected const string _RecordName = "[RecordName]";
+    protected const string HCTerry_20 = "[ReferenceVersion]";
+    protected const string _From = "[Description]";
+
     private Int32 _version = 0;
 
     protected RecordBase()

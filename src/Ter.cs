@@ -49,11 +49,11 @@ class TerrObservationRecord8 : FeatureCodeRecordBase, IItemHandler, IObservation
 	ihtm = new Field(FieldKind.Double, 68, 16),
 	ahtm = new Field(FieldKind.Double, 84, 16);
 	private Field
-	azimuth = new Field(FieldKind.Angle, 100, 16),
-	zenith = new Field(FieldKind.Angle, 116, 16);
+	azimuth = new Field(FieldKind.Distance, 100, 16),
+	zenith = new Field(FieldKind.Distance, 116, 16);
 	private Field
 	direction = new Field(FieldKind.Text, 132, 16),
-	flag = new Field(FieldKind.Flag, 148, 1);
+	flag = new Field(FieldKind.Digit, 148, 1);
 
 	public TerrObservationRecord8(ByteBuffer pInitChunk, Brimeto.Vce.Data.DC.FileReader pReader)
 	{
@@ -119,6 +119,14 @@ class TerrObservationRecord8 : FeatureCodeRecordBase, IItemHandler, IObservation
 	{
 		importer.ReplayDeferred(this);
 	}
+
+	string IObservationInfo.Name { get { return FirstLabel; } }
+	bool IObservationInfo.IsValid { get { return IsValid2; } }
+	TerrObservationRecord IObservationInfo.Source { get { return Geometry; } }
+	ObservationType IObservationInfo.Kind { get { return PairType; } }
+	IList IObservationInfo.Items { get { return FaceList; } }
+	FeatureCodeKind IQualifiedObservation.Category { get { return QualityCode; } }
+	ObservationQuality IQualifiedObservation.Quality { get { return QualityLevel; } }
 
 	public string FirstLabel
 	{

@@ -147,6 +147,18 @@ class PointCoordinateRecord : RecordBase, INumericLimits
 
     #region Properties
 
+    int INumericLimits.Index { get { return StatusCode; } }
+    double INumericLimits.Weight { get { return Easting; } }
+    int INumericLimits.Group { get { return QualityCode; } }
+    double INumericLimits.Tolerance { get { return Accuracy; } }
+    int INumericLimits.Bucket { get { return RecordType2; } }
+    int INumericLimits.Level { get { return PointId; } }
+    double INumericLimits.Ratio { get { return X; } }
+    double INumericLimits.Bias { get { return Y; } }
+    double INumericLimits.Threshold { get { return Z; } }
+    double INumericLimits.Margin { get { return Scale; } }
+    double INumericLimits.Limit { get { return Northing; } }
+
     public int StatusCode
     {
         get { return statusField.AsIntOrMinusOne; }
@@ -239,6 +251,18 @@ class PointExtendedRecord : RecordBase, INumericLimits
     }
 
     #region Properties
+
+    int INumericLimits.Index { get { return StatusValue; } }
+    double INumericLimits.Weight { get { return Tolerance2; } }
+    int INumericLimits.Group { get { return Mode; } }
+    double INumericLimits.Tolerance { get { return ScaleValue; } }
+    int INumericLimits.Bucket { get { return SourceId; } }
+    int INumericLimits.Level { get { return Quality; } }
+    double INumericLimits.Ratio { get { return Latitude; } }
+    double INumericLimits.Bias { get { return Longitude; } }
+    double INumericLimits.Threshold { get { return Height; } }
+    double INumericLimits.Margin { get { return Sigma; } }
+    double INumericLimits.Limit { get { return Deviation; } }
 
     public int StatusValue
     {

@@ -26,7 +26,7 @@ internal class TerrObservationRecord4 : FeatureCodeRecordBase, IItemHandler, IOb
 
 	protected Field pointCode = new Field(FieldKind.String, 84, 16);
 
-	protected Field observationKind = new Field(FieldKind.Integer, 100, 1);
+	protected Field observationKind = new Field(FieldKind.Digit, 100, 1);
 
 	protected TerrObservationRecord4()
 	{
@@ -66,6 +66,14 @@ internal class TerrObservationRecord4 : FeatureCodeRecordBase, IItemHandler, IOb
 			return recordLabel.AsString;
 		}
 	}
+
+	string IObservationInfo.Name { get { return RecordLabel; } }
+	bool IObservationInfo.IsValid { get { return IsReverseFace; } }
+	TerrObservationRecord IObservationInfo.Source { get { return Observation; } }
+	ObservationType IObservationInfo.Kind { get { return FaceType; } }
+	IList IObservationInfo.Items { get { return Children; } }
+	FeatureCodeKind IQualifiedObservation.Category { get { return Status; } }
+	ObservationQuality IQualifiedObservation.Quality { get { return Quality3; } }
 
 	public string RecordId
 	{

@@ -23,7 +23,7 @@ internal class TerrObservationRecord7 : RecordBase, ICurrentRecord,
         recordType = 100;
         description = XorCharTransform.Transform("", 63131);
         ReadFields(buffer, fileReader);
-        m_basis = fileReader.FileContainer.cqf;
+        m_basis = fileReader.FileContainer.AngularDisplay;
     }
 
     public void Handle(DcImporter importer, int index)
@@ -38,6 +38,20 @@ internal class TerrObservationRecord7 : RecordBase, ICurrentRecord,
     }
 
     #region Getters
+
+    string ICoordinateRecord.CoordName { get { return LayerName; } }
+    double ICoordinateRecord.Northing5 { get { return Northing6; } }
+    double ICoordinateRecord.Easting5 { get { return Easting6; } }
+    double ICoordinateRecord.Elevation { get { return Elevation4; } }
+    CoordComponentType ICoordinateRecord.ComponentKind { get { return CoordinateComponent; } }
+    string ICoordinateRecord.Description3 { get { return m_code.AsString; } }
+    FeatureCodeKind ICoordinateRecord.Category { get { return Orientation; } }
+    CoordQuality ICoordinateRecord.Quality { get { return DefaultQuality; } }
+    string IInstrumentLocation.Name { get { return LayerName; } }
+    double IInstrumentLocation.Easting { get { return Accuracy; } }
+    double IInstrumentLocation.Northing { get { return MissingValue; } }
+    IBounds IInstrumentLocation.Bounds { get { return Header; } }
+    IInstrumentSpec IInstrumentLocation.Instrument { get { return Footer; } }
 
     public string LayerName
     {

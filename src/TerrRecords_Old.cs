@@ -19,6 +19,16 @@ internal class TerrObservationRecord10 : RecordBase, ICurrentRecord, IItemHandle
 		ReadFields(buffer, file);
 	}
 
+	string IInstrumentSpec.Name { get { return SerialNumber; } }
+	uint IInstrumentSpec.Id { get { return ModelCode; } }
+	string IInstrumentSpec.Model { get { return Remarks; } }
+	Brimeto.Geodetic.Optical.InstrumentMountType IInstrumentSpec.InstrumentMountType { get { return MountType2; } }
+	double IInstrumentSpec.EdmOffsetCorrection { get { return InstrumentHeight; } }
+	double IInstrumentSpec.JConstant { get { return TargetHeight; } }
+	double IInstrumentSpec.NConstant { get { return ReflectorHeight; } }
+	double IInstrumentSpec.HzCollimation { get { return StartHeight; } }
+	double IInstrumentSpec.VCollimation { get { return EndHeight; } }
+
 	public string SerialNumber
 	{
 		get
@@ -119,6 +129,16 @@ internal class TerrObservationRecord1070 : RecordBase, ICurrentRecord, IItemHand
         description = _From;
         ReadFields(buffer, file);
     }
+
+    string IInstrumentSpec.Name { get { return SerialNumber; } }
+    uint IInstrumentSpec.Id { get { return ModelCode; } }
+    string IInstrumentSpec.Model { get { return Remarks; } }
+    Brimeto.Geodetic.Optical.InstrumentMountType IInstrumentSpec.InstrumentMountType { get { return MountType3; } }
+    double IInstrumentSpec.EdmOffsetCorrection { get { return InstrumentHeight; } }
+    double IInstrumentSpec.JConstant { get { return TargetHeight; } }
+    double IInstrumentSpec.NConstant { get { return ReflectorHeight; } }
+    double IInstrumentSpec.HzCollimation { get { return StartHeight; } }
+    double IInstrumentSpec.VCollimation { get { return EndHeight; } }
 
     public string SerialNumber
     {

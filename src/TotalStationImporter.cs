@@ -6,6 +6,7 @@ using Brimeto.Vce.Data.DC;
 using Brimeto.Vce.Data.DC.Records;
 using Brimeto.Vce.Interfaces.RawData;
 using Brimeto.Vce.Data.RawData;
+using LogMessage = Brimeto.Vce.Data.LogMessage;
 using Brimeto.Vce.Interfaces.Units;
 using Brimeto.SCS900.Resources;
 
@@ -297,10 +298,10 @@ class TotalStationImporter
 
 			if (observation.Source != null)
             {
-                rdObs.SetRawTargetHeight(observation.Source.RawTargetHeight);
+                rdObs.SetRawTargetHeight(observation.Source.FirstValue);
                 rdObs.SetHeightMeasurementMethod(HeightMeasurementMethod.VerticalDistance);
-                rdObs.SetPrismConstant(observation.Source.PrismConstant);
-                rdObs.SetPrismOffset(observation.Source.PrismOffset);
+                rdObs.SetPrismConstant(observation.Source.SecondValue);
+                rdObs.SetPrismOffset(observation.Source.ThirdValue);
             }
             else
             {
@@ -520,9 +521,9 @@ class TotalStationImporter
         }
         else
         {
-            if (Context.JobInfo.ApplyRefraction)
+            if (Context.JobInfo.IsHeightEnabled)
             {
-                rawDataTS.RefractionCoefficient = Context.JobInfo.RefractionCoefficient;
+                rawDataTS.RefractionCoefficient = Context.JobInfo.CorrectionFactor;
             }
         }
 
@@ -534,7 +535,7 @@ class TotalStationImporter
         else
         {
             bool applyCurveRefract =
-            rawDataTS.ApplyRefraction = Context.JobInfo.ApplyRefraction;
+            rawDataTS.ApplyRefraction = Context.JobInfo.IsHeightEnabled;
             rawDataTS.ApplyCurvature = applyCurveRefract;
         }
 

@@ -9,7 +9,7 @@ using Brimeto.Vce.Geometry.PolySeg;
 using Brimeto.Vce.Interfaces.Utility;
 using Brimeto.Vce.Interfaces.Construction;
 using Brimeto.Vce.Utility;
-using Brimeto.SCS900.Resources.Strings;
+using static Brimeto.SCS900.Resources.Strings;
 using Brimeto.Vce.Gem;
 using Brimeto.Vce.Alignment;
 

@@ -36,6 +36,11 @@ class TerrObservationsRecord2 : RecordBase, IItemHandler, IInstrumentLocation
 		importer.BeginStationImport(this);
 	}
 	#endregion
+	string IInstrumentLocation.Name { get { return Code18; } }
+	double IInstrumentLocation.Easting { get { return Latitude; } }
+	double IInstrumentLocation.Northing { get { return Longitude; } }
+	IBounds IInstrumentLocation.Bounds { get { return Observations; } }
+	IInstrumentSpec IInstrumentLocation.Instrument { get { return Header; } }
 	public string Code18 { get { return m_iCode.AsString; } }
 	public double Latitude { get { return m_ldLatitude.AsDouble; } }
 	public double Longitude { get { return m_ldLongitude.AsDouble; } }
@@ -105,6 +110,14 @@ class PointRecord2 : AttributeRecordBase, ICurrentRecord, IItemHandler, ICoordin
 
 	#region Properties
 
+	string ICoordinateRecord.CoordName { get { return PointId; } }
+	double ICoordinateRecord.Northing5 { get { return Northing; } }
+	double ICoordinateRecord.Easting5 { get { return Easting; } }
+	double ICoordinateRecord.Elevation { get { return Height; } }
+	CoordComponentType ICoordinateRecord.ComponentKind { get { return ComponentType; } }
+	string ICoordinateRecord.Description3 { get { return FeatureCode; } }
+	FeatureCodeKind ICoordinateRecord.Category { get { return SolutionType; } }
+	CoordQuality ICoordinateRecord.Quality { get { return Quality4; } }
 	public string PointId { get { return m_iPointId.AsString; } }
 	public double Easting { get { return m_ldEasting.AsDouble; } }
 	public double Northing { get { return m_ldNorthing.AsDouble; } }

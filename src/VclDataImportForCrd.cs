@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-using Brimeto.SCS900.Resources.Strings;
+using static Brimeto.SCS900.Resources.Strings;
 using Brimeto.SCS900.Data.VclData.Imports.SCLib;
 
 using Brimeto.Vce.Data.DC;
@@ -31,9 +31,9 @@ internal class PointImportRecord : RecordBase, IItemHandler, ILabeled
 	
 	private Field crdFileRdFld = new Field(Field.FieldKind.Text, 4, 60);
 
-	private Field validRecordFld = new Field(Field.FieldKind.Flag, 64, 1);
+	private Field validRecordFld = new Field(Field.FieldKind.Unsigned, 64, 1);
 
-	private Field ptIdFld = new Field(Field.FieldKind.Integer, 65, 5);
+	private Field ptIdFld = new Field(Field.FieldKind.Unsigned, 65, 5);
 
 	private Field supplementalInfoRdFld = new Field(Field.FieldKind.Text, 70, 20);
 
@@ -81,6 +81,8 @@ internal class PointImportRecord : RecordBase, IItemHandler, ILabeled
 		}
 	}
 
+	string ILabeled.Label { get { return OutputPath; } }
+
 	public string OutputPath
 	{
 		get{
@@ -95,6 +97,10 @@ internal class PointImportRecord : RecordBase, IItemHandler, ILabeled
 internal abstract class AttributeRecordBase : RecordBase
 {
 	protected FileWriter writer;
+
+	protected const string RMKHeader = "Description attribute";
+	protected const string NumericHeader = "Scale attribute";
+	protected const string ExtendedHeader = "Title attribute";
 
 	protected AttributeRecordBase(FileWriter fw, string type, string code, int recordType, string header) : this(type, code, recordType, header)
 	{
@@ -128,7 +134,7 @@ internal class NumericAttribute : AttributeRecordBase, IDCAttribute
 {
 	private AttributeTypes attributeType;
 	private Field numericAttNameFld = new Field(Field.FieldKind.Text, 4, 20 );
-	private Field numericValueFld = new Field(Field.FieldKind.Double, 24, 16 );
+	private Field numericValueFld = new Field(Field.FieldKind.Real, 24, 16 );
 
 	#region CTOR
 
@@ -388,7 +394,7 @@ internal class ScaleAttribute : AttributeRecordBase, IDCAttribute
 
 	private Field numericDisplayFld = new Field(Field.FieldKind.Text, 24, 20 );
 
-	private Field numericDisplayWidthFld = new Field(Field.FieldKind.Integer, 44, 3 );
+	private Field numericDisplayWidthFld = new Field(Field.FieldKind.Unsigned, 44, 3 );
 	#endregion Members
 			
 	#region IDCAttribute Members

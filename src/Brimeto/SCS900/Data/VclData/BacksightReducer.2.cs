@@ -5,8 +5,8 @@ using Brimeto.Vce.Coordinates;
 using Brimeto.Vce.Data.RawData;
 using Brimeto.Vce.Data.Results.ComputationEngine;
 
-namespace Brimeto.SCS900.Data.VclData
-{
+using Brimeto.SCS900.Data.VclData;
+
 	internal partial class BacksightReducer
 	{
 		/// <summary>
@@ -38,7 +38,7 @@ namespace Brimeto.SCS900.Data.VclData
 						if ( backsightPoint.IsHorizontalKnown )
 							setupCoord = backsightPoint;
 						else
-							setupCoord = this.Adjuster.FindPointCoordinate( backsightPoint.PointNumber, CoordSystem.Arbitrary, CoordComponentType.Horizontal | CoordComponentType.Vertical );
+							setupCoord = this.Adjuster.GetCoordinate( backsightPoint.PointNumber, CoordSystem.Arbitrary, CoordComponentType.Horizontal | CoordComponentType.Vertical );
 						if ( setupCoord == null )
 							break;
 
@@ -161,9 +161,9 @@ namespace Brimeto.SCS900.Data.VclData
 			station = FindPoint( setupGid );
 			if ( station.IsHorizontalKnown == false )
 			{
-				if ( this.Adjuster.HasPointCoordinate( setupGid, CoordSystem.Arbitrary ) )
+				if ( this.Adjuster.IsPositionEmpty( setupGid, CoordSystem.Arbitrary ) )
 				{
-					tsCoordinate = this.Adjuster.FindPointCoordinate( setupGid, CoordSystem.Arbitrary, CoordComponentType.Horizontal | CoordComponentType.Vertical );
+					tsCoordinate = this.Adjuster.GetCoordinate( setupGid, CoordSystem.Arbitrary, CoordComponentType.Horizontal | CoordComponentType.Vertical );
 					if ( tsCoordinate == null )
 						return false;
 
@@ -267,4 +267,3 @@ namespace Brimeto.SCS900.Data.VclData
 			return true;
 		}
 	}
-}

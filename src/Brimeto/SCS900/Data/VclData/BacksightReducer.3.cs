@@ -8,8 +8,8 @@ using Brimeto.Vce.Coordinates;
 using Brimeto.Vce.Data.RawData;
 using Brimeto.Vce.Data.Results.ComputationEngine;
 
-namespace Brimeto.SCS900.Data.VclData
-{
+using Brimeto.SCS900.Data.VclData;
+
 	internal partial class BacksightReducer
 	{
 		private void CheckPointTolerances(Hashtable pointEvents, ProgressLoop progress)
@@ -89,7 +89,7 @@ namespace Brimeto.SCS900.Data.VclData
 			{
 				if (coordinate.CoordSystem == CoordSystem.Global && !coordinate.HasComponent(CoordComponentType.Horizontal) && coordinate.HasComponent(CoordComponentType.Z))
 				{
-					ICoordinate localCoordinate = this.Adjuster.GetPointCoordinate(pointId, CoordSystem.LCS, CoordComponentType.Horizontal);
+					ICoordinate localCoordinate = this.Adjuster.GetCoordinate(pointId, CoordSystem.LCS, CoordComponentType.Horizontal);
 					if (localCoordinate == null)
 					{
 						return null;
@@ -105,7 +105,7 @@ namespace Brimeto.SCS900.Data.VclData
 			}
 		}
 
-		private static CoordComponentType ReportComponentQuality(ICoordinate coordinate, SurveyCoordinate surveyCoordinate, uint pointNumber, string pointLabel)
+		private CoordComponentType ReportComponentQuality(ICoordinate coordinate, SurveyCoordinate surveyCoordinate, uint pointNumber, string pointLabel)
 		{
 			CoordComponentType ct = 0;
 			if(coordinate.HasComponent(CoordComponentType.Horizontal))
@@ -207,4 +207,3 @@ namespace Brimeto.SCS900.Data.VclData
 			}
 		}
 	}
-}

@@ -28,8 +28,8 @@ using Brimeto.Vce.Interfaces.ForeignCad;
 using Brimeto.Vce.Units;
 using Brimeto.WinCE;
 
-namespace Brimeto.SCS900.Data.VclData
-{
+using Brimeto.SCS900.Data.VclData;
+
     internal partial class BacksightReducer
     {
         /// <summary>
@@ -549,4 +549,3 @@ namespace Brimeto.SCS900.Data.VclData
             private CoordQuality bestHorizontalQuality;
         }
     }
-}

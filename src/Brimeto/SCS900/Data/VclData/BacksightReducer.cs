@@ -8,8 +8,8 @@ using Brimeto.Vce.Data.RawData;
 using Brimeto.Vce.Data.Results.ComputationEngine;
 using Brimeto.Vce.Geometry;
 using Brimeto.Vce.Interfaces.Client;
-namespace Brimeto.SCS900.Data.VclData
-{
+using Brimeto.SCS900.Data.VclData;
+
 	internal partial class BacksightReducer
 	{
 		/// <summary>
@@ -197,7 +197,7 @@ namespace Brimeto.SCS900.Data.VclData
 							double num8;
 							int num11 = 0;
 							uint[] array = new uint[traverseAdjustmentCalculator.AdjustedPointPositions.Count];
-							foreach (KeyValuePair<Point, Framework.Data.Tuple<RDTotalStation, ICoordinate>> keyValuePair in traverseAdjustmentCalculator.AdjustedPointPositions)
+							foreach (KeyValuePair<Point, Brimeto.SCS900.Framework.Data.Tuple<RDTotalStation, ICoordinate>> keyValuePair in traverseAdjustmentCalculator.AdjustedPointPositions)
 							{
 								if (coordinates)
 								{
@@ -216,7 +216,7 @@ namespace Brimeto.SCS900.Data.VclData
 							}
 							if (!coordinates)
 							{
-								foreach (KeyValuePair<Point, Framework.Data.Tuple<RDTotalStation, ICoordinate>> keyValuePair2 in traverseAdjustmentCalculator.AdjustedPointPositions)
+								foreach (KeyValuePair<Point, Brimeto.SCS900.Framework.Data.Tuple<RDTotalStation, ICoordinate>> keyValuePair2 in traverseAdjustmentCalculator.AdjustedPointPositions)
 								{
 									Point3D position = keyValuePair2.Value.Item2.Position;
 									foreach (ICoordinate coordinate in keyValuePair2.Key.Coordinates)
@@ -321,6 +321,24 @@ namespace Brimeto.SCS900.Data.VclData
 			return result;
 		}
 		
+		/// <summary>
+		/// The steps that follow the stage loop: means of derived points, sideshots, points of the
+		/// project, tolerance checks, quality flags and the derivation texts.
+		/// </summary>
+		private void RunComputationSteps(Project project)
+		{
+			using (ProgressState state = new ProgressState(this.compEngine.ProgressBarControl))
+			{
+				this.ComputeDerivedPoints();
+				this.CalculateSideshots(this.DefaultSettings.SideshotCalculationMethod);
+				this.DeriveProjectPoints(state, 25.0, project);
+				this.DeriveFromProjectCoordinates(state, 25.0, project);
+				this.RecomputeWithProgress(state, 25.0);
+				this.FlagLowQualityPoints(state, 25.0, project);
+				this.ProcessPendingEvents();
+			}
+		}
+
 		internal void Run(Project A_0)
 		{
 			// Runs the computation steps before mean results are processed, so the means use the
@@ -329,4 +347,3 @@ namespace Brimeto.SCS900.Data.VclData
 			this.ProcessMeanResults();
 		}
 	}
-}

@@ -25,6 +25,8 @@ namespace Brimeto.SCS900.Data.VclData
         UnexpectedErrorLengthFailure,
         UnexpectedErrorAdjustmentRange,
         StationsDisabled,
+        NoStationPosition,
+        NoStationAzimuth,
     }
 }
 #pragma warning restore 108, 114
@@ -60,6 +62,8 @@ namespace Brimeto.Vce.Data.DC
         SCVer1070 = 12,
         SCVer11 = 13,
         SCVerLatest = SCVer11,
+        VCS900_v10_00 = SCVer10,
+        VCS900_v15_07_05 = SCVerLatest,
     }
 }
 
@@ -71,7 +75,14 @@ namespace Brimeto.Vce.Data.DC.Records
         Face2,
         MatchedPair,
         MTA,
+        BackSight = MatchedPair,
     }
+}
+namespace Brimeto.Vce.Data.DC.Records
+{
+	public interface ICurrentRecord
+	{
+	}
 }
 namespace Brimeto.Vce.Data.DC.Records
 {

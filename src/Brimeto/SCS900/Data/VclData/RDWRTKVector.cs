@@ -1,7 +1,7 @@
 using System;
 using System.Xml;
 using Brimeto.Geodetic.Math;
-using Brimeto.SCS900.Resources.Strings;
+using static Brimeto.SCS900.Resources.Strings;
 using Brimeto.Vce.Coordinates;
 using Brimeto.Vce.Coordinates.CoordinateSystemDefinition;
 using Brimeto.Vce.Core.Components;

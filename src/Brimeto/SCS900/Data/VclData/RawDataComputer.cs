@@ -65,6 +65,21 @@ namespace Brimeto.SCS900.Data.VclData
         {
             return Solve(key, station, slope, targ, vh, _rdGO);
         }
+
+        public CompResult ComputeMean(RawDataKey key, uint station, SurveyCoordinate slope, uint targ, SurveyCoordinate vh)
+        {
+            return _lfc.ComputeMean(key, station, slope, targ, vh);
+        }
+
+        public CompResult GetMean(RawDataKey key, uint station, SurveyCoordinate slope, uint targ, SurveyCoordinate vh)
+        {
+            return _lfc.GetMean(key, station, slope, targ, vh);
+        }
+
+        public CompResult GetCachedCalculateFeatureObject(RawDataKey key, uint station, SurveyCoordinate slope, uint targ, SurveyCoordinate vh)
+        {
+            return _lfc.GetCachedCalculateFeatureObject(key, station, slope, targ, vh);
+        }
         #endregion
 
         #region Private Methods

@@ -24,6 +24,26 @@ namespace Brimeto.SCS900.Data.VclData
         /// <summary>The variance group name for the vertical angle and vertical distance observations.</summary>
         private const string DistanceObservationsVarianceGroupName = "Vertical Measurements";
 
+        /// <summary>
+        /// Creates a resection of the given centering errors, with the scale of the horizontal
+        /// distances solved or held at the given factor.
+        /// </summary>
+        public SurveyControllerResection(double instrumentCentering, double targetCentering, bool solveScaleFactor, double scaleFactor, IReductions reductions, bool reverseHorizontalAngles)
+        {
+            stations = new Dictionary<uint, Station2>();
+            resectionInstrumentOffset = instrumentCentering;
+            resectionTargetOffset = targetCentering;
+            this.solveScaleFactor = solveScaleFactor;
+            unknownScaleFactorHorizontalDistance = double.IsNaN(scaleFactor) ? 1.0 : scaleFactor;
+            this.reductions = reductions;
+            this.reverseHorizontalAngles = reverseHorizontalAngles;
+            adjustment = new LeastSquaresAdjustment(AngleObservationsVarianceGroupName, DistanceObservationsVarianceGroupName);
+            unknownOrientation = double.NaN;
+            northingStandardDeviation = double.NaN;
+            eastingStandardDeviation = double.NaN;
+            elevationStandardDeviation = double.NaN;
+        }
+
         #region Station container implementation.
 
         /// <summary>Map of known stations by identifier.</summary>

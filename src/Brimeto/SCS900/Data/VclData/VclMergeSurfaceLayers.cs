@@ -1,5 +1,5 @@
 using Brimeto.Vce.Interfaces.Support;
-using Brimeto.SCS900.Resources.Strings;
+using static Brimeto.SCS900.Resources.Strings;
 using Brimeto.Vce.Core;
 using Brimeto.Vce.Core.Components;
 using Brimeto.Vce.Coordinates;

@@ -22,7 +22,7 @@ using Brimeto.SCS900.Framework.Units;
 using Brimeto.SCS900.Framework.Utilities;
 using BrimetoVce = Brimeto.Vce;
 using LogFile = Brimeto.SCS900.Data.VclData.Logging.Log;
-using Brimeto.SCS900.Resources.Strings;
+using static Brimeto.SCS900.Resources.Strings;
 
 namespace Brimeto.SCS900.Data.VclData{
 	public class VclRoadInfo{	

@@ -5,7 +5,7 @@ using Brimeto.Vce.Coordinates.CoordinateSystemDefinition;
 using Brimeto.Vce.Core.Components;
 using Brimeto.Vce.Data.Interfaces;
 using Brimeto.Vce.Data.RawData;
-using Brimeto.SCS900.Resources.Strings;
+using static Brimeto.SCS900.Resources.Strings;
 
 namespace Brimeto.Vce.Data.DC
 {

@@ -1,0 +1,2 @@
+global using CoordinateSystemDefinition = Brimeto.Vce.Coordinates.CoordinateSystemDefinition;
+global using FieldKind = Field.FieldKind;
