@@ -11,6 +11,8 @@ using Brimeto.Vce.Data.DC;
 using Brimeto.Vce.Data.FeatureCoding;
 using Brimeto.Vce.Data.Interfaces;
 using Brimeto.Vce.Data.RawData;
+using Brimeto.Vce.Data.Results.ComputationEngine;
+using Brimeto.SCS900.Data.VclData;
 
 namespace Example
 {
@@ -42,6 +44,8 @@ namespace Example
                         return Import(args[1], output);
                     case "csd":
                         return Csd(args[1], output);
+                    case "compute":
+                        return Compute(args[1], output);
                     default:
                         return Usage(output);
                 }
@@ -59,6 +63,7 @@ namespace Example
             output.WriteLine("  canimport FILE     whether the DC importer takes FILE");
             output.WriteLine("  import FILE        import a DC file into a new project and print the block");
             output.WriteLine("  csd FILE           the coordinate system a DC file defines");
+            output.WriteLine("  compute FILE       import a DC file and compute the project's points");
             return 1;
         }
 
@@ -125,6 +130,40 @@ namespace Example
             return 0;
         }
 
+        // Job 4: the office program imports the file, then computes the project.
+        private static int Compute(string file, TextWriter output)
+        {
+            Project project = new Project();
+            bool needRecompute;
+            VclTraverseSettings.ScaleFactor = 1.0;
+            Brimeto.Vce.Core.ComponentFactory.AddFactory(typeof(RDTSObservation).GetGUID(), typeof(TargetHeightObservation));
+            Brimeto.Vce.Core.ComponentFactory.AddFactory(typeof(RDTotalStation).GetGUID(), typeof(InstrumentHeightStation));
+            new ImportCmd().Import(file, project, ImportInformation.GetImportInformation(project), null, out needRecompute);
+            CompEngine engine = new CompEngine(project);
+            engine.ComputeProject();
+            CompResultBlock results = CompResultBlock.ProvideCompResultBlock(project);
+            foreach (Point point in PointCollection.ProvidePointCollection(project))
+            {
+                output.WriteLine("point {0}: {1}", point.PointID, Coordinate(point.GetPosition(CoordType.GridNEE)));
+                foreach (ICompengineEvent derivation in results.Events)
+                {
+                    PointDerivationEvent pointDerivation = derivation as PointDerivationEvent;
+                    if (pointDerivation != null && pointDerivation.ComputedPoint == point.SerialNumber)
+                    {
+                        output.WriteLine("  {0}", derivation);
+                    }
+                }
+            }
+            foreach (ICompengineEvent message in results.Events)
+            {
+                if (!(message is PointDerivationEvent))
+                {
+                    output.WriteLine("{0}", message);
+                }
+            }
+            return 0;
+        }
+
         private static void PrintBlock(RawDataBlock block, TextWriter output)
         {
             output.WriteLine("job: {0}  file: {1}  created: {2}", block.JobName, Path.GetFileName(block.FileProperties.FullName), block.FileProperties.CreationTimeString);
@@ -177,15 +216,7 @@ namespace Example
             }
             foreach (RDGenericObs observation in station.ObservationsUnsorted)
             {
-                if (observation is RDTSObservation)
-                {
-                    RDTSObservation reading = (RDTSObservation)observation;
-                    output.WriteLine("  observation {0} {1}: HA {2} VA {3} SD {4}, target height {5}, prism constant {6}, std dev HA {7} VA {8} SD {9}, {10} {11}{12}",
-                        reading.PointID, reading.ObservationType, Number(reading.HzCircleReading), Number(reading.VtCircleReading), Number(reading.EDMDistance),
-                        Number(reading.RawTargetHeight), Number(reading.PrismConstant), Number(reading.HzAngleStdDev), Number(reading.VAngleStdDev), Number(reading.DistStdDev),
-                        reading.Status, reading.Quality, FeatureCodes(reading.FeatureCodes));
-                }
-                else if (observation is RDMeanTurnedAngle)
+                if (observation is RDMeanTurnedAngle)
                 {
                     RDMeanTurnedAngle mean = (RDMeanTurnedAngle)observation;
                     ArrayList serials = new ArrayList();
@@ -194,6 +225,14 @@ namespace Example
                         serials.Add(face.PointID + "#" + face.SerialNumber);
                     }
                     output.WriteLine("  mean turned angle {0}: of {1}", mean.PointID, string.Join(", ", serials.ToArray()));
+                }
+                else if (observation is RDTSObservation)
+                {
+                    RDTSObservation reading = (RDTSObservation)observation;
+                    output.WriteLine("  observation {0} {1}: HA {2} VA {3} SD {4}, target height {5}, prism constant {6}, std dev HA {7} VA {8} SD {9}, {10} {11}{12}",
+                        reading.PointID, reading.ObservationType, Number(reading.HzCircleReading), Number(reading.VtCircleReading), Number(reading.EDMDistance),
+                        Number(reading.RawTargetHeight), Number(reading.PrismConstant), Number(reading.HzAngleStdDev), Number(reading.VAngleStdDev), Number(reading.DistStdDev),
+                        reading.Status, reading.Quality, FeatureCodes(reading.FeatureCodes));
                 }
                 else if (observation is RDAzimuth)
                 {

@@ -170,7 +170,7 @@ internal partial class BacksightReducer
         double direction;
         if (obs is RDMeanTurnedAngle)
         {
-            if (!this.TryGetMeanHorizontalAngle(obs.HorizontalAngle.HzAngleBackReadings, collimation, out direction))
+            if (!this.TryGetMeanHorizontalAngle(obs.HorizontalAngle.HzAngleForeReadings, collimation, out direction))
             {
                 return false;
             }

@@ -302,6 +302,7 @@ namespace Brimeto.Vce.Data.RawData
                 if (owner != null)
                 {
                     owner.Concordance.Register(point.SerialNumber, point);
+                    PointCollection.ProvidePointCollection(owner).Add(point);
                 }
             }
             return point;
@@ -833,7 +834,7 @@ namespace Brimeto.Vce.Data.RawData
 
         public RDStationBase Station { get; internal set; }
 
-        public ObservationQuality Quality { get; set; }
+        public ObservationQuality Quality { get; set; } = ObservationQuality.Normal;
     }
 
     [Guid("36d0dcd8-254e-4f80-bd8f-6adc8fffe499")]
@@ -977,7 +978,11 @@ namespace Brimeto.Vce.Data.RawData
     }
 
     [Guid("b67c9d4b-f4eb-444f-bc95-910f55d9e700")]
-    public class RDMeanTurnedAngle : RDGenericObs, ITSObservation
+    /// <summary>
+    /// The mean of the face readings to one target: a total-station observation whose values are
+    /// the means of its readings.
+    /// </summary>
+    public class RDMeanTurnedAngle : RDTSObservation, ITSObservation
     {
         public override RawDataKey RawDataKey
         {
@@ -994,11 +999,20 @@ namespace Brimeto.Vce.Data.RawData
             {
                 reading.MTA = this;
             }
+            RDTSObservation first = FirstReading;
+            if (first != null)
+            {
+                Orientation = first.Orientation;
+                SetRawTargetHeight(first.RawTargetHeight);
+                SetPrismConstant(first.PrismConstant);
+                SetPrismOffset(first.PrismOffset);
+            }
+            SetHzCircleReading(new HorizontalAngleReadings(Readings, new List<RDTSObservation>()).HzAngle);
+            SetVCircleReading(Mean(Readings.Select(Face1Zenith)));
+            SetEDMDistance(Mean(Readings.Select(o => o.EDMDistance)));
         }
 
         public RDTSRounds Rounds { get; set; }
-
-        public RDTSObservationUse ObservationUse { get; set; }
 
         private List<RDTSObservation> Readings
         {
@@ -1010,67 +1024,16 @@ namespace Brimeto.Vce.Data.RawData
             get { return Observations.OfType<RDTSObservation>().FirstOrDefault(); }
         }
 
-        public RDTotalStation TSStation
-        {
-            get { return Station as RDTotalStation; }
-        }
-
-        public RDTSOrientation Orientation
-        {
-            get { return FirstReading == null ? null : FirstReading.Orientation; }
-        }
-
-        public bool IsBackSight
+        public new bool IsBackSight
         {
             get { return Observations.OfType<RDTSObservation>().Any(o => o.IsBackSight); }
         }
 
-        public RDTSObservationType ObservationType
-        {
-            get { return RDTSObservationType.Normal; }
-        }
-
-        public double PrismConstant
-        {
-            get { return FirstReading == null ? 0.0 : FirstReading.PrismConstant; }
-        }
-
-        public double PrismOffset
-        {
-            get { return FirstReading == null ? 0.0 : FirstReading.PrismOffset; }
-        }
-
-        public int PrismType
-        {
-            get { return FirstReading == null ? 0 : FirstReading.PrismType; }
-        }
-
-        public double TargetHeight
-        {
-            get { return FirstReading == null ? double.NaN : FirstReading.RawTargetHeight; }
-        }
-
-        public double SlopeDistance
-        {
-            get { return Mean(Readings.Select(o => o.EDMDistance)); }
-        }
-
-        public double EdmDistance
-        {
-            get { return SlopeDistance; }
-        }
-
-        public double VtCircleReading
-        {
-            get { return Mean(Readings.Select(Face1Zenith)); }
-        }
-
-        public IHorizontalAngle HorizontalAngle
+        public new IHorizontalAngle HorizontalAngle
         {
             get
             {
-                RDTSOrientation orientation = Orientation;
-                List<RDTSObservation> backReadings = orientation == null ? new List<RDTSObservation>() : orientation.BacksightObservations;
+                List<RDTSObservation> backReadings = Orientation == null ? new List<RDTSObservation>() : Orientation.BacksightObservations;
                 return new HorizontalAngleReadings(Readings, backReadings);
             }
         }
@@ -1621,6 +1584,16 @@ namespace Brimeto.Vce.Data.RawData
                 }
             }
             Success = true;
+            RawDataContainer container = RawDataContainer.ProvideRawDataContainer(block.HostingProject);
+            foreach (RDPoint item in block.OfType<RDPoint>())
+            {
+                Point point = container.ProvidePoint(item.PointID);
+                RDCoordinate coordinate = item as RDCoordinate;
+                if (coordinate != null && coordinate.Coordinate != null)
+                {
+                    point.Coordinates.Add(coordinate.Coordinate);
+                }
+            }
         }
     }
 
@@ -1880,7 +1853,7 @@ namespace Brimeto.Vce.Data.RawData
             {
                 return slopeDistance;
             }
-            return slopeDistance * (1.0 + station.SlopeDistanceAthmospericPPMCorrection);
+            return slopeDistance * (1.0 + station.SlopeDistanceAthmospericPPMCorrection * 1e-6);
         }
     }
 

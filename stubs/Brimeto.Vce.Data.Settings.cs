@@ -1,5 +1,6 @@
 // Stand-in for the office program's computation settings (Brimeto.Vce.Data.Settings). Not the real one:
 // only the members that the project's code uses, written from its callers. Lengths in metres, angles in radians.
+using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Brimeto.Geodetic.Math;
 using Brimeto.Vce.Coordinates;
@@ -19,16 +20,24 @@ namespace Brimeto.Vce.Data.Settings
     /// A value read from the settings by key. The keys arrive empty (hidden strings), so no key is
     /// told apart: the value converts to the plain default of the type the caller asks for.
     /// </summary>
+    /// <summary>A stored setting, read as the type the caller needs; a setting never stored reads as NaN or no error.</summary>
     public struct SettingValue
     {
+        private readonly object value;
+
+        public SettingValue(object value)
+        {
+            this.value = value;
+        }
+
         public static explicit operator double(SettingValue setting)
         {
-            return 0.0;
+            return setting.value is double ? (double)setting.value : double.NaN;
         }
 
         public static explicit operator ProportionalError(SettingValue setting)
         {
-            return new ProportionalError(0.0, 0.0);
+            return setting.value is ProportionalError ? (ProportionalError)setting.value : new ProportionalError(0.0, 0.0);
         }
     }
 
@@ -54,14 +63,27 @@ namespace Brimeto.Vce.Data.Settings
             return site;
         }
 
+        private readonly Dictionary<string, object> parameters = new Dictionary<string, object>
+        {
+            { "gen.sv.compare_within.X", 0.05 },
+            { "gen.sv.compare_within.dE", 0.05 },
+        };
+
+        public void SetParameter(string key, object value)
+        {
+            parameters[key] = value;
+        }
+
         public SettingValue GetParameter(string key)
         {
-            return default(SettingValue);
+            object value;
+            parameters.TryGetValue(key, out value);
+            return new SettingValue(value);
         }
 
         public SettingValue GetParameterOnLevel(string key, CoordQuality quality)
         {
-            return default(SettingValue);
+            return GetParameter(key);
         }
 
         public double MeanProjectElevation { get; set; } = 0.0;
