@@ -7,6 +7,7 @@ using Brimeto.Vce.Gem;
 using Brimeto.Vce.Geometry;
 using Brimeto.Vce.Interfaces.Construction;
 using Brimeto.Vce.Utility;
+using Brimeto.SCS900.Data.VclData;
 
 abstract internal class CriterionBase : IGCInspectionDesignCriterion
 {

@@ -24,6 +24,12 @@ namespace Brimeto.Geodetic.Optical
 
         public static Library Manager => manager;
 
+        /// <summary>Back to the library the engine starts with (no prisms added).</summary>
+        internal void Reset()
+        {
+            myPrisms.Clear();
+        }
+
         /// <summary>The prism of the given type; a prism without a default height when the type is not in the library.</summary>
         public Prism GetPrism(int prismType)
         {

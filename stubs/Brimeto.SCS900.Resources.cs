@@ -1,5 +1,7 @@
 // Stand-in for the field program's resources (Brimeto.SCS900.Resources). Not the real one:
 // only the members that the project's code uses, written from its callers. Every string is its own key.
+using Brimeto.Notelib;
+
 namespace Brimeto.SCS900.Resources
 {
     public static class Strings
@@ -75,5 +77,32 @@ namespace Brimeto.SCS900.Resources
         public const string VtCircleReading0IsNOTAValidValueTheObservationMightBeMISSING = nameof(VtCircleReading0IsNOTAValidValueTheObservationMightBeMISSING);
         public const string WarningHzCircleReading0IsNOTAValidValueTheObservationMightBeMissing = nameof(WarningHzCircleReading0IsNOTAValidValueTheObservationMightBeMissing);
         public const string IllegalObservationElementNullElementException = nameof(IllegalObservationElementNullElementException);
+    }
+
+    public static class SCS900Strings
+    {
+        public static NLSmartString Lbl_UtilityCircularPipe => NLSmartString.FromFixedText(nameof(Lbl_UtilityCircularPipe));
+
+        public static NLSmartString Lbl_UtilityFitting => NLSmartString.FromFixedText(nameof(Lbl_UtilityFitting));
+
+        public static NLSmartString Lbl_UtilityHeadwall => NLSmartString.FromFixedText(nameof(Lbl_UtilityHeadwall));
+
+        public static NLSmartString Lbl_UtilityJunctionBox => NLSmartString.FromFixedText(nameof(Lbl_UtilityJunctionBox));
+
+        public static NLSmartString Lbl_UtilityManhole => NLSmartString.FromFixedText(nameof(Lbl_UtilityManhole));
+
+        public static NLSmartString Lbl_UtilityManholeEccentric => NLSmartString.FromFixedText(nameof(Lbl_UtilityManholeEccentric));
+
+        public static NLSmartString Lbl_UtilityNetworkCable => NLSmartString.FromFixedText(nameof(Lbl_UtilityNetworkCable));
+
+        public static NLSmartString Lbl_UtilityNetworkGravity => NLSmartString.FromFixedText(nameof(Lbl_UtilityNetworkGravity));
+
+        public static NLSmartString Lbl_UtilityNetworkPressurized => NLSmartString.FromFixedText(nameof(Lbl_UtilityNetworkPressurized));
+
+        public static NLSmartString Lbl_UtilityRectangularPipe => NLSmartString.FromFixedText(nameof(Lbl_UtilityRectangularPipe));
+
+        public static NLSmartString Lbl_UtilityUnsupportedType => NLSmartString.FromFixedText(nameof(Lbl_UtilityUnsupportedType));
+
+        public static NLSmartString Lbl_UtilityUserDefinedPipe => NLSmartString.FromFixedText(nameof(Lbl_UtilityUserDefinedPipe));
     }
 }

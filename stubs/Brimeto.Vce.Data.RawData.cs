@@ -859,6 +859,11 @@ namespace Brimeto.Vce.Data.RawData
 
         public double EDMDistance { get; private set; } = double.NaN;
 
+        public double RawSlopeDistance
+        {
+            get { return EDMDistance; }
+        }
+
         public double HzAngleStdDev { get; private set; } = double.NaN;
 
         public double VAngleStdDev { get; private set; } = double.NaN;

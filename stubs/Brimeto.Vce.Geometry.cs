@@ -1,5 +1,7 @@
 // Stand-in for the office program's geometry (Brimeto.Vce.Geometry). Not the real one:
 // only the members that the project's code uses, written from its callers.
+// In the geometry of polysegs, surfaces and planes X is to the right (east) and Y up (north), as in
+// Brimeto.Notelib.NLLocation; plan angles (Vector3D.Angle) are radians counter-clockwise from +X.
 using System;
 
 namespace Brimeto.Vce.Geometry
@@ -14,6 +16,12 @@ namespace Brimeto.Vce.Geometry
 
     public struct Point3D
     {
+        /// <summary>A plan point: Z is not set (NaN).</summary>
+        public Point3D(double x, double y)
+            : this(x, y, double.NaN)
+        {
+        }
+
         public Point3D(double x, double y, double z)
         {
             X = x;
@@ -54,6 +62,11 @@ namespace Brimeto.Vce.Geometry
         {
             return new Vector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         }
+
+        public static Point3D operator +(Point3D p, Vector3D v)
+        {
+            return new Point3D(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
+        }
     }
 
     public struct Vector3D
@@ -80,6 +93,57 @@ namespace Brimeto.Vce.Geometry
         public double Magnitude => System.Math.Sqrt(X * X + Y * Y + Z * Z);
 
         public double Length2D => System.Math.Sqrt(X * X + Y * Y);
+
+        /// <summary>The squared length.</summary>
+        public double Length2 => X * X + Y * Y + Z * Z;
+
+        /// <summary>The length; setting it scales the vector (a zero vector becomes one along +X).</summary>
+        public double Length
+        {
+            get
+            {
+                return Magnitude;
+            }
+            set
+            {
+                double length = Magnitude;
+                if (length == 0.0)
+                {
+                    X = value;
+                    Y = 0.0;
+                    Z = 0.0;
+                    return;
+                }
+                double factor = value / length;
+                X *= factor;
+                Y *= factor;
+                Z *= factor;
+            }
+        }
+
+        /// <summary>
+        /// The plan direction, radians counter-clockwise from +X in [0, 2π); setting it turns the
+        /// vector about Z, keeping its plan length and Z.
+        /// </summary>
+        public double Angle
+        {
+            get
+            {
+                double angle = System.Math.Atan2(Y, X);
+                return angle < 0.0 ? angle + 2.0 * System.Math.PI : angle;
+            }
+            set
+            {
+                double planLength = Length2D;
+                X = planLength * System.Math.Cos(value);
+                Y = planLength * System.Math.Sin(value);
+            }
+        }
+
+        public static Vector3D CrossProduct(ref Vector3D a, ref Vector3D b)
+        {
+            return new Vector3D(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
+        }
 
         /// <summary>The unit vector of the same direction.</summary>
         public Vector3D Direction
@@ -141,6 +205,33 @@ namespace Brimeto.Vce.Geometry
         public static Vector3D operator *(Vector3D v, double factor)
         {
             return new Vector3D(factor * v.X, factor * v.Y, factor * v.Z);
+        }
+
+        public static Vector3D operator /(Vector3D v, double divisor)
+        {
+            return new Vector3D(v.X / divisor, v.Y / divisor, v.Z / divisor);
+        }
+    }
+
+    /// <summary>The plane of all x with normal·x + d = 0.</summary>
+    public struct Plane3D
+    {
+        public Vector3D normal;
+
+        public double d;
+
+        /// <summary>The plane through three points; the normal is (p2 − p1) × (p3 − p1), of unit length.</summary>
+        public Plane3D(ref Point3D p1, ref Point3D p2, ref Point3D p3)
+        {
+            Vector3D u = p2 - p1;
+            Vector3D v = p3 - p1;
+            normal = Vector3D.CrossProduct(ref u, ref v);
+            double length = normal.Magnitude;
+            if (length > 0.0)
+            {
+                normal = normal / length;
+            }
+            d = -(normal.X * p1.X + normal.Y * p1.Y + normal.Z * p1.Z);
         }
     }
 

@@ -11,5 +11,6 @@ namespace Brimeto.Vce.Interfaces.Client
         DefaultWorldView = 1,
         Trajectories = 2,
         GemTrajectoryContainer = Trajectories,
+        Layers = 3,
     }
 }

@@ -23,7 +23,7 @@ namespace Brimeto.SCS900.Data.VclData
             }
         }
 
-        public CorridorSection(VclDocument ownerDoc, IVCLCorridor origCorridor, ShapePoint proto) : base(ownerDoc, null)
+        public CorridorSection(VclDocument ownerDoc, IVCLCorridor origCorridor, ShapePoint proto) : base(ownerDoc, (IVCLPolyseg[])null)
         {
             theOriginalCorridor = origCorridor;
             thePrototype = proto;

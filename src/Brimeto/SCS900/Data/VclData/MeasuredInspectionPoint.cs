@@ -40,6 +40,8 @@ namespace Brimeto.SCS900.Data.VclData
 
 		public Guid InspectionGuid => inspection.Guid;
 
+		internal UtilityInspection Inspection => inspection;
+
 		/// <summary>
 		/// Reads the design reference through this class's own indexer, so it yields the inspection
 		/// geometry's Guid rather than a stored value.

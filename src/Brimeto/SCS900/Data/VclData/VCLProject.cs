@@ -400,6 +400,58 @@ namespace Brimeto.SCS900.Data.VclData
     }
 
     /// <summary>
+    /// Add a polyseg to the shape store as a polyline.
+    /// </summary>
+    private void AddPolysegShape(IPolyseg item, VclDocument document, IShapeObjectStore store, IRenderingFilter filter)
+    {
+      ISnapIn snapIn = item as ISnapIn;
+      int color;
+      int lineWeight;
+      if (!GetDisplayAttributes(snapIn, filter, out color, out lineWeight))
+        return;
+
+      PolySeg polySeg = item.ComputePolySeg();
+      Polyline polyline = new Polyline(document, new VCLPolySeg(polySeg));
+      for (Segment segment = polySeg.FirstSegment; segment != null; segment = polySeg.Next(segment))
+      {
+        if (segment.Visible)
+          polyline.AddSegment(CreateSegment(document, polySeg, segment));
+      }
+
+      polyline.SetColor(Color.FromArgb(color));
+      string name = item is IName ? ((IName)item).Name : string.Empty;
+      if (name == XorCharTransform.Transform("", 62478))
+        name = string.Empty;
+      polyline.Label = name;
+
+      string layerName = GetItemLayer(snapIn, m_layers);
+      if (layerName != null)
+        polyline.Layer = new ShapeLayer { Title = layerName };
+
+      store.AddPolyline(polyline);
+    }
+
+    /// <summary>
+    /// Add a corridor to the shape store as a polyline along its horizontal alignment.
+    /// </summary>
+    private void AddCorridorShape(Corridor corridor, VclDocument document, IShapeObjectStore store)
+    {
+      VCLCorridor vclCorridor = new VCLCorridor(corridor);
+      m_corridorCache[corridor.SerialNumber] = vclCorridor;
+
+      ProfileView profileView = m_Project.Concordance.Lookup((uint)vclCorridor.HorizontalAlignmentSerialNumber) as ProfileView;
+      if (profileView == null)
+        return;
+
+      PolySeg polySeg = profileView.ComputePolySeg();
+      CorridorPolyline polyline = new CorridorPolyline(document, vclCorridor, new VCLPolySeg(polySeg));
+      for (Segment segment = polySeg.FirstSegment; segment != null; segment = polySeg.Next(segment))
+        polyline.AddSegment(CreateSegment(document, polySeg, segment));
+
+      store.AddPolyline(polyline);
+    }
+
+    /// <summary>
     /// Add a utility node to the shape store as a point of the matching node type.
     /// </summary>
     private void AddUtilityNode(UtilityNode node, VclDocument document, IShapeObjectStore store, IRenderingFilter filter)
@@ -510,12 +562,8 @@ namespace Brimeto.SCS900.Data.VclData
         if (corridor != null)
         {
           if (corridor.CorridorSurfacesCount > 0)
-          {
-            corridor.GetCorridorSurfaces();
-            return;
-          }
+            AddCorridorShape(corridor, document, store);
 
-          new VCLCorridor(corridor);
           continue;
         }
 
@@ -770,6 +818,47 @@ namespace Brimeto.SCS900.Data.VclData
       return true;
     }
     #endregion construction stuff
+
+    /// <summary>
+    /// Hand the shape store the shapes of the project: points, polysegs, corridors, utility nodes, lines
+    /// and runs, and the inspections measured on them.
+    /// </summary>
+    public void Refresh(IGCDocument ownerDocument, IShapeObjectStore store)
+    {
+      VclDocument document = ownerDocument as VclDocument;
+      WorldView worldView = m_Project.GetMemberContainer(MandatoryContainers.WorldView) as WorldView;
+      m_layers = m_Project.GetMemberContainer(MandatoryContainers.Layers) as LayerCollection;
+
+      PopulateShapes(document, store, worldView, m_layers, null);
+
+      foreach (KeyValuePair<UtilityLine, UtilityRunAdapter> lineRun in m_lineToRunMap)
+        AddUtilityLine(lineRun.Key, lineRun.Value, document, store, m_layers);
+
+      foreach (UtilityRunAdapter run in m_finalUtilityRuns)
+      {
+        AlignmentPolyline alignment = run.BuildAlignment(m_NodeVCLToNBMap);
+        if (alignment != null)
+          store.AddPolyline(alignment);
+      }
+
+      List<UtilityInspectionGroup> groups = InspectionCollection.ProvideInspectionCollection(m_Project).OfType<UtilityInspectionGroup>().ToList();
+      foreach (UtilityNode node in m_NodeVCLToNBMap.Keys)
+        AddNodeInspections(node, groups.Where(group => group.Inspections().Any(inspection => inspection.InspectionGeometry == node)).ToList(), document, store);
+
+      Dictionary<KeyValuePair<Guid, string>, LinkedInspectionPoint> linkedPoints = new Dictionary<KeyValuePair<Guid, string>, LinkedInspectionPoint>();
+      List<MeasuredInspectionPoint> pendingPoints = new List<MeasuredInspectionPoint>();
+      foreach (UtilityLine line in m_lineToRunMap.Keys)
+        AddLineInspections(line, groups.Where(group => group.Inspections().Any(inspection => inspection.InspectionGeometry == line)).ToList(), document, store, linkedPoints, pendingPoints);
+
+      foreach (MeasuredInspectionPoint pending in pendingPoints)
+      {
+        KeyValuePair<Guid, string> key = new KeyValuePair<Guid, string>(pending.Inspection.ResultID, pending.Inspection.Name);
+        if (linkedPoints.ContainsKey(key))
+          store.AddPoint(new MeasuredInspectionPoint(pending, linkedPoints[key].InspectionGuid, Guid.Empty));
+      }
+
+      LogExceptions();
+    }
 
     /// <summary>
     /// Walk the members of the world view for the given document

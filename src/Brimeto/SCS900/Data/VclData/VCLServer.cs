@@ -19,6 +19,7 @@ namespace Brimeto.SCS900.Data.VclData
     using Brimeto.Vce.Data.DC;
     using Brimeto.Vce.Data.RawData;
     using Brimeto.Vce.Geometry.PolySeg;
+    using Brimeto.Vce.Geometry.PolySeg.Node;
 
     /// <summary>
     /// Concrete implementation of <c>IVCLServer</c>

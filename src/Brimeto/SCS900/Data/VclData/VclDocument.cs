@@ -10,7 +10,6 @@ using Brimeto.Vce.Core;
 using Brimeto.Vce.Data.SCS;
 using Brimeto.Vce.Utility;
 using Brimeto.SCS900.Data.VclData;
-using Brimeto.SCS900.Data.COGO;
 
 namespace Brimeto.SCS900.Data.VclData
 {
@@ -100,8 +99,6 @@ namespace Brimeto.SCS900.Data.VclData
         /// <returns></returns>
         public bool LoadShapeObjects(IShapeObjectStore store, IGCUIFactory uiFactory)
         {
-            // Create dictionary for polyline caches
-            Dictionary<string, PolylineCache> polylineCacheList = new Dictionary<string, PolylineCache>();
                                     
             try
             {
@@ -150,7 +147,7 @@ namespace Brimeto.SCS900.Data.VclData
             }
 
             // Cast to a VCL polyline 
-            VclPolyline vclPolyline = line as VclPolyline;
+            CorridorPolyline vclPolyline = line as CorridorPolyline;
             if (vclPolyline == null)
             {
                 return null;
@@ -193,7 +190,7 @@ namespace Brimeto.SCS900.Data.VclData
                 return null;
             }
 
-            VclPolyline vclPolyline = line as VclPolyline;
+            CorridorPolyline vclPolyline = line as CorridorPolyline;
             if (vclPolyline == null)
             {
                 return null;
@@ -240,7 +237,7 @@ namespace Brimeto.SCS900.Data.VclData
 
             List<SCS900Polyline> alignmentXSections = new List<SCS900Polyline>();
 
-            PolylineSet crossSections = m_Alignment.CrossSections;
+            SectionCollection crossSections = m_Alignment.CrossSections;
             if (crossSections == null)
             {
                 return null;
@@ -250,16 +247,16 @@ namespace Brimeto.SCS900.Data.VclData
             for (int iAlignment = 0; iAlignment < m_Alignment.CrossSections.SectionCount; iAlignment++)
             {
                 // For each design polyline
-                for (int iCurrentSection = 0; iCurrentSection < m_Alignment.CrossSections.GetSection(iAlignment).NumberOfDesignPolylines; iCurrentSection++)
+                for (int iCurrentSection = 0; iCurrentSection < m_Alignment.CrossSections.GetSection(iAlignment).ElementCount; iCurrentSection++)
                 {
                     // Create an SCS900 polyline
                     SCS900Polyline scs900Section = new SCS900Polyline();
 
                     // For each segment
-                    for (int i = 0; i < m_Alignment.CrossSections.GetSection(iAlignment).GetDesignPolyline(iCurrentSection).SegmentCount; i++)
+                    for (int i = 0; i < m_Alignment.CrossSections.GetSection(iAlignment).GetElement(iCurrentSection).SegmentCount; i++)
                     {
                         // Get the segment
-                        IGCSegment vce8Segment = m_Alignment.CrossSections.GetSection(iAlignment).GetDesignPolyline(iCurrentSection).GetSegment(i);
+                        IGCSegment vce8Segment = m_Alignment.CrossSections.GetSection(iAlignment).GetElement(iCurrentSection).GetSegment(i);
 
                         // Only add segments that have both valid points (ie both of these points are valid)
                         if (vce8Segment.Point1.IsVisible() && vce8Segment.Point2.IsVisible())
@@ -450,13 +447,13 @@ namespace Brimeto.SCS900.Data.VclData
             for (int jj = 0; jj < outts.NumberOfNodes; jj++)
             {
                 IVCLNode curnode = outts.GetNode(jj);
-                VclPoint origPoint = plan.GetPoint(curnode.Index) as VclPoint;                                        
+                HiddenPoint origPoint = plan.GetPoint(curnode.Index) as HiddenPoint;                                        
 
                 NLLocation mapLocation;
 
                 xSectionPlane.MapXSectionPtOntoMap(new NLLocation(curnode.Point.X, curnode.Point.Y), out mapLocation);
 
-                VclPoint mapPoint = new VclPoint(this, mapLocation, origPoint.Name,
+                HiddenPoint mapPoint = new HiddenPoint(this, mapLocation, origPoint.Name,
                     origPoint.Size, !origPoint.IsVisible());
 
                 if (returnValue == null)
@@ -594,11 +591,11 @@ namespace Brimeto.SCS900.Data.VclData
         public IEnumerable<IGCInspectionDesignCriterion> GetInpsectionCollection(string collectionName, IGCUtilityLinePolyline utline)
         {
             //Cast to a utility line polyline
-            UtilityPolyline vclUtilityLinePolyline = utline as UtilityPolyline;
+            UtilityLinePolyline vclUtilityLinePolyline = utline as UtilityLinePolyline;
 
             if (vclUtilityLinePolyline == null)
             {
-                AppServices.Logger.Log(LoggingLevels.Error, "Could not access Brimeto unmanaged dll or DesTerPro as parent criteria from IGC Library");
+                ApplicationLoggerHolder.Logger.Log(LoggingLevels.Error, "Could not access Brimeto unmanaged dll or DesTerPro as parent criteria from IGC Library");
                 return null;
             }
 
@@ -616,7 +613,7 @@ namespace Brimeto.SCS900.Data.VclData
                     foreach (Brimeto.Vce.Utility.InspectionCriteria criteria in inspectionCriteriaCollection)
                     {
                         //create new inspection criterion for the utility line
-                        DesignCriterion surfaceBasedInspection = new DesignCriterion(criteria, vclUtilityLinePolyline.UtilityLine);
+                        UtilityLineDesignValue surfaceBasedInspection = new UtilityLineDesignValue(criteria, vclUtilityLinePolyline.UtilityLine);
                         //adding the instance to the list
                         surfaceinspections.Add(surfaceBasedInspection);
                     }

@@ -11,8 +11,6 @@ using Brimeto.Vce.Persistence;
 using Brimeto.Vce.Coordinates.Projections;
 
 using Brimeto.SCS900.Data.VclData;
-using Brimeto.SCS900.Data.VclData.Logging;
-using Brimeto.SCS900.Data.VclData.Notes;
 
 using Brimeto.SCS900.Framework;
 using Brimeto.SCS900.Framework.Data;
@@ -21,7 +19,6 @@ using Brimeto.SCS900.Framework.Units;
 
 using Brimeto.SCS900.Framework.Utilities;
 using BrimetoVce = Brimeto.Vce;
-using LogFile = Brimeto.SCS900.Data.VclData.Logging.Log;
 using static Brimeto.SCS900.Resources.Strings;
 
 namespace Brimeto.SCS900.Data.VclData{

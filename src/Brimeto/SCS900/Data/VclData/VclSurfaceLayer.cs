@@ -211,4 +211,14 @@ namespace Brimeto.SCS900.Data.VclData
             }
         }
     }
+
+    /// <summary>
+    /// The three corners of a triangle of a surface layer.
+    /// </summary>
+    public struct VclSurfaceTriangle
+    {
+        public NLLocation v1;
+        public NLLocation v2;
+        public NLLocation v3;
+    }
 }

@@ -1,0 +1,8 @@
+// Stand-in for the office program's namespace Brimeto.Vce.Coordinates.Projections. Not the real one: the project's code only names
+// the namespace in using directives and uses none of its types.
+namespace Brimeto.Vce.Coordinates.Projections
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
