@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Brimeto.Vce.Coordinates;
 using Brimeto.Vce.Coordinates.CoordinateSystemDefinition;
@@ -13,6 +14,7 @@ using Brimeto.Vce.Data.Interfaces;
 using Brimeto.Vce.Data.RawData;
 using Brimeto.Vce.Data.Results.ComputationEngine;
 using Brimeto.SCS900.Data.VclData;
+using Brimeto.SCS900.Framework.Data;
 
 namespace Example
 {
@@ -46,6 +48,8 @@ namespace Example
                         return Csd(args[1], output);
                     case "compute":
                         return Compute(args[1], output);
+                    case "shapes":
+                        return Shapes(args[1], output);
                     default:
                         return Usage(output);
                 }
@@ -64,6 +68,7 @@ namespace Example
             output.WriteLine("  import FILE        import a DC file into a new project and print the block");
             output.WriteLine("  csd FILE           the coordinate system a DC file defines");
             output.WriteLine("  compute FILE       import a DC file and compute the project's points");
+            output.WriteLine("  shapes PROJECT     open a project and print the shapes it hands the shape store");
             return 1;
         }
 
@@ -136,8 +141,7 @@ namespace Example
             Project project = new Project();
             bool needRecompute;
             VclTraverseSettings.ScaleFactor = 1.0;
-            Brimeto.Vce.Core.ComponentFactory.AddFactory(typeof(RDTSObservation).GetGUID(), typeof(TargetHeightObservation));
-            Brimeto.Vce.Core.ComponentFactory.AddFactory(typeof(RDTotalStation).GetGUID(), typeof(InstrumentHeightStation));
+            new VCLServer().Initialize(new Logger());
             new ImportCmd().Import(file, project, ImportInformation.GetImportInformation(project), null, out needRecompute);
             CompEngine engine = new CompEngine(project);
             engine.ComputeProject();
@@ -162,6 +166,70 @@ namespace Example
                 }
             }
             return 0;
+        }
+
+        // Job 9: the field program opens a project as a document and loads its shapes into its store.
+        private static int Shapes(string file, TextWriter output)
+        {
+            VCLServer server = new VCLServer();
+            Logger logger = new Logger();
+            output.WriteLine("server initialized: {0}", server.Initialize(logger));
+            VclDocument document = new VclDocument(server);
+            if (!document.OpenDocument(file, true))
+            {
+                output.WriteLine("cannot open {0}", file);
+                logger.Lines.ForEach(output.WriteLine);
+                server.Dispose();
+                return 1;
+            }
+            ShapeStore store = new ShapeStore();
+            output.WriteLine("shapes loaded: {0}", document.LoadShapeObjects(store, new UiFactory(output)));
+            foreach (IGCPoint point in store.Points)
+            {
+                output.WriteLine("point {0} {1}: {2}, {3}, {4}{5}", point.GetType().Name, point.Name, Number(point.X), Number(point.Y), Number(point.Z), Attributes(point));
+            }
+            foreach (IGCPolyline polyline in store.Polylines)
+            {
+                output.WriteLine("polyline {0} {1} ({2}): {3} segments", polyline.GetType().Name, polyline.Label, polyline.Type, polyline.SegmentCount);
+                for (int i = 0; i < polyline.SegmentCount; i++)
+                {
+                    IGCSegment segment = polyline.GetSegment(i);
+                    output.WriteLine("  {0} {1},{2},{3} to {4},{5},{6} stations {7} to {8}", segment.Type, Number(segment.Point1.X), Number(segment.Point1.Y), Number(segment.Point1.Z),
+                        Number(segment.Point2.X), Number(segment.Point2.Y), Number(segment.Point2.Z), Number(segment.StartStation), Number(segment.EndStation));
+                }
+            }
+            IVCLProject project = document.Project;
+            string saved = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(file) + ".saved.vcl");
+            server.SaveAs(project, saved, false);
+            output.WriteLine("saved as {0}: {1} entities", saved, File.ReadAllLines(saved).Length);
+            document.CloseDocument();
+            server.CloseAll();
+            server.Dispose();
+            logger.Lines.ForEach(line => output.WriteLine("log {0}", line));
+            return 0;
+        }
+
+        private static string Attributes(IGCShapeObject shape)
+        {
+            string text = string.Empty;
+            foreach (FieldInfo field in typeof(PointAttributes).GetFields(BindingFlags.Public | BindingFlags.Static))
+            {
+                object value = shape[(ShapeAttribute)field.GetValue(null)];
+                if (value != null && value.GetType().IsValueType && !value.GetType().IsPrimitive && !value.GetType().IsEnum)
+                {
+                    value = "{" + string.Join(", ", value.GetType().GetFields().Select(f => f.Name + "=" + f.GetValue(value))) + "}";
+                }
+                if (value != null)
+                {
+                    text += " " + field.Name + "=" + value;
+                }
+            }
+            IGCUtilityNodePoint node = shape as IGCUtilityNodePoint;
+            if (node != null)
+            {
+                text += string.Format(" node {0}, invert {1}, rim {2}, network {3}", node.NodeType, Number(node.InvertElevation), Number(node.RimElevation), node.NetworkName);
+            }
+            return text;
         }
 
         private static void PrintBlock(RawDataBlock block, TextWriter output)

@@ -9,7 +9,7 @@ namespace Brimeto.Vce.Alignment.Linestring
     /// A line entity. ComputePolySeg goes through IPolyseg, so a subclass that implements IPolyseg
     /// itself answers with its own geometry.
     /// </summary>
-    public class Linestring : AlignmentBase, IPolyseg
+    public class Linestring : AlignmentBase, IPolyseg, IName
     {
         private readonly PolySeg geometry;
 

@@ -237,8 +237,8 @@ namespace Brimeto.SCS900.Data.VclData
             polySeg.ConvertToWCS(ref beginPoint);
             polySeg.ConvertToWCS(ref endPoint);
             return new LineSegment(
-              new ShapePoint(document, beginPoint.X, beginPoint.Y, double.IsNaN(beginPoint.Z) ? NullElevation : beginPoint.Z, "", ""),
-              new ShapePoint(document, endPoint.X, endPoint.Y, double.IsNaN(endPoint.Z) ? NullElevation : endPoint.Z, "", ""));
+              new ShapePoint(document, new NLLocation(beginPoint.X, beginPoint.Y, double.IsNaN(beginPoint.Z) ? NullElevation : beginPoint.Z), "", line.BeginStation),
+              new ShapePoint(document, new NLLocation(endPoint.X, endPoint.Y, double.IsNaN(endPoint.Z) ? NullElevation : endPoint.Z), "", line.EndStation));
           }
         case SegmentType.Arc:
           return CreateArcSegment(document, polySeg, segment as SegmentArc);
