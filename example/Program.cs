@@ -22,7 +22,7 @@ namespace Example
     /// The host's part: creates the stand-in host objects, calls the project's entry classes the way
     /// the office program and the field program do, and prints what comes back. One sub-command a job.
     /// </summary>
-    public static class Program
+    public static partial class Program
     {
         public static int Main(string[] args)
         {
@@ -32,6 +32,7 @@ namespace Example
         public static int Run(string[] args, TextWriter output)
         {
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            if (Environment.GetEnvironmentVariable("EXAMPLE_TRACE") != null) AppDomain.CurrentDomain.FirstChanceException += (o, ev) => Console.Error.WriteLine("FIRST CHANCE: " + ev.Exception.GetType().Name + ": " + ev.Exception.Message + "\n" + new System.Diagnostics.StackTrace(1, true));
             if (args.Length < 2)
             {
                 return Usage(output);
@@ -50,6 +51,20 @@ namespace Example
                         return Compute(args[1], output);
                     case "shapes":
                         return Shapes(args[1], output);
+                    case "traverse":
+                        return Traverse(args, output);
+                    case "area":
+                    case "stockpile":
+                    case "volume":
+                    case "surface":
+                    case "merge":
+                        return Volumes(args, output);
+                    case "road":
+                        return Road(args, output);
+                    case "utility":
+                        return Utility(args, output);
+                    case "geometry":
+                        return Geometry(args, output);
                     default:
                         return Usage(output);
                 }

@@ -598,6 +598,14 @@ namespace Brimeto.Vce.Data.Results.ComputationEngine
 
         public CoordComponentType ComputedComponents { get; set; }
 
+        /// <summary>The components as Horizontal, Elevation and EllipsoidHeight, whatever other names the flags have.</summary>
+        public static string ComponentNames(CoordComponentType components)
+        {
+            string[] names = { "Horizontal", "Elevation", "EllipsoidHeight" };
+            string text = string.Join("|", names.Where((name, bit) => ((int)components & (1 << bit)) != 0));
+            return text.Length == 0 ? "None" : text;
+        }
+
         /// <summary>True when the derivation gave the point its components.</summary>
         public bool IsResultant { get; set; }
 
@@ -649,7 +657,7 @@ namespace Brimeto.Vce.Data.Results.ComputationEngine
 
         public override string ToString()
         {
-            string text = GetType().Name + " point " + ComputedPoint + ": " + ComputedComponents + (IsResultant ? " (resultant)" : string.Empty)
+            string text = GetType().Name + " point " + ComputedPoint + ": " + ComponentNames(ComputedComponents) + (IsResultant ? " (resultant)" : string.Empty)
                 + ", " + EventText.Coordinate(ResultCoordinate);
             string details = Details;
             if (details.Length > 0)
@@ -1203,7 +1211,7 @@ namespace Brimeto.Vce.Data.Results.ComputationEngine
 
         public CoordComponentType MissingComponents { get; }
 
-        protected override string Details => "not computed: " + MissingComponents;
+        protected override string Details => "not computed: " + PointDerivationEvent.ComponentNames(MissingComponents);
     }
 
     public class NotComputedPointError : EventBelongsToEntities, IError

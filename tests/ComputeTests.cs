@@ -7,12 +7,13 @@ using Xunit;
 public class ComputeTests
 {
     private static readonly string Output = DcImportTests.Run("compute", DcImportTests.Data("job.dc"));
+    private static readonly string Resection = DcImportTests.Run("compute", DcImportTests.Data("resection.dc"));
 
     /// <summary>The computed north, east and elevation that the compute command prints for a point.</summary>
-    private static double[] Position(string point)
+    private static double[] Position(string point, string output = null)
     {
-        Match match = Regex.Match(Output, "point " + point + ": ResultCoordinate Grid N (\\S+) E (\\S+) Z (\\S+)");
-        Assert.True(match.Success, Output);
+        Match match = Regex.Match(output ?? Output, "point " + point + ": ResultCoordinate Grid N (\\S+) E (\\S+) Z (\\S+)");
+        Assert.True(match.Success, output ?? Output);
         return Enumerable.Range(1, 3).Select(i => double.Parse(match.Groups[i].Value, CultureInfo.InvariantCulture)).ToArray();
     }
 
@@ -51,5 +52,36 @@ public class ComputeTests
         double[] p1 = Position("P1");
         Assert.Equal(2000, p1[0], 3);
         Assert.Equal(1050, p1[1], 3);
+    }
+
+    [Fact]
+    public void AResectionPlacesTheStationWhereItWasObservedFrom()
+    {
+        // S1 at N 2020 E 1030 Z 100.5 observed four control points.
+        double[] s1 = Position("S1", Resection);
+        Assert.Equal(2020, s1[0], 0.005);
+        Assert.Equal(1030, s1[1], 0.005);
+        Assert.Equal(100.5, s1[2], 0.005);
+    }
+
+    [Fact]
+    public void BearingsFromTwoOrientedStationsIntersectAtTheNewPoint()
+    {
+        // P5 at N 2060 E 1080 Z 100 was sighted without distances from S1 and CP2.
+        double[] p5 = Position("P5", Resection);
+        Assert.Equal(2060, p5[0], 0.005);
+        Assert.Equal(1080, p5[1], 0.005);
+        Assert.Equal(100, p5[2], 0.005);
+        Assert.Contains("PointDerivedByBearingIntersection", Resection);
+    }
+
+    [Fact]
+    public void ALineObservedForwardAndReverseGivesThePointFromBothEnds()
+    {
+        // P7 at N 1940 E 1120 Z 100.8 is sighted from CP4 and sights CP4 back.
+        double[] p7 = Position("P7", Resection);
+        Assert.Equal(1940, p7[0], 0.005);
+        Assert.Equal(1120, p7[1], 0.005);
+        Assert.Equal(100.8, p7[2], 0.005);
     }
 }
