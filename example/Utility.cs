@@ -1,0 +1,12 @@
+using System.IO;
+
+namespace Example
+{
+    public static partial class Program
+    {
+        private static int Utility(string[] args, TextWriter output)
+        {
+            return Usage(output);
+        }
+    }
+}
