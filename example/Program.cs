@@ -32,7 +32,6 @@ namespace Example
         public static int Run(string[] args, TextWriter output)
         {
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-            if (Environment.GetEnvironmentVariable("EXAMPLE_TRACE") != null) AppDomain.CurrentDomain.FirstChanceException += (o, ev) => Console.Error.WriteLine("FIRST CHANCE: " + ev.Exception.GetType().Name + ": " + ev.Exception.Message + "\n" + new System.Diagnostics.StackTrace(1, true));
             if (args.Length < 2)
             {
                 return Usage(output);
@@ -44,7 +43,7 @@ namespace Example
                     case "canimport":
                         return CanImport(args[1], output);
                     case "import":
-                        return Import(args[1], output);
+                        return Import(args[1], args.Length > 2 ? args[2] : null, output);
                     case "csd":
                         return Csd(args[1], output);
                     case "compute":
@@ -80,10 +79,17 @@ namespace Example
         {
             output.WriteLine("usage: dotnet run --project example -- COMMAND ARGS");
             output.WriteLine("  canimport FILE     whether the DC importer takes FILE");
-            output.WriteLine("  import FILE        import a DC file into a new project and print the block");
+            output.WriteLine("  import FILE [PROJECT]  import a DC file into a new project, print the block, save the project");
             output.WriteLine("  csd FILE           the coordinate system a DC file defines");
             output.WriteLine("  compute FILE       import a DC file and compute the project's points");
             output.WriteLine("  shapes PROJECT     open a project and print the shapes it hands the shape store");
+            output.WriteLine("  traverse FILE [compass|transit] [ANGULAR] [VERTICAL]  adjust the traverse of a DC file");
+            output.WriteLine("  area POINTS | stockpile POINTS FLUFF | volume POINTS ELEVATION FLUFF  surface area or volumes of points");
+            output.WriteLine("  surface PROJECT POINTS OFFSET  volumes of points against the project's surface");
+            output.WriteLine("  merge INITIAL MEASURED [BOUNDARY] OUT  merge two surfaces");
+            output.WriteLine("  road PROJECT STATION [E N]  the cross-section of the project's road at a station");
+            output.WriteLine("  utility PROJECT    pipe elevations, stations and design values of the project's utilities");
+            output.WriteLine("  geometry PROJECT   a built line, the project's snap-ins and a plane intersection");
             return 1;
         }
 
@@ -104,7 +110,7 @@ namespace Example
         }
 
         // Job 2: the office program imports the file into its project through the importer.
-        private static int Import(string file, TextWriter output)
+        private static int Import(string file, string projectFile, TextWriter output)
         {
             Project project = new Project();
             ImportInformation information = ImportInformation.GetImportInformation(project);
@@ -121,6 +127,11 @@ namespace Example
             }
             output.WriteLine("recompute needed: {0}", needRecompute);
             PrintMessages(information, output);
+            if (projectFile != null)
+            {
+                Brimeto.Vce.Core.Projects.SaveAs(project, projectFile, false);
+                output.WriteLine("saved as {0}: {1} entities", projectFile, File.ReadAllLines(projectFile).Length);
+            }
             return block == null ? 1 : 0;
         }
 

@@ -167,22 +167,12 @@ internal partial class BacksightReducer
         {
             return false;
         }
+        // A mean turned angle takes the mean of its face readings.
+        List<RDTSObservation> readings = obs is RDMeanTurnedAngle ? obs.HorizontalAngle.HzAngleForeReadings : new List<RDTSObservation> { (RDTSObservation)obs };
         double direction;
-        if (obs is RDMeanTurnedAngle)
+        if (!this.TryGetMeanHorizontalAngle(readings, collimation, out direction))
         {
-            if (!this.TryGetMeanHorizontalAngle(obs.HorizontalAngle.HzAngleForeReadings, collimation, out direction))
-            {
-                return false;
-            }
-        }
-        else
-        {
-            List<RDTSObservation> reading = new List<RDTSObservation>();
-            reading.Add((RDTSObservation)obs);
-            if (!this.TryGetMeanHorizontalAngle(reading, collimation, out direction))
-            {
-                return false;
-            }
+            return false;
         }
         double distance;
         double heightDifference;

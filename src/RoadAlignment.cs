@@ -578,9 +578,9 @@ internal class RoadAlignment : ShapeObject, IDisposable, IGCAlignment
           out hptArg, out tpVector))
           return null;
 
-       double dAngle = NLMath.Mod2PI(2 * Math.PI + tpVector.Angle);
+       double dAngle = NLMath.Mod2PI(2 * Math.PI + tpVector.Angle - Math.PI / 2);
        IXSectionPlane pPlaneObject = new CPBasedXSectionPlane(new NLLocation( templ.Center.X, templ.Center.Y, templ.Center.Z), dAngle, false);
-       NLLocation prevNodeLoc = null;
+       NLLocation prevNodeLoc = null, secondLoc = null;
        List<CorridorSection> points = new List<CorridorSection>();
 
        // Iterate over each segment's node and place its virtual template
@@ -592,7 +592,7 @@ internal class RoadAlignment : ShapeObject, IDisposable, IGCAlignment
              continue;
 
           NLLocation nLoc = new NLLocation( tempSeg.Node1.Offset, tempSeg.Node1.Elevation );
-          NLLocation planLoc = null;
+          NLLocation planLoc = secondLoc;
           if (prevNodeLoc == null || !prevNodeLoc.IsEqual2d(nLoc))
           {
              if( !pPlaneObject.MapXSectionPtOntoMap(nLoc, out planLoc ) )
@@ -601,12 +601,11 @@ internal class RoadAlignment : ShapeObject, IDisposable, IGCAlignment
 
           HiddenPoint oNodeMarker = new HiddenPoint((VclDocument)OwnerDocument, planLoc, tempSeg.Node1.VirtualNode.TemplateLabel, dAlongStation, false);
           CorridorSection rCurrentPoints = new CorridorSection(Document, m_PolyLineCache.Corridor, oNodeMarker);
-          prevNodeLoc = new NLLocation( tempSeg.Node1.Offset, tempSeg.Node1.Elevation );
+          prevNodeLoc = new NLLocation( tempSeg.Node2.Offset, tempSeg.Node2.Elevation );
 
-          NLLocation secondLoc;
           if( !pPlaneObject.MapXSectionPtOntoMap(prevNodeLoc, out secondLoc) )
              return null;
-          HiddenPoint node2Marker = new HiddenPoint((VclDocument)OwnerDocument, secondLoc, tempSeg.Node1.VirtualNode.TemplateLabel, dAlongStation, false);
+          HiddenPoint node2Marker = new HiddenPoint((VclDocument)OwnerDocument, secondLoc, tempSeg.Node2.VirtualNode.TemplateLabel, dAlongStation, false);
           rCurrentPoints.AppendSegment(node2Marker);
           points.Add(rCurrentPoints);
        }
@@ -691,7 +690,7 @@ internal class RoadAlignment : ShapeObject, IDisposable, IGCAlignment
         if (!ConvertAlignmentStationToDistance(dStation, out dAlongStation, out index))
             return false;
 
-        if (!GetXSectionRow(oRoadInfo, dAlongStation, index, out rXSectionRow))
+        if (!GetXSectionRow(oRoadInfo, dStation, index, out rXSectionRow))
             return false;
         
         if (!IsXSectionValid(oRoadInfo, ref rXSectionRow))
@@ -708,7 +707,7 @@ internal class RoadAlignment : ShapeObject, IDisposable, IGCAlignment
         if (!ConvertAlignmentStationToDistance(dStation, out dAlongStation, out index))
             return false;
 
-        if (!GetXSectionRow(oRoadInfo, dAlongStation, index, out rXSectionRow))
+        if (!GetXSectionRow(oRoadInfo, dStation, index, out rXSectionRow))
             return false;
         return true;
     }
@@ -746,7 +745,7 @@ internal class RoadAlignment : ShapeObject, IDisposable, IGCAlignment
         if (!ConvertAlignmentStationToDistance(dStation, out double dDistance, out int index))
             return FormatX.FormatPlainStation(dStation, forEdit, (StationFormats)formatUnit);
         string sFormattedStation = FormatX.FormatPlainStation(dDistance, forEdit, (StationFormats)formatUnit).ToString();
-        return NLSmartString.FromFixedText(sFormattedStation + ('\x00ed') + index.ToString());
+        return NLSmartString.FromFixedText(sFormattedStation + ':' + index.ToString());
 	}
     //*************************************************************************
     public NLSmartString ToCustomString(double dStation, bool forEdit, bool appendUnits, int precision, object formatUnit)
@@ -757,7 +756,7 @@ internal class RoadAlignment : ShapeObject, IDisposable, IGCAlignment
             return FormatX.FormatPlainStation(dStation, forEdit, (StationFormats)formatUnit);
 
         string sFormattedStation = (FormatX.FormatPlainStation(dDistance, forEdit, (StationFormats)formatUnit)).ToString();
-        return NLSmartString.FromFixedText(sFormattedStation + ('\x00ed') + index.ToString());
+        return NLSmartString.FromFixedText(sFormattedStation + ':' + index.ToString());
     }
 	//*************************************************************************
 	public double FromCustomString(string sFrom, object formatUnit)

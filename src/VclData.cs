@@ -14,7 +14,7 @@ class TerrObservationsRecord2 : RecordBase, IItemHandler, IInstrumentLocation
 	private IInstrumentSpec m_header;
 	private Field m_iCode = new Field(FieldKind.Text, 4, 16);
 	private Field m_ldLatitude = new Field(FieldKind.Elevation, 20, 16);
-	private Field m_ldLongitude = new Field(FieldKind.Angle, 36, 16);
+	private Field m_ldLongitude = new Field(FieldKind.Real, 36, 16);
 	private Field m_cbIndicator = new Field(FieldKind.Character, 52, 1);
 
 	#region Constructors

@@ -783,7 +783,16 @@ namespace Brimeto.Vce.Coordinates
 
         public string Name => PointID;
 
-        public string FeatureCode { get; set; }
+        private string featureCode;
+
+        /// <summary>The code set on the point, else the first code of its raw data (empty when none).</summary>
+        public string FeatureCode
+        {
+            get { return featureCode ?? FeatureCodeSource?.Invoke() ?? string.Empty; }
+            set { featureCode = value; }
+        }
+
+        internal Func<string> FeatureCodeSource { get; set; }
 
         public CoordinateCollection Coordinates { get; } = new CoordinateCollection();
 

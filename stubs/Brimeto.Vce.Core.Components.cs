@@ -229,22 +229,19 @@ namespace Brimeto.Vce.Core.Components
             return entity;
         }
 
+        /// <summary>The point that a raw-data item names: a station's own point, an observation's target.</summary>
         public IEnumerable GetIsObservedBy(uint stationSerial)
         {
-            RDStationBase station = Lookup(stationSerial) as RDStationBase;
+            RDPoint item = Lookup(stationSerial) as RDPoint;
             List<object> observed = new List<object>();
-            if (station == null || station.RawDataBlock == null || station.RawDataBlock.HostingProject == null)
+            if (item == null || item.RawDataBlock == null || item.RawDataBlock.HostingProject == null)
             {
                 return observed;
             }
-            RawDataContainer container = RawDataContainer.ProvideRawDataContainer(station.RawDataBlock.HostingProject);
-            foreach (RDGenericObs observation in station.ObservationsUnsorted)
+            object point = RawDataContainer.ProvideRawDataContainer(item.RawDataBlock.HostingProject).ProvidePoint(item.PointID);
+            if (point != null)
             {
-                object point = container.ProvidePoint(observation.PointID);
-                if (point != null && !observed.Contains(point))
-                {
-                    observed.Add(point);
-                }
+                observed.Add(point);
             }
             return observed;
         }

@@ -350,6 +350,10 @@ namespace Brimeto.Vce.Core
                         Model3D surface = new Model3D(serial);
                         surface.Name = Get(f, "name", string.Empty);
                         surface.SetTriangulation(List(f["vertices"]).Select(Point), f.ContainsKey("triangles") ? List(f["triangles"]).Select(Ints) : new int[0][], f.ContainsKey("breaklines") ? List(f["breaklines"]).Select(Ints) : new int[0][]);
+                        if (!f.ContainsKey("triangles"))
+                        {
+                            surface.ConstructSurface();
+                        }
                         world.Add(surface, serial);
                         items[serial] = surface;
                         break;
@@ -407,6 +411,7 @@ namespace Brimeto.Vce.Core
                         UtilityNode node = new UtilityNode(nodeNetwork, GuidOf(serial), f["name"], (UtilityNodeType)Enum.Parse(typeof(UtilityNodeType), f["type"]), Point(f["x"] + "," + f["y"] + "," + f["z"]));
                         node.FloorElevation = Num(Get(f, "floor", "NaN"));
                         node.RimElevation = Num(Get(f, "rim", "NaN"));
+                        node.Orientation = Num(Get(f, "orientation", "0"));
                         node.MaterialProperties = UInt(Get(f, "material", "0"));
                         node.Layer = UInt(Get(f, "layer", "0"));
                         if (f.ContainsKey("criteria"))
@@ -547,6 +552,14 @@ namespace Brimeto.Vce.Core
                     lines.Add(string.Format(Invariant, "line serial={0} name={1} start={2} nodes={3}", serial, linestring.Name, geometry.StartStation, Nodes(geometry)));
                 }
             }
+            foreach (Brimeto.Vce.Coordinates.Point point in Brimeto.Vce.Coordinates.PointCollection.ProvidePointCollection(project))
+            {
+                Brimeto.Vce.Coordinates.PointPosition position = point.Position;
+                if (position != null && !double.IsNaN(position.X) && !double.IsNaN(position.Y))
+                {
+                    lines.Add(string.Format(Invariant, "point serial={0} id={1} x={2} y={3} z={4}", point.SerialNumber, point.PointID, position.X, position.Y, position.Z));
+                }
+            }
             File.WriteAllLines(fileName, lines);
         }
 
@@ -556,8 +569,8 @@ namespace Brimeto.Vce.Core
             foreach (UtilityNode node in network.Members.OfType<UtilityNode>())
             {
                 serials[node] = Serial(node.Guid);
-                lines.Add(string.Format(Invariant, "node serial={0} network={1} name={2} type={3} x={4} y={5} z={6} floor={7} rim={8} material={9} layer={10}{11}", serials[node], serial, node.Name, node.NodeType,
-                    node.Position.X, node.Position.Y, node.Position.Z, node.FloorElevation, node.RimElevation, node.MaterialProperties, node.Layer, CriteriaField(node.InspectionCriteria, serials)));
+                lines.Add(string.Format(Invariant, "node serial={0} network={1} name={2} type={3} x={4} y={5} z={6} floor={7} rim={8} material={9} layer={10} orientation={12}{11}", serials[node], serial, node.Name, node.NodeType,
+                    node.Position.X, node.Position.Y, node.Position.Z, node.FloorElevation, node.RimElevation, node.MaterialProperties, node.Layer, CriteriaField(node.InspectionCriteria, serials), node.Orientation));
             }
             foreach (UtilityRun run in network.Members.OfType<UtilityRun>())
             {
@@ -607,11 +620,11 @@ namespace Brimeto.Vce.Core
             switch (f["kind"])
             {
                 case "circular":
-                    return new CircularPipeSiteI { Diameter = Num(f["diameter"]), Thickness = Num(Get(f, "thickness", "0")), Material = Get(f, "material", string.Empty) };
+                    return new CircularPipeSiteI { Diameter = Num(f["diameter"]), Thickness = Num(Get(f, "thickness", "0")), Material = Get(f, "material", string.Empty), HasBell = Bool(Get(f, "bell", "0")), UnitLength = Num(Get(f, "unitlength", "0")) };
                 case "rectangular":
-                    return new RectangularShape { Width = Num(f["width"]), Height = Num(f["height"]), Thickness = Num(Get(f, "thickness", "0")), Material = Get(f, "material", string.Empty) };
+                    return new RectangularShape { Width = Num(f["width"]), Height = Num(f["height"]), Thickness = Num(Get(f, "thickness", "0")), Material = Get(f, "material", string.Empty), HasBell = Bool(Get(f, "bell", "0")), UnitLength = Num(Get(f, "unitlength", "0")) };
                 case "userdefined":
-                    return new UserDefinedUtilityShape { Height = Num(f["height"]), Thickness = Num(Get(f, "thickness", "0")), Material = Get(f, "material", string.Empty) };
+                    return new UserDefinedUtilityShape { Height = Num(f["height"]), Thickness = Num(Get(f, "thickness", "0")), Material = Get(f, "material", string.Empty), HasBell = Bool(Get(f, "bell", "0")), UnitLength = Num(Get(f, "unitlength", "0")) };
                 case "manhole":
                     return new ManholeSiteI { Diameter = Num(f["diameter"]), Thickness = Num(Get(f, "thickness", "0")), CenterDistance = Num(Get(f, "centerdistance", "0")), IsEccentric = Bool(Get(f, "eccentric", "0")) };
                 case "headwall":
@@ -628,17 +641,17 @@ namespace Brimeto.Vce.Core
             if (material is CircularPipeSiteI)
             {
                 CircularPipeSiteI pipe = (CircularPipeSiteI)material;
-                return string.Format(Invariant, "kind=circular diameter={0} thickness={1} material={2}", pipe.Diameter, pipe.Thickness, pipe.Material);
+                return string.Format(Invariant, "kind=circular diameter={0} thickness={1} material={2} bell={3} unitlength={4}", pipe.Diameter, pipe.Thickness, pipe.Material, pipe.HasBell ? 1 : 0, pipe.UnitLength);
             }
             if (material is RectangularShape)
             {
                 RectangularShape pipe = (RectangularShape)material;
-                return string.Format(Invariant, "kind=rectangular width={0} height={1} thickness={2} material={3}", pipe.Width, pipe.Height, pipe.Thickness, pipe.Material);
+                return string.Format(Invariant, "kind=rectangular width={0} height={1} thickness={2} material={3} bell={4} unitlength={5}", pipe.Width, pipe.Height, pipe.Thickness, pipe.Material, pipe.HasBell ? 1 : 0, pipe.UnitLength);
             }
             if (material is UserDefinedUtilityShape)
             {
                 UserDefinedUtilityShape pipe = (UserDefinedUtilityShape)material;
-                return string.Format(Invariant, "kind=userdefined height={0} thickness={1} material={2}", pipe.Height, pipe.Thickness, pipe.Material);
+                return string.Format(Invariant, "kind=userdefined height={0} thickness={1} material={2} bell={3} unitlength={4}", pipe.Height, pipe.Thickness, pipe.Material, pipe.HasBell ? 1 : 0, pipe.UnitLength);
             }
             if (material is ManholeSiteI)
             {

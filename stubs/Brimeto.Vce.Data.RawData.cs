@@ -297,6 +297,8 @@ namespace Brimeto.Vce.Data.RawData
             if (!points.TryGetValue(pointId, out point))
             {
                 point = new Point(NextSerialNumber(), pointId);
+                point.FeatureCodeSource = () => AllRawData.OfType<RDPoint>().Where(r => r.PointID == pointId).OfType<IFeatureCodeHost>()
+                    .SelectMany(r => r.FeatureCodes).Select(c => c.Code).FirstOrDefault();
                 points.Add(pointId, point);
                 Project owner = project as Project;
                 if (owner != null)
@@ -2209,7 +2211,7 @@ namespace Brimeto.Vce.Data.RawData
 
         public bool StationsEnabled
         {
-            get { return stations.All(s => s.Status == RawDataStatus.Normal); }
+            get { return stations.Count > 0 && stations.All(s => s.Status == RawDataStatus.Normal); }
         }
 
         public bool FirstStationObservesLastStation
@@ -2237,6 +2239,11 @@ namespace Brimeto.Vce.Data.RawData
             get { return stations.Count > 1 && SamePoint(BacksightTarget(stations[stations.Count - 1]), PointOf(stations[stations.Count - 2])); }
         }
 
+        /// <summary>
+        /// Takes the stations in order. The backsight is the first station's backsight target; the foresight is the
+        /// last station's first sighted target that is neither the previous station nor its own point (the closing
+        /// shot); each azimuth is the one recorded to it, if any.
+        /// </summary>
         protected void AssignStations(IEnumerable<RDStationBase> newStations)
         {
             stations.Clear();
@@ -2261,7 +2268,7 @@ namespace Brimeto.Vce.Data.RawData
                     continue;
                 }
                 Point target = PointOf(observation);
-                if (!SamePoint(target, previous) && !SamePoint(target, lastPoint))
+                if (foresight == null && !SamePoint(target, previous) && !SamePoint(target, lastPoint))
                 {
                     foresight = target;
                 }

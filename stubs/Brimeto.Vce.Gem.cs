@@ -40,7 +40,7 @@ namespace Brimeto.Vce.Gem
 
         public uint SerialNumber { get; }
 
-        public string Name { get; set; }
+        public string Name { get; set; } = string.Empty;
 
         public int NumberOfVertices => vertices.Count;
 

@@ -42,7 +42,8 @@ public class DcImportTests
     [Fact]
     public void ImportPrintsPointsStationsObservationsAndTraverses()
     {
-        string output = Run("import", Data("job.dc"));
+        string project = Path.Combine(Path.GetTempPath(), "import-test.vcl");
+        string output = Run("import", Data("job.dc"), project);
         Assert.Contains("job: DEMO", output);
         Assert.Contains("point CP1 [Active]: Imported Grid N 2000 E 1000 Z 100 code MONUMENT MONUMENT(DEPTH=0.45 TYPE=BRASS CAP)", output);
         Assert.Contains("station CP1: instrument height 1.5, scale 1, pressure 101320 Pa, temperature 18.5 C, ppm 2.1, refraction 0.142", output);
@@ -51,6 +52,7 @@ public class DcImportTests
         Assert.Contains("mean turned angle P1", output);
         Assert.Contains("traverse TRAV1: stations CP1 P1", output);
         Assert.Contains("note: Instrument checked before setup", output);
+        Assert.Contains("point serial=19 id=CP1 x=1000 y=2000 z=100", File.ReadAllText(project));
     }
 
     [Fact]

@@ -747,7 +747,7 @@ namespace Brimeto.SCS900.Data.VclData
                     var coordinate = fixedPointPosition.Value as SurveyCoordinate;
                     if (coordinate != null && coordinate.HasHorizontal)
                     {
-                        list.Add(new TraversePointResult(fixedPointPosition.Key.SerialNumber, coordinate.Northing4, coordinate.Easting4, coordinate.Elevation));
+                        list.Add(new TraversePointResult(fixedPointPosition.Key.SerialNumber, coordinate.Easting4, coordinate.Northing4, coordinate.Elevation));
                     }
                 }
                 return list;

@@ -85,11 +85,11 @@ namespace Brimeto.SCS900.Data.VclData
 			vclPointOnCL = null;
 			v = null;
 			t = 0.0;
-			// The wrappers are built whatever the result, and the direction vector v is always
-			// returned as null.
+			// The wrappers are built whatever the result.
 			bool result = polySeg.FindPointFromStation(dSegmentStation, out Segment segment, out t, out Point3D point3D, out Vector3D vector3D);
 			vclSegment = new VCLSegment(segment);
 			vclPointOnCL = new VCLPoint3D(point3D);
+			v = new VCLVector3D(vector3D);
 			return result;
 		}
 
@@ -174,8 +174,8 @@ namespace Brimeto.SCS900.Data.VclData
 
 		public void Insert(IVCLNode Previous, IVCLNode NewNode)
 		{
-			// Both nodes must be VCLNode, or the cast yields null and accessing it throws.
-			polySeg.Insert((Previous as VCLNode).Node, (NewNode as VCLNode).Node);
+			// A null Previous inserts NewNode first; NewNode must be a VCLNode, or the cast yields null and accessing it throws.
+			polySeg.Insert((Previous as VCLNode)?.Node, (NewNode as VCLNode).Node);
 		}
 	}
 }

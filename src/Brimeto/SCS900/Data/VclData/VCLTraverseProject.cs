@@ -78,11 +78,16 @@ namespace Brimeto.SCS900.Data.VclData
 			Point backsightPoint = vr.BackSightPoint;
 
 			AssignBSAzFromConnection(ref vr, ref backsightPoint);
-			AssignFSAzFromConnection(ref vr, ref backsightPoint);
+			Point foresightPoint = vr.ForeSightPoint;
+			AssignFSAzFromConnection(ref vr, ref foresightPoint);
 
 			var tac = new TraverseAdjustmentCalculator(Project, vr);
 
-			tac.Process();
+			if (!tac.Process())
+			{
+				report = null;
+				return false;
+			}
 			#endregion
 
 			List<TraverseResultPoint> fixedPoints = new List<TraverseResultPoint>();
