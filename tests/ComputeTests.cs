@@ -84,4 +84,14 @@ public class ComputeTests
         Assert.Equal(1120, p7[1], 0.005);
         Assert.Equal(100.8, p7[2], 0.005);
     }
+
+    [Fact]
+    public void TheOrientationIsTheMeanOfTheBacksights()
+    {
+        // Backsights to B (azimuth 0, read 0) and C (azimuth 90, read 90.002): orientation -0.001 degrees.
+        double[] p = Position("P", DcImportTests.Run("compute", DcImportTests.Data("orientation.dc")));
+        double azimuth = (45 - 0.001) * Math.PI / 180;
+        Assert.Equal(100 * Math.Cos(azimuth), p[0], 4);
+        Assert.Equal(100 * Math.Sin(azimuth), p[1], 4);
+    }
 }
