@@ -127,6 +127,10 @@ namespace Example
             }
             output.WriteLine("recompute needed: {0}", needRecompute);
             PrintMessages(information, output);
+            Project batchProject = new Project();
+            bool geoidUnknown;
+            ImportCmd.InternalImport(file, batchProject, out geoidUnknown);
+            output.WriteLine("batch import: {0} block(s), geoid unknown {1}", RawDataContainer.ProvideRawDataContainer(batchProject).RawDataBlocks.Count(), geoidUnknown);
             if (projectFile != null)
             {
                 Brimeto.Vce.Core.Projects.SaveAs(project, projectFile, false);

@@ -52,6 +52,7 @@ public class DcImportTests
         Assert.Contains("mean turned angle P1", output);
         Assert.Contains("traverse TRAV1: stations CP1 P1", output);
         Assert.Contains("note: Instrument checked before setup", output);
+        Assert.Contains("batch import: 1 block(s), geoid unknown False", output);
         Assert.Contains("point serial=19 id=CP1 x=1000 y=2000 z=100", File.ReadAllText(project));
     }
 
