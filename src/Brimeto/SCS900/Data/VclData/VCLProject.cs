@@ -436,8 +436,12 @@ namespace Brimeto.SCS900.Data.VclData
     /// </summary>
     private void AddCorridorShape(Corridor corridor, VclDocument document, IShapeObjectStore store)
     {
-      VCLCorridor vclCorridor = new VCLCorridor(corridor);
-      m_corridorCache[corridor.SerialNumber] = vclCorridor;
+      VCLCorridor vclCorridor;
+      if (!m_corridorCache.TryGetValue(corridor.SerialNumber, out vclCorridor))
+      {
+        vclCorridor = new VCLCorridor(corridor);
+        m_corridorCache[corridor.SerialNumber] = vclCorridor;
+      }
 
       ProfileView profileView = m_Project.Concordance.Lookup((uint)vclCorridor.HorizontalAlignmentSerialNumber) as ProfileView;
       if (profileView == null)
