@@ -13,8 +13,9 @@ namespace Brimeto.SCS900.Data.VclData
 		{
 			get
 			{
-				// The layer name is read live from the entity on every call.
-				return entity.MyLayer().Name;
+				// The layer name is read live from the entity on every call; an adapter made without an
+				// entity has no layer.
+				return entity?.MyLayer().Name;
 			}
 		}
 
