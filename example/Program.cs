@@ -13,6 +13,7 @@ using Brimeto.Vce.Data.FeatureCoding;
 using Brimeto.Vce.Data.Interfaces;
 using Brimeto.Vce.Data.RawData;
 using Brimeto.Vce.Data.Results.ComputationEngine;
+using Brimeto.Vce.Data.Settings;
 using Brimeto.SCS900.Data.VclData;
 using Brimeto.SCS900.Framework.Data;
 
@@ -47,7 +48,7 @@ namespace Example
                     case "csd":
                         return Csd(args[1], output);
                     case "compute":
-                        return Compute(args[1], output);
+                        return Compute(args[1], args.Length > 2 ? args[2] : null, output);
                     case "shapes":
                         return Shapes(args[1], output);
                     case "traverse":
@@ -81,7 +82,7 @@ namespace Example
             output.WriteLine("  canimport FILE     whether the DC importer takes FILE");
             output.WriteLine("  import FILE [PROJECT]  import a DC file into a new project, print the block, save the project");
             output.WriteLine("  csd FILE           the coordinate system a DC file defines");
-            output.WriteLine("  compute FILE       import a DC file and compute the project's points");
+            output.WriteLine("  compute FILE [METHOD]  import a DC file and compute the project's points (METHOD: the sideshot calculation method)");
             output.WriteLine("  shapes PROJECT     open a project and print the shapes it hands the shape store");
             output.WriteLine("  traverse FILE [compass|transit] [ANGULAR] [VERTICAL]  adjust the traverse of a DC file");
             output.WriteLine("  area POINTS | stockpile POINTS FLUFF | volume POINTS ELEVATION FLUFF  surface area or volumes of points");
@@ -165,10 +166,14 @@ namespace Example
             return 0;
         }
 
-        // Job 4: the office program imports the file, then computes the project.
-        private static int Compute(string file, TextWriter output)
+        // Job 4: the office program imports the file, then computes the project (with METHOD, the sideshots' method).
+        private static int Compute(string file, string method, TextWriter output)
         {
             Project project = new Project();
+            if (method != null)
+            {
+                ComputationDefaultSettings.ProvideObject(project).SideshotCalculationMethod = (SideshotCalculationMethod)Enum.Parse(typeof(SideshotCalculationMethod), method);
+            }
             bool needRecompute;
             VclTraverseSettings.ScaleFactor = 1.0;
             new VCLServer().Initialize(new Logger());

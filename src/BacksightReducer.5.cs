@@ -189,12 +189,11 @@ internal partial class BacksightReducer
             derived.SetElevation(station.Elevation + heightDifference, CombineQuality(station.ElevationQuality, obs.Quality), 0.1f);
         }
         CoordComponentType components = target.ComputeComponentTypes(derived);
-        if (components == CoordComponentType.None)
-        {
-            return false;
-        }
-        this.AddEvent(new PointDerivedFromSingleStation(target.PointNumber, derived.BuildCoordinate(), components, station.PointNumber, new ReducedTSObservation((RDGenericObs)obs, azimuth, distance, heightDifference), this.IsPreFinalStage));
-        return true;
+        ResultCoordinate coordinate = derived.BuildCoordinate();
+        // A shot that adds no component to its target is still recorded, as a derivation that is not resultant.
+        bool adds = components != CoordComponentType.None;
+        this.AddEvent(new PointDerivedFromSingleStation(target.PointNumber, coordinate, adds ? components : coordinate.CoordComponentTypesCombined, station.PointNumber, new ReducedTSObservation((RDGenericObs)obs, azimuth, distance, heightDifference), adds && this.IsPreFinalStage));
+        return adds;
     }
 
     private bool HasInvalidSetup(RDTotalStation station)

@@ -38,9 +38,9 @@ internal partial class BacksightReducer
                 while (enumerator2.MoveNext())
                 {
                     event2 = (PointDerivationEvent)enumerator2.Current;
-                    // Resultant events are excluded, so only derivations that produced components
-                    // themselves count as already covered.
-                    if (!event2.IsResultant)
+                    // Only resultant events count as already covered: a derivation that added
+                    // nothing to the point leaves its components to the stored coordinates.
+                    if (event2.IsResultant)
                     {
                         none |= event2.ComputedComponents;
                     }

@@ -219,9 +219,8 @@ internal partial class BacksightReducer {
         }
         public bool HasBetterHorizontal {
             get {
-                // Horizontal position needs more than two averaged records, while the height
-                // properties need more than one.
-                return bestHorizontalQuality > combinedQuality && combinedMean.NumberOfObservations > 2;
+                // Like the heights, the horizontal position needs at least two averaged records.
+                return bestHorizontalQuality > combinedQuality && combinedMean.NumberOfObservations > 1;
             }
         }
         /// <summary>

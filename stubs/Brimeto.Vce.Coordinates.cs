@@ -98,7 +98,8 @@ namespace Brimeto.Vce.Coordinates
         GridElevation = Ellipsoidal,
         CentimetersGPSHtErr = Ellipsoidal,
         ZEllipsoidal = Ellipsoidal,
-        Z = Ellipsoidal,
+        /// <summary>The height a coordinate has: its elevation, else its ellipsoid height.</summary>
+        Z = Elevation | Ellipsoidal,
         Ortho3D = Horizontal | Ellipsoidal,
         Control = 8,
     }
@@ -375,6 +376,8 @@ namespace Brimeto.Vce.Coordinates
 
         public Component GetComponent(CoordComponentType cType)
         {
+            if (cType == CoordComponentType.Z)
+                return GetComponent(CoordComponentType.Elevation) ?? GetComponent(CoordComponentType.Ellipsoidal);
             foreach (Component component in components)
             {
                 if (component.ComponentType == cType)

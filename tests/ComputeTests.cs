@@ -94,4 +94,21 @@ public class ComputeTests
         Assert.Equal(100 * Math.Cos(azimuth), p[0], 4);
         Assert.Equal(100 * Math.Sin(azimuth), p[1], 4);
     }
+
+    [Fact]
+    public void TheSideshotMeanPlacesAPointShotTwiceAtItsMeanWhenTheSettingsAskForIt()
+    {
+        // P: 100 m at zenith 89 degrees, shot 4 mm long 0.002 degrees left, then 4 mm short 0.002 degrees right.
+        // K, a known point, is shot twice too and stays computed from its coordinate.
+        string file = DcImportTests.Data("sideshot.dc");
+        string mean = DcImportTests.Run("compute", file, "HorizontalAndVertical");
+        double horizontal = 100 * Math.Sin(89 * Math.PI / 180) * Math.Sqrt(0.5);
+        double[] p = Position("P", mean);
+        Assert.Equal(horizontal, p[0], 0.001);
+        Assert.Equal(horizontal, p[1], 0.001);
+        Assert.Equal(100 + 100 * Math.Cos(89 * Math.PI / 180), p[2], 0.001);
+        Assert.Contains("PointDerivedFromWeightedMean point", mean);
+        Assert.DoesNotContain("NotComputedPointError", mean);
+        Assert.True(Math.Abs(Position("P", DcImportTests.Run("compute", file))[0] - horizontal) > 0.004);
+    }
 }

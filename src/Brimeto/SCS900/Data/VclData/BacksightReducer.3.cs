@@ -27,7 +27,7 @@ using Brimeto.SCS900.Data.VclData;
 				}
 				PointDerivationEvent horizontalLeader = this.FindFirstResultWithComponent(events, CoordComponentType.Horizontal);
 				PointDerivationEvent elevationLeader = this.FindFirstResultWithComponent(events, CoordComponentType.Elevation);
-				PointDerivationEvent heightLeader = this.FindFirstResultWithComponent(events, CoordComponentType.Z);
+				PointDerivationEvent heightLeader = this.FindFirstResultWithComponent(events, CoordComponentType.EllipsHeight);
 				foreach (PointDerivationEvent derivationEvent in events)
 				{
 					if (derivationEvent.ResultCoordinate != null)
@@ -60,8 +60,8 @@ using Brimeto.SCS900.Data.VclData;
 						}
 						if (derivationEvent.ResultCoordinate.HasEllipsHeight && (((heightLeader != null) && (heightLeader != derivationEvent)) && heightLeader.ResultCoordinate.HasEllipsHeight))
 						{
-							Component leaderComponent = heightLeader.ResultCoordinate.GetComponent(CoordComponentType.Z);
-							Component component = derivationEvent.ResultCoordinate.GetComponent(CoordComponentType.Z);
+							Component leaderComponent = heightLeader.ResultCoordinate.GetComponent(CoordComponentType.EllipsHeight);
+							Component component = derivationEvent.ResultCoordinate.GetComponent(CoordComponentType.EllipsHeight);
 							double difference = Math.Abs(leaderComponent[0] - component[0]);
 							double tolerance = (double)this.CompSettings.GetParameterOnLevel("gen.sv.compare_within.dE", component.CoordQuality);
 							if (difference > tolerance)
@@ -126,13 +126,13 @@ using Brimeto.SCS900.Data.VclData;
 					ct |= CoordComponentType.Elevation;
 				}
 			}
-			if(coordinate.HasComponent(CoordComponentType.Z))
+			if(coordinate.HasComponent(CoordComponentType.EllipsHeight))
 			{
-				Component cmpZ = coordinate.GetComponent(CoordComponentType.Z);
+				Component cmpZ = coordinate.GetComponent(CoordComponentType.EllipsHeight);
 				if(cmpZ.Enabled != EnabledStatus.NoneAccepted)
 				{
 					surveyCoordinate.SetEllipsHeight(cmpZ[0], cmpZ.CoordQuality, cmpZ.StdDev[0]);
-					ct |= CoordComponentType.Z;
+					ct |= CoordComponentType.EllipsHeight;
 				}
 			}
 			surveyCoordinate.PointNumber = pointNumber;

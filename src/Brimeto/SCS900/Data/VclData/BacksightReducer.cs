@@ -322,16 +322,17 @@ using Brimeto.SCS900.Data.VclData;
 		}
 		
 		/// <summary>
-		/// The steps that follow the stage loop: means of derived points, sideshots, points of the
-		/// project, tolerance checks, quality flags and the derivation texts.
+		/// The steps that follow the stage loop: means of derived points, points of the project,
+		/// sideshots (whose means are weighed against the project's coordinates), tolerance checks,
+		/// quality flags and the derivation texts.
 		/// </summary>
 		private void RunComputationSteps(Project project)
 		{
 			using (ProgressState state = new ProgressState(this.compEngine.ProgressBarControl))
 			{
 				this.ComputeDerivedPoints();
-				this.CalculateSideshots(this.DefaultSettings.SideshotCalculationMethod);
 				this.DeriveProjectPoints(state, 25.0, project);
+				this.CalculateSideshots(this.DefaultSettings.SideshotCalculationMethod);
 				this.DeriveFromProjectCoordinates(state, 25.0, project);
 				this.RecomputeWithProgress(state, 25.0);
 				this.FlagLowQualityPoints(state, 25.0, project);
