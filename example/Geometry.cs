@@ -17,7 +17,8 @@ namespace Example
                 return Usage(output);
             }
             VCLServer server = new VCLServer();
-            server.Initialize(new Logger());
+            Logger logger = new Logger();
+            server.Initialize(logger);
 
             IVCLPolyseg line = server.CreatePolySeg();
             IVCLNode previous = null;
@@ -54,6 +55,14 @@ namespace Example
             }
 
             IVCLProject project = server.Open(args[1], false);
+            if (project == null)
+            {
+                output.WriteLine("cannot open {0}", args[1]);
+                logger.Lines.ForEach(output.WriteLine);
+                server.Dispose();
+                return 1;
+            }
+            int result = 0;
             foreach (IVCLSnapIn snapIn in project.SnapIns)
             {
                 IVCLModel3D surface = snapIn as IVCLModel3D;
@@ -70,7 +79,9 @@ namespace Example
                         output.WriteLine("  elevation at 5,2.5: {0}", Number(picked.Z));
                     }
                     IVCLPolyseg section = surface.ComputeCrossSection(surface.CreatePoint(0, 5, 0), surface.CreatePoint(10, 5, 0));
-                    output.WriteLine("  section 0,5 to 10,5: {0}", string.Join("; ", Enumerable.Range(0, section.NumberOfNodes).Select(i => Number(section[i].Point.X) + ", " + Number(section[i].Point.Y) + ", " + Number(section[i].Point.Z))));
+                    result = section == null ? 1 : result;
+                    output.WriteLine("  section 0,5 to 10,5: {0}", section == null ? "the line has no section on this surface"
+                        : string.Join("; ", Enumerable.Range(0, section.NumberOfNodes).Select(i => Number(section[i].Point.X) + ", " + Number(section[i].Point.Y) + ", " + Number(section[i].Point.Z))));
                     int vertex;
                     IVCLPoint3D corner;
                     surface.GetTriangleVertex(0, 0, out vertex, out corner);
@@ -120,7 +131,7 @@ namespace Example
             }
             server.CloseAll();
             server.Dispose();
-            return 0;
+            return result;
         }
     }
 }

@@ -221,11 +221,11 @@ namespace Example
             output.WriteLine("shapes loaded: {0}", document.LoadShapeObjects(store, new UiFactory(output)));
             foreach (IGCPoint point in store.Points)
             {
-                output.WriteLine("point {0} {1}: {2}, {3}, {4}{5}", point.GetType().Name, point.Name, Number(point.X), Number(point.Y), Number(point.Z), Attributes(point));
+                output.WriteLine("point {0} {1}: {2}, {3}, {4}{5}{6}", point.GetType().Name, point.Name, Number(point.X), Number(point.Y), Number(point.Z), Attributes(point), Display(point));
             }
             foreach (IGCPolyline polyline in store.Polylines)
             {
-                output.WriteLine("polyline {0} {1} ({2}): {3} segments", polyline.GetType().Name, polyline.Label, polyline.Type, polyline.SegmentCount);
+                output.WriteLine("polyline {0} {1} ({2}): {3} segments,{4}", polyline.GetType().Name, polyline.Label, polyline.Type, polyline.SegmentCount, Display(polyline));
                 for (int i = 0; i < polyline.SegmentCount; i++)
                 {
                     IGCSegment segment = polyline.GetSegment(i);
@@ -242,6 +242,16 @@ namespace Example
             server.Dispose();
             logger.Lines.ForEach(line => output.WriteLine("log {0}", line));
             return 0;
+        }
+
+        /// <summary>A shape's layer, colour and visibility as the store reads them; a point's colour is its display colour where it has one.</summary>
+        private static string Display(IGCShapeObject shape)
+        {
+            IGCShapeLayer layer = shape.GetLayer();
+            IGCPoint point = shape as IGCPoint;
+            System.Drawing.Color color = point != null && !point.DisplayColor.IsEmpty ? point.DisplayColor : shape.GetColor();
+            return string.Format(" layer {0}, colour {1}, visible {2}", layer == null ? "none" : layer.LayerName(),
+                color.IsEmpty ? "none" : "#" + (color.ToArgb() & 0xFFFFFF).ToString("X6"), shape.IsVisible());
         }
 
         private static string Attributes(IGCShapeObject shape)

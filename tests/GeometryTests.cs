@@ -1,3 +1,4 @@
+using System.IO;
 using Brimeto.Notelib;
 using Brimeto.SCS900.Data.VclData;
 using Xunit;
@@ -32,5 +33,18 @@ public class GeometryTests
         Assert.Equal(to.x - from.x, to.z - from.z, 9);
         Assert.False(VclDocument.GetPlaneIntersectionLine(new NLLocation(0, 0, 0), new NLLocation(1, 0, 0), new NLLocation(0, 1, 0),
             new NLLocation(0, 0, 1), new NLLocation(1, 0, 1), new NLLocation(0, 1, 1), out from, out to));
+    }
+
+    [Fact]
+    public void AMissingProjectAndASurfaceTheSectionLineMissesAreReported()
+    {
+        StringWriter missing = new StringWriter();
+        Assert.Equal(1, Example.Program.Run(new[] { "geometry", DcImportTests.Data("missing.vcl") }, missing));
+        Assert.Contains("cannot open " + DcImportTests.Data("missing.vcl"), missing.ToString());
+        string far = Path.Combine(Path.GetTempPath(), "far-surface.vcl");
+        File.WriteAllText(far, "project serial=1\nsurface serial=10 name=far vertices=100,100,1;120,100,2;120,120,3;100,120,1\n");
+        StringWriter output = new StringWriter();
+        Assert.Equal(1, Example.Program.Run(new[] { "geometry", far }, output));
+        Assert.Contains("section 0,5 to 10,5: the line has no section on this surface", output.ToString());
     }
 }

@@ -13,8 +13,17 @@ public class ShapesTests
         Assert.True(document.OpenDocument(file, true));
         ShapeStore store = new ShapeStore();
         Assert.True(document.LoadShapeObjects(store, null));
+        // A second load of the open document hands the store the same shapes.
+        ShapeStore again = new ShapeStore();
+        Assert.True(document.LoadShapeObjects(again, null));
+        Assert.Equal(Shapes(store), Shapes(again));
         document.CloseDocument();
         return store;
+    }
+
+    private static string[] Shapes(ShapeStore store)
+    {
+        return store.Points.Select(p => p.Name + p.X + p.Y + p.Z).Concat(store.Polylines.Select(p => p.Label + p.SegmentCount)).ToArray();
     }
 
     [Fact]
@@ -30,6 +39,10 @@ public class ShapesTests
         Assert.Contains("polyline AlignmentPolyline RUN1 (kCompound): 2 segments", output);
         Assert.Contains("point LinkedInspectionPoint INV1D", output);
         Assert.Contains("point MeasuredInspectionPoint RIM1", output);
+        Assert.Contains("Name=CP1 layer CONTROL, colour #000000, visible True", output);
+        Assert.Contains("network STORM layer CONTROL, colour #FF0000, visible True", output);
+        Assert.Contains("2 segments, layer none, colour #000000, visible True", output);
+        Assert.Matches("RIM1: .* visible False", output);
     }
 
     [Fact]
@@ -70,8 +83,7 @@ public class ShapesTests
         document.CloseDocument();
         ShapeStore original = Load(server, DcImportTests.Data("site.vcl"));
         ShapeStore reopened = Load(server, saved);
-        Assert.Equal(original.Points.Select(p => p.Name + p.X + p.Y + p.Z), reopened.Points.Select(p => p.Name + p.X + p.Y + p.Z));
-        Assert.Equal(original.Polylines.Select(p => p.Label + p.SegmentCount), reopened.Polylines.Select(p => p.Label + p.SegmentCount));
+        Assert.Equal(Shapes(original), Shapes(reopened));
         server.Dispose();
     }
 }

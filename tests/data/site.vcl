@@ -19,7 +19,7 @@ criterion serial=303 criteria=300 order=3 question=Slope tolerance=0.001 pipe=Sl
 criteria serial=310 name=NODECHECKS type=Custom
 criterion serial=311 criteria=310 order=1 question=Rim tolerance=0.05 node=NodeRimElevation
 network serial=100 name=STORM type=Gravity
-node serial=101 network=100 name=MH1 type=Manhole x=1000 y=2000 z=101 floor=98.0 rim=101.0 material=203 criteria=310
+node serial=101 network=100 name=MH1 type=Manhole x=1000 y=2000 z=101 floor=98.0 rim=101.0 material=203 criteria=310 layer=10
 node serial=102 network=100 name=HW1 type=Headwall x=1040 y=2000 z=99 floor=97.5 rim=99.0 material=204
 node serial=103 network=100 name=JB1 type=JunctionBox x=1040 y=2030 z=98.5 floor=97.2 rim=98.5 material=205
 node serial=104 network=100 name=FT1 type=Fitting x=1060 y=2030 z=98.4 floor=97.1 rim=98.4

@@ -833,6 +833,12 @@ namespace Brimeto.SCS900.Data.VclData
       WorldView worldView = m_Project.GetMemberContainer(MandatoryContainers.WorldView) as WorldView;
       m_layers = m_Project.GetMemberContainer(MandatoryContainers.Layers) as LayerCollection;
 
+      // Each load starts from empty lists and maps.
+      m_NodeVCLToNBMap.Clear();
+      m_lineToRunMap.Clear();
+      m_finalUtilityRuns.Clear();
+      m_UtilityNetworks.Clear();
+      m_NodeTypes.Clear();
       PopulateShapes(document, store, worldView, m_layers, null);
 
       foreach (KeyValuePair<UtilityLine, UtilityRunAdapter> lineRun in m_lineToRunMap)
