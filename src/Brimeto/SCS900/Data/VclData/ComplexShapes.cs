@@ -364,7 +364,7 @@ namespace Brimeto.SCS900.Data.VclData
 
         internal IGCPoint FindPoint(int index)
         {
-            if (index < 0 || index >= PointCount)
+            if (index < 0 || index >= PointCount || SegmentCount == 0)
             {
                 return null;
             }
@@ -380,7 +380,7 @@ namespace Brimeto.SCS900.Data.VclData
 
         internal double GetStationAt(int index)
         {
-            if (index < 0 || index >= PointCount)
+            if (index < 0 || index >= PointCount || SegmentCount == 0)
             {
                 // An out-of-range index returns this sentinel value instead of throwing, so
                 // callers must test for it.
