@@ -135,16 +135,16 @@ internal class CrossSection : ShapeObject, IGCXSection
     {
         get
         {
-            // Both extent corners are mapped through the section plane, and the result is returned
+            // Both extent corners are mapped from section space back to the map, and the result is returned
             // as a max/min pair: top-right first, then bottom-left.
             NLExtents returnExtent = GetFullXSectionExtents();
 
             NLLocation loc3, loc2, igcLoc1, igcLoc2;
             loc3 = new NLLocation(returnExtent.Right, returnExtent.Top);
-            XSectionPlane.MapPointOntoXSection(loc3, out igcLoc2);
+            XSectionPlane.MapXSectionPtOntoMap(loc3, out igcLoc2);
 
             loc2 =new NLLocation(returnExtent.Left, returnExtent.Bottom);
-            XSectionPlane.MapPointOntoXSection(loc2, out igcLoc1);
+            XSectionPlane.MapXSectionPtOntoMap(loc2, out igcLoc1);
 
             return new NLBoundary(igcLoc2, igcLoc1);
         }

@@ -96,5 +96,10 @@ public class RoadTests
         Assert.Equal(49.4 - 0.9 / Math.Sqrt(10.0), xs.y, 6);
         IGCPoint raised = section.CreateGradeOffsetXSection(0.3, ShapeOffsetType.DeltaElevation).GetPolylines(0).First().GetPoint(0);
         Assert.Equal(new[] { -8.0, 49.7 }, new[] { OnSection(section, raised).x, OnSection(section, raised).y }.Select(v => Math.Round(v, 6)));
+
+        // the section's boundary lies on the map: 8 m either side of the centre 2050, 3000, from LS up to C
+        NLBoundary boundary = section.Boundary;
+        Assert.Equal(new[] { 2050.0, 2992.0, 49.4, 2050.0, 3008.0, 50.5 },
+            new[] { boundary.MinLoc.x, boundary.MinLoc.y, boundary.MinLoc.z, boundary.MaxLoc.x, boundary.MaxLoc.y, boundary.MaxLoc.z }.Select(v => Math.Round(v, 6)));
     }
 }
