@@ -378,7 +378,7 @@ internal class IntersectionDeriver
 				{
 					weight = 1;
 				}
-				else if (!double.IsNaN(setup.DirectionVector.Z))
+				else if (double.IsNaN(setup.DirectionVector.Z))
 				{
 					SurveyCoordinate station = new SurveyCoordinate(reducer.Transformer.ITransformer);
 					station.SetHorizontal(setup.ComputedPosition.Y, setup.ComputedPosition.X, CoordQuality.Invalid, HorizontalAccuracy);
@@ -422,8 +422,8 @@ internal class IntersectionDeriver
 				}
 				else
 				{
-					// Rays with NaN Z are horizontal-only, so their weight uses horizontal
-					// distance.
+					// Rays that are not rebuilt keep their direction, and their weight uses
+					// horizontal distance.
 					weight = 1 / (intersection - setup.AdjustedPosition).Length2D;
 				}
 

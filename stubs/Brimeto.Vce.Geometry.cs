@@ -145,12 +145,12 @@ namespace Brimeto.Vce.Geometry
             return new Vector3D(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
         }
 
-        /// <summary>The unit vector of the same direction.</summary>
+        /// <summary>The unit vector of the same direction; a horizontal-only vector (NaN Z) keeps its NaN Z and gets a unit plan part.</summary>
         public Vector3D Direction
         {
             get
             {
-                double length = Magnitude;
+                double length = double.IsNaN(Z) ? Length2D : Magnitude;
                 return new Vector3D(X / length, Y / length, Z / length);
             }
         }
