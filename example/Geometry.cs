@@ -8,7 +8,7 @@ namespace Example
 {
     public static partial class Program
     {
-        // Job 12: the field program builds a line through the server, asks the project's snap-ins, and
+        // The field program builds a line through the server, asks the project's snap-ins, and
         // intersects two planes.
         private static int Geometry(string[] args, TextWriter output)
         {

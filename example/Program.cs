@@ -94,7 +94,7 @@ namespace Example
             return 1;
         }
 
-        // Job 1: the office program picks the importer for a file, as its import command does.
+        // The office program picks the importer for a file, as its import command does.
         private static int CanImport(string file, TextWriter output)
         {
             Project project = new Project();
@@ -110,7 +110,7 @@ namespace Example
             return 0;
         }
 
-        // Job 2: the office program imports the file into its project through the importer.
+        // The office program imports the file into its project through the importer.
         private static int Import(string file, string projectFile, TextWriter output)
         {
             Project project = new Project();
@@ -140,7 +140,7 @@ namespace Example
             return block == null ? 1 : 0;
         }
 
-        // Job 3: the coordinate system that the file defines.
+        // The coordinate system that the file defines.
         private static int Csd(string file, TextWriter output)
         {
             FileReader reader = new FileReader(file, new Project(), null);
@@ -166,7 +166,7 @@ namespace Example
             return 0;
         }
 
-        // Job 4: the office program imports the file, then computes the project (with METHOD, the sideshots' method).
+        // The office program imports the file, then computes the project (with METHOD, the sideshots' method).
         private static int Compute(string file, string method, TextWriter output)
         {
             Project project = new Project();
@@ -203,7 +203,7 @@ namespace Example
             return 0;
         }
 
-        // Job 9: the field program opens a project as a document and loads its shapes into its store.
+        // The field program opens a project as a document and loads its shapes into its store.
         private static int Shapes(string file, TextWriter output)
         {
             VCLServer server = new VCLServer();

@@ -10,7 +10,7 @@ namespace Example
 {
     public static partial class Program
     {
-        // Job 10: the field program takes the corridor line from the shapes, makes it the active road
+        // The field program takes the corridor line from the shapes, makes it the active road
         // alignment, and reads a cross-section at a station (given as the alignment's station text) and
         // the station and offset of a point.
         private static int Road(string[] args, TextWriter output)

@@ -8,7 +8,7 @@ namespace Example
 {
     public static partial class Program
     {
-        // Job 5: the field program adjusts the traverse of a DC file and shows the report.
+        // The field program adjusts the traverse of a DC file and shows the report.
         // traverse FILE [compass|transit] [ANGULAR equal|proportional|none] [VERTICAL equal|proportional|none]
         private static int Traverse(string[] args, TextWriter output)
         {

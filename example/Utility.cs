@@ -10,7 +10,7 @@ namespace Example
 {
     public static partial class Program
     {
-        // Job 11: the field program opens a project, loads its shapes and reads the utility shapes among them:
+        // The field program opens a project, loads its shapes and reads the utility shapes among them:
         // pipes (invert and run station at points along them), nodes, runs, inspections and the design value of
         // each inspection criterion.
         private static int Utility(string[] args, TextWriter output)

@@ -33,7 +33,7 @@ namespace Example
             }
         }
 
-        // Job 6: the field program builds a surface from measured points in a volume project.
+        // The field program builds a surface from measured points in a volume project.
         private static int VolumeProject(string[] args, TextWriter output)
         {
             int needed = args[0] == "area" ? 2 : args[0] == "stockpile" ? 3 : 4;
@@ -73,7 +73,7 @@ namespace Example
             return done ? 0 : 1;
         }
 
-        // Job 7: the field program opens a project and measures the points against one of its surfaces.
+        // The field program opens a project and measures the points against one of its surfaces.
         private static int VolumeAgainstSurface(string[] args, TextWriter output)
         {
             VCLServer server = new VCLServer();
@@ -116,7 +116,7 @@ namespace Example
             return done ? 0 : 1;
         }
 
-        // Job 8: the field program merges a measured surface into an initial one, inside a boundary, and saves it.
+        // The field program merges a measured surface into an initial one, inside a boundary, and saves it.
         private static int MergeSurfaces(string[] args, TextWriter output)
         {
             string boundaryFile = args.Length > 4 ? args[3] : null;
