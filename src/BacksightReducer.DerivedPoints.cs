@@ -117,11 +117,11 @@ using Brimeto.SCS900.Data.VclData;
                                 {
                                     elevationQuality = reference.ElevationQuality;
                                 }
-                                double[] position2 = reference.GetPosition(new CoordComponentType[]
+                                double[] verticalPosition = reference.GetPosition(new CoordComponentType[]
                                 {
                                     CoordComponentType.Vertical
                                 });
-                                elevationSum += position2[0];
+                                elevationSum += verticalPosition[0];
                                 elevationVariance += reference.ElevationStdDev * reference.ElevationStdDev;
                                 elevationCount++;
                                 if (!references.ContainsKey(referenceSerial))
@@ -145,7 +145,7 @@ using Brimeto.SCS900.Data.VclData;
                             ResultCoordinate resultCoordinate = coordinate as ResultCoordinate;
                             if (resultCoordinate != null)
                             {
-                                Point3D position3 = resultCoordinate.Position;
+                                Point3D storedPosition = resultCoordinate.Position;
                                 if (resultCoordinate.HasHorizontal)
                                 {
                                     if (storedHorizontalQuality > horizontalQuality)
@@ -155,8 +155,8 @@ using Brimeto.SCS900.Data.VclData;
                                     // The stored position gives Y before X. This keeps the same
                                     // component order as the horizontal sums taken from loaded
                                     // references.
-                                    horizontalSum[0] += position3.Y;
-                                    horizontalSum[1] += position3.X;
+                                    horizontalSum[0] += storedPosition.Y;
+                                    horizontalSum[1] += storedPosition.X;
                                     horizontalCount++;
                                     if (!references.ContainsKey(referenceSerial))
                                     {
@@ -169,7 +169,7 @@ using Brimeto.SCS900.Data.VclData;
                                     {
                                         elevationQuality = storedElevationQuality;
                                     }
-                                    elevationSum += position3.Z;
+                                    elevationSum += storedPosition.Z;
                                     elevationCount++;
                                     if (!references.ContainsKey(referenceSerial))
                                     {
@@ -226,17 +226,17 @@ using Brimeto.SCS900.Data.VclData;
                     CoordComponentType derivedTypes = point.ComputeComponentTypes(mean);
                     if (derivedTypes != 0)
                     {
-                        PointDerivedFromSimpleMean pointDerivedFromSimpleMean = new PointDerivedFromSimpleMean(point.PointNumber, mean.BuildCoordinate(), derivedTypes, new List<uint>(references.Keys), true);
-                        this.AddEvent(pointDerivedFromSimpleMean);
+                        PointDerivedFromSimpleMean meanEvent = new PointDerivedFromSimpleMean(point.PointNumber, mean.BuildCoordinate(), derivedTypes, new List<uint>(references.Keys), true);
+                        this.AddEvent(meanEvent);
                         // Dictionary.Add throws on a duplicate key, so each output point must
                         // appear in only one averaged point per pass.
                         updatedPoints.Add(point.PointNumber, point);
-                        events.Add(pointDerivedFromSimpleMean);
+                        events.Add(meanEvent);
                     }
                     else if (componentTypes != 0)
                     {
-                        PointDerivedFromSimpleMean pointDerivedFromSimpleMean2 = new PointDerivedFromSimpleMean(point.PointNumber, mean.BuildCoordinate(), componentTypes, new List<uint>(references.Keys), false);
-                        this.AddEvent(pointDerivedFromSimpleMean2);
+                        PointDerivedFromSimpleMean meanEvent = new PointDerivedFromSimpleMean(point.PointNumber, mean.BuildCoordinate(), componentTypes, new List<uint>(references.Keys), false);
+                        this.AddEvent(meanEvent);
                     }
                     // Each contributing reference gets its own derivation event linking it to the
                     // output point.
@@ -345,11 +345,11 @@ using Brimeto.SCS900.Data.VclData;
                 get
                 {
                     ICollection collection = this.stations;
-                    int num;
-                    int num2;
-                    int num3;
-                    BacksightReducer.BoundsCalculator.CountStations(collection, out num, out num2, out num3);
-                    return num != this.planCount || num2 != this.heightCount || num3 != this.verticalCount;
+                    int currentPlanCount;
+                    int currentHeightCount;
+                    int currentVerticalCount;
+                    BacksightReducer.BoundsCalculator.CountStations(collection, out currentPlanCount, out currentHeightCount, out currentVerticalCount);
+                    return currentPlanCount != this.planCount || currentHeightCount != this.heightCount || currentVerticalCount != this.verticalCount;
                 }
             }
 
@@ -360,11 +360,11 @@ using Brimeto.SCS900.Data.VclData;
             {
                 get
                 {
-                    int num;
-                    int num2;
-                    int num3;
-                    BacksightReducer.BoundsCalculator.CountStations(this.stations, out num, out num2, out num3);
-                    return num;
+                    int currentPlanCount;
+                    int currentHeightCount;
+                    int currentVerticalCount;
+                    BacksightReducer.BoundsCalculator.CountStations(this.stations, out currentPlanCount, out currentHeightCount, out currentVerticalCount);
+                    return currentPlanCount;
                 }
             }
 

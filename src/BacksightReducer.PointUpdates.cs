@@ -22,15 +22,15 @@ internal partial class BacksightReducer
 
 	private int ApplyPointChanges(Dictionary<uint, PointComponents> primaryChanges, Dictionary<uint, PointComponents> secondaryChanges, bool requireKnown, bool allowFallback)
 	{
-		int num = 0;
-		foreach (KeyValuePair<uint, PointComponents> keyValuePair in primaryChanges)
+		int usableCount = 0;
+		foreach (KeyValuePair<uint, PointComponents> change in primaryChanges)
 		{
-			if (SecondaryEntries.ContainsKey(keyValuePair.Key))
+			if (SecondaryEntries.ContainsKey(change.Key))
 			{
 				throw new Exception(XorCharTransform.Transform(string.Empty, 61630));
 			}
-			CoordinateComponent point = PrimaryEntries[keyValuePair.Key];
-			PointComponents components = keyValuePair.Value;
+			CoordinateComponent point = PrimaryEntries[change.Key];
+			PointComponents components = change.Value;
 			bool known = point.IsHorizontalKnown || point.HasElevation || point.EllipsHeightKnown;
 			if (requireKnown && !known)
 			{
@@ -40,21 +40,21 @@ internal partial class BacksightReducer
 			{
 				continue;
 			}
-			num++;
+			usableCount++;
 			if (components.quality == StopQuality)
 			{
-				return num;
+				return usableCount;
 			}
 		}
 		ArrayList items = new ArrayList();
-		foreach (KeyValuePair<uint, PointComponents> current in secondaryChanges)
+		foreach (KeyValuePair<uint, PointComponents> change in secondaryChanges)
 		{
-			if (PrimaryEntries.ContainsKey(current.Key))
+			if (PrimaryEntries.ContainsKey(change.Key))
 			{
 				throw new Exception(XorCharTransform.Transform(string.Empty, 61630));
 			}
-			CoordinateComponent point = SecondaryEntries[current.Key];
-			PointComponents components = current.Value;
+			CoordinateComponent point = SecondaryEntries[change.Key];
+			PointComponents components = change.Value;
 			bool known = point.IsHorizontalKnown || point.HasElevation || point.EllipsHeightKnown;
 			if (requireKnown && !known)
 			{
@@ -64,28 +64,28 @@ internal partial class BacksightReducer
 			{
 				PrimaryEntries.Add(point.PointNumber, point);
 				items.Add(point.PointNumber);
-				num++;
+				usableCount++;
 				if (components.quality == StopQuality)
 				{
 					SecondaryEntries.Remove(point.PointNumber);
-					return num;
+					return usableCount;
 				}
 			}
 		}
-		foreach (uint item in items)
+		foreach (uint pointNumber in items)
 		{
-			SecondaryEntries.Remove(item);
+			SecondaryEntries.Remove(pointNumber);
 		}
-		if (allowFallback && num == 0)
+		if (allowFallback && usableCount == 0)
 		{
-			foreach (KeyValuePair<uint, PointComponents> current2 in primaryChanges)
+			foreach (KeyValuePair<uint, PointComponents> change in primaryChanges)
 			{
-				if (SecondaryEntries.ContainsKey(current2.Key))
+				if (SecondaryEntries.ContainsKey(change.Key))
 				{
 					throw new Exception(XorCharTransform.Transform(string.Empty, 61630));
 				}
-				CoordinateComponent point = PrimaryEntries[current2.Key];
-				PointComponents components = current2.Value;
+				CoordinateComponent point = PrimaryEntries[change.Key];
+				PointComponents components = change.Value;
 				bool known = point.IsHorizontalKnown || point.HasElevation || point.EllipsHeightKnown;
 				if (requireKnown && !known)
 				{
@@ -93,21 +93,21 @@ internal partial class BacksightReducer
 				}
 				if (IsPointUsable(components, point, true))
 				{
-					num++;
+					usableCount++;
 					if (components.quality == StopQuality)
 					{
-						return num;
+						return usableCount;
 					}
 				}
 			}
-			foreach (KeyValuePair<uint, PointComponents> current3 in secondaryChanges)
+			foreach (KeyValuePair<uint, PointComponents> change in secondaryChanges)
 			{
-				if (PrimaryEntries.ContainsKey(current3.Key))
+				if (PrimaryEntries.ContainsKey(change.Key))
 				{
 					throw new Exception(XorCharTransform.Transform(string.Empty, 61630));
 				}
-				CoordinateComponent point = SecondaryEntries[current3.Key];
-				PointComponents components = current3.Value;
+				CoordinateComponent point = SecondaryEntries[change.Key];
+				PointComponents components = change.Value;
 				bool known = point.IsHorizontalKnown || point.HasElevation || point.EllipsHeightKnown;
 				if (requireKnown && !known)
 				{
@@ -117,27 +117,27 @@ internal partial class BacksightReducer
 				{
 					PrimaryEntries.Add(point.PointNumber, point);
 					items.Add(point.PointNumber);
-					num++;
+					usableCount++;
 					if (components.quality == StopQuality)
 					{
 						SecondaryEntries.Remove(point.PointNumber);
-						return num;
+						return usableCount;
 					}
 				}
 			}
 		}
-		foreach (uint item2 in items)
+		foreach (uint pointNumber in items)
 		{
-			SecondaryEntries.Remove(item2);
+			SecondaryEntries.Remove(pointNumber);
 		}
-		return num;
+		return usableCount;
 	}
 
 	private bool SplitPointsByQuality(CoordQuality quality, out Dictionary<uint, PointComponents> primaryPoints, out Dictionary<uint, PointComponents> secondaryPoints)
 	{
 		primaryPoints = new Dictionary<uint, PointComponents>();
 		secondaryPoints = new Dictionary<uint, PointComponents>();
-		bool flag = false;
+		bool found = false;
 		bool useEnabledAsCheck = Adjuster.UseEnabledAsCheck;
 		Adjuster.UseEnabledAsCheck = true;
 		foreach (uint key in Adjuster.Ids)
@@ -160,7 +160,7 @@ internal partial class BacksightReducer
 			{
 				continue;
 			}
-			flag = true;
+			found = true;
 			if (PrimaryEntries.ContainsKey(key))
 			{
 				primaryPoints[key] = components;
@@ -171,12 +171,12 @@ internal partial class BacksightReducer
 			}
 		}
 		Adjuster.UseEnabledAsCheck = useEnabledAsCheck;
-		return flag;
+		return found;
 	}
 
 	private static bool IsPointUsable(PointComponents components, CoordinateComponent point, bool useSecondComponents)
 	{
-		CoordComponentType coordComponentType = 0;
+		CoordComponentType usableComponents = 0;
 		List<CoordComponentType> types = useSecondComponents ? components.secondComponents : components.firstComponents;
 		if (components.firstCoordinate != null)
 		{
@@ -186,7 +186,7 @@ internal partial class BacksightReducer
 				if (!(point.IsHorizontalKnown && horizontal.CoordQuality >= point.HorizontalQuality)
 					&& point.ValidateHorizontalAndNotify(horizontal[0], horizontal[1], horizontal.CoordQuality, horizontal.MaxStdDev))
 				{
-					coordComponentType |= HorizontalComponent;
+					usableComponents |= HorizontalComponent;
 				}
 			}
 			if (types.Contains(ElevationComponent))
@@ -195,7 +195,7 @@ internal partial class BacksightReducer
 				if (!(point.HasElevation && elevation.CoordQuality >= point.ElevationQuality)
 					&& point.ValidateElevationAndNotify(elevation[0], elevation.CoordQuality, elevation.StdDev[0]))
 				{
-					coordComponentType |= ElevationComponent;
+					usableComponents |= ElevationComponent;
 				}
 			}
 			if (types.Contains(EllipsHeightComponent))
@@ -204,7 +204,7 @@ internal partial class BacksightReducer
 				if (!(point.EllipsHeightKnown && height.CoordQuality >= point.EllipsHeightQuality)
 					&& point.ValidateEllipsHeightAndNotify(height[0], height.CoordQuality, height.StdDev[0]))
 				{
-					coordComponentType |= EllipsHeightComponent;
+					usableComponents |= EllipsHeightComponent;
 				}
 			}
 		}
@@ -213,9 +213,9 @@ internal partial class BacksightReducer
 			&& types.Contains(EllipsHeightComponent)
 			&& point.TrySetSourceCoordinate(components.secondCoordinate))
 		{
-			coordComponentType = HorizontalComponent | EllipsHeightComponent;
+			usableComponents = HorizontalComponent | EllipsHeightComponent;
 		}
-		return coordComponentType != 0;
+		return usableComponents != 0;
 	}
 
 	private void RegisterUpdatedPoint(CoordinateComponent point)
@@ -248,37 +248,37 @@ internal partial class BacksightReducer
 
 	private void ComputeWithEvents(Dictionary<uint, CoordinateComponent> points, List<ICompengineEvent> events)
 	{
-		Hashtable hashtable = PointDerivationEvent.GroupEventsByPoint(events);
-		foreach (CoordinateComponent current in points.Values)
+		Hashtable eventsByPoint = PointDerivationEvent.GroupEventsByPoint(events);
+		foreach (CoordinateComponent point in points.Values)
 		{
-			ArrayList arrayList = (ArrayList)hashtable[current.PointNumber];
-			Recomputed recomputed = SelectRecomputed(current, arrayList);
+			ArrayList pointEvents = (ArrayList)eventsByPoint[point.PointNumber];
+			Recomputed recomputed = SelectRecomputed(point, pointEvents);
 			if (recomputed != null)
 			{
-				ComputationResults.ComputedPoints[current.PointNumber] = recomputed;
+				ComputationResults.ComputedPoints[point.PointNumber] = recomputed;
 			}
-			CoordComponentType coordComponentType = 0;
-			if (!current.IsHorizontalKnown)
+			CoordComponentType missingComponents = 0;
+			if (!point.IsHorizontalKnown)
 			{
-				coordComponentType |= HorizontalComponent;
+				missingComponents |= HorizontalComponent;
 			}
-			if (!current.HasElevation || current.ElevationEnabled)
+			if (!point.HasElevation || point.ElevationEnabled)
 			{
-				coordComponentType |= ElevationComponent;
+				missingComponents |= ElevationComponent;
 			}
-			if (!current.EllipsHeightKnown || current.EllipsHeightEnabled)
+			if (!point.EllipsHeightKnown || point.EllipsHeightEnabled)
 			{
-				coordComponentType |= EllipsHeightComponent;
+				missingComponents |= EllipsHeightComponent;
 			}
-			if (coordComponentType != 0)
+			if (missingComponents != 0)
 			{
-				if (coordComponentType < AllComponents)
+				if (missingComponents < AllComponents)
 				{
-					AddEvent(new PartiallyComputedPointWarning(current.PointNumber, coordComponentType));
+					AddEvent(new PartiallyComputedPointWarning(point.PointNumber, missingComponents));
 				}
 				else
 				{
-					AddEvent(new NotComputedPointError(current.PointNumber));
+					AddEvent(new NotComputedPointError(point.PointNumber));
 				}
 			}
 		}

@@ -20,48 +20,48 @@ internal partial class BacksightReducer
         Hashtable datesToCoordComponentTypes = new Hashtable();
         // Derivation events grouped by point serial number; each group is cast to an ArrayList of
         // PointDerivationEvent below.
-        Hashtable hashtable = PointDerivationEvent.RemovePDEOverhead(this.Events);
-        foreach (Point point2 in PointCollection.ProvidePointCollection(project))
+        Hashtable eventsByPoint = PointDerivationEvent.RemovePDEOverhead(this.Events);
+        foreach (Point projectPoint in PointCollection.ProvidePointCollection(project))
         {
-            if (hashtable[point2.SerialNumber] == null)
+            if (eventsByPoint[projectPoint.SerialNumber] == null)
             {
                 // A point with no derivation events asks for the full set of grid and local height
                 // components.
-                datesToCoordComponentTypes[point2] = CoordType.GridNEEHlocal.CoordComponentTypes;
+                datesToCoordComponentTypes[projectPoint] = CoordType.GridNEEHlocal.CoordComponentTypes;
             }
             else
             {
-                CoordComponentType none = CoordComponentType.None;
-                CoordComponentType type2 = CoordComponentType.None;
-                PointDerivationEvent event2;
-                IEnumerator enumerator2 = ((ArrayList)hashtable[point2.SerialNumber]).GetEnumerator();
+                CoordComponentType coveredComponents = CoordComponentType.None;
+                CoordComponentType missingComponents = CoordComponentType.None;
+                PointDerivationEvent derivationEvent;
+                IEnumerator enumerator2 = ((ArrayList)eventsByPoint[projectPoint.SerialNumber]).GetEnumerator();
                 while (enumerator2.MoveNext())
                 {
-                    event2 = (PointDerivationEvent)enumerator2.Current;
+                    derivationEvent = (PointDerivationEvent)enumerator2.Current;
                     // Only resultant events count as already covered: a derivation that added
                     // nothing to the point leaves its components to the stored coordinates.
-                    if (event2.IsResultant)
+                    if (derivationEvent.IsResultant)
                     {
-                        none |= event2.ComputedComponents;
+                        coveredComponents |= derivationEvent.ComputedComponents;
                     }
                 }
-                if ((CoordComponentType.Gps & none) == CoordComponentType.None)
+                if ((CoordComponentType.Gps & coveredComponents) == CoordComponentType.None)
                 {
-                    type2 |= CoordComponentType.Gps;
+                    missingComponents |= CoordComponentType.Gps;
                 }
-                if ((CoordComponentType.GpsEllipsHeight & none) == CoordComponentType.None)
+                if ((CoordComponentType.GpsEllipsHeight & coveredComponents) == CoordComponentType.None)
                 {
-                    type2 |= CoordComponentType.GpsEllipsHeight;
+                    missingComponents |= CoordComponentType.GpsEllipsHeight;
                 }
-                if ((CoordComponentType.GpsHeight & none) == CoordComponentType.None)
+                if ((CoordComponentType.GpsHeight & coveredComponents) == CoordComponentType.None)
                 {
-                    type2 |= CoordComponentType.GpsHeight;
+                    missingComponents |= CoordComponentType.GpsHeight;
                 }
                 // A point whose horizontal, elevation and ellipsoid height are all covered is left
                 // out of the second pass entirely.
-                if (type2 != CoordComponentType.None)
+                if (missingComponents != CoordComponentType.None)
                 {
-                    datesToCoordComponentTypes[point2] = type2;
+                    datesToCoordComponentTypes[projectPoint] = missingComponents;
                 }
             }
         }
@@ -71,7 +71,7 @@ internal partial class BacksightReducer
             foreach (DictionaryEntry entry in datesToCoordComponentTypes)
             {
                 CoordComponentType[] types;
-                Hashtable hashtable2;
+                Hashtable sources;
                 ICoordinate coordinate;
                 CoordinateCollection coordinates;
                 Recomputed incoming;
@@ -82,7 +82,7 @@ internal partial class BacksightReducer
                 // The combined flag value is split into single component types so the position
                 // request can ask for each one separately.
                 types = Component.SplitCombinedComponentType(value);
-                hashtable2 = new Hashtable();
+                sources = new Hashtable();
                 incoming = (Recomputed)this.ComputationResults.ComputedPoints[point.SerialNumber];
                 coordinates = (CoordinateCollection)point.Coordinates.Clone();
                 // Any stored recomputed coordinate is dropped and replaced by the current
@@ -94,12 +94,12 @@ internal partial class BacksightReducer
                 }
                 // On success the hashtable is filled with component type to source coordinate; a
                 // null entry means no source supplied that component.
-                if (new CoordinateManager(coordinates, this.Transformer.ITransformer).GetPosition(new CoordType(CoordSystem.Geo, types), hashtable2) != null)
+                if (new CoordinateManager(coordinates, this.Transformer.ITransformer).GetPosition(new CoordType(CoordSystem.Geo, types), sources) != null)
                 {
-                    ArrayList list = new ArrayList();
-                    foreach (DictionaryEntry entry2 in hashtable2)
+                    ArrayList storedCoordinates = new ArrayList();
+                    foreach (DictionaryEntry sourceEntry in sources)
                     {
-                        coordinate = (ICoordinate)entry2.Value;
+                        coordinate = (ICoordinate)sourceEntry.Value;
                         if (coordinate == null)
                         {
                             continue;
@@ -108,64 +108,64 @@ internal partial class BacksightReducer
                         // supply several components and should yield a single event.
                         if (coordinate.GetType() != typeof(Recomputed))
                         {
-                            if (!list.Contains(coordinate))
+                            if (!storedCoordinates.Contains(coordinate))
                             {
-                                list.Add(coordinate);
+                                storedCoordinates.Add(coordinate);
                             }
                         }
-                        else if (((CoordComponentType) entry2.Key) == CoordComponentType.Gps)
+                        else if (((CoordComponentType) sourceEntry.Key) == CoordComponentType.Gps)
                         {
                             // The returned event is not used here, so a recomputed horizontal
                             // component changes no event.
-                            this.FindFirstResultWithComponent((ArrayList) hashtable[point.SerialNumber], CoordComponentType.Gps);
+                            this.FindFirstResultWithComponent((ArrayList) eventsByPoint[point.SerialNumber], CoordComponentType.Gps);
                         }
                         else
                         {
-                            PointDerivationEvent event3;
+                            PointDerivationEvent pairedEvent;
                             // A recomputed elevation is credited to the first result already
                             // carrying ellipsoid height, and the reverse below, so the paired
                             // height component is marked as derived on an existing event instead
                             // of adding a new one.
-                            if (((CoordComponentType) entry2.Key) == CoordComponentType.GpsHeight)
+                            if (((CoordComponentType) sourceEntry.Key) == CoordComponentType.GpsHeight)
                             {
-                                event3 = this.FindFirstResultWithComponent((ArrayList) hashtable[point.SerialNumber], CoordComponentType.GpsEllipsHeight);
-                                if (event3 != null)
+                                pairedEvent = this.FindFirstResultWithComponent((ArrayList) eventsByPoint[point.SerialNumber], CoordComponentType.GpsEllipsHeight);
+                                if (pairedEvent != null)
                                 {
-                                    event3.ComputedComponents |= CoordComponentType.GpsHeight;
+                                    pairedEvent.ComputedComponents |= CoordComponentType.GpsHeight;
                                 }
                             }
-                            if (((CoordComponentType) entry2.Key) == CoordComponentType.GpsEllipsHeight)
+                            if (((CoordComponentType) sourceEntry.Key) == CoordComponentType.GpsEllipsHeight)
                             {
-                                event3 = this.FindFirstResultWithComponent((ArrayList) hashtable[point.SerialNumber], CoordComponentType.GpsHeight);
-                                if (event3 != null)
+                                pairedEvent = this.FindFirstResultWithComponent((ArrayList) eventsByPoint[point.SerialNumber], CoordComponentType.GpsHeight);
+                                if (pairedEvent != null)
                                 {
-                                    event3.ComputedComponents |= CoordComponentType.GpsEllipsHeight;
+                                    pairedEvent.ComputedComponents |= CoordComponentType.GpsEllipsHeight;
                                 }
                             }
                         }
                     }
-                    foreach (ICoordinate coordinate2 in list)
+                    foreach (ICoordinate storedCoordinate in storedCoordinates)
                     {
                         builder = new SurveyCoordinate(this.Transformer.ITransformer);
                         // A coordinate that cannot be converted to local produces no event and no
                         // quality report.
-                        ICoordinate coordinate3 = this.ConvertToLocalCoordinate(coordinate2, point.SerialNumber);
-                        if (coordinate3 != null)
+                        ICoordinate localCoordinate = this.ConvertToLocalCoordinate(storedCoordinate, point.SerialNumber);
+                        if (localCoordinate != null)
                         {
-                            this.ReportComponentQuality(coordinate3, builder, point.SerialNumber, point.PointID);
+                            this.ReportComponentQuality(localCoordinate, builder, point.SerialNumber, point.PointID);
                             CoordComponentType components = CoordComponentType.None;
                             // Gathers every component this coordinate supplied, e.g. Gps and
                             // GpsHeight from one coordinate give Gps | GpsHeight.
-                            IDictionaryEnumerator enumerator4 = hashtable2.GetEnumerator();
+                            IDictionaryEnumerator enumerator4 = sources.GetEnumerator();
                             while (enumerator4.MoveNext())
                             {
-                                DictionaryEntry entry3 = (DictionaryEntry) enumerator4.Current;
-                                if (coordinate2.Equals(entry3.Value))
+                                DictionaryEntry sourceEntry = (DictionaryEntry) enumerator4.Current;
+                                if (storedCoordinate.Equals(sourceEntry.Value))
                                 {
-                                    components |= (CoordComponentType) entry3.Key;
+                                    components |= (CoordComponentType) sourceEntry.Key;
                                 }
                             }
-                            CoordEntityBase projectCoordinate = this.FindEntityByCoordinate(point.SerialNumber, coordinate2);
+                            CoordEntityBase projectCoordinate = this.FindEntityByCoordinate(point.SerialNumber, storedCoordinate);
                             if (projectCoordinate != null)
                             {
                                 // A matching project coordinate that is disabled records nothing,
@@ -175,13 +175,13 @@ internal partial class BacksightReducer
                                     this.AddEvent(new PointDerivedFromProjectCoordinate(builder.PointNumber, builder.BuildCoordinate(), components, projectCoordinate, true));
                                 }
                             }
-                            else if (coordinate2 is IIDCoordinate)
+                            else if (storedCoordinate is IIDCoordinate)
                             {
-                                this.AddEvent(new PointDerivedFromIDCoordinate(builder.PointNumber, builder.BuildCoordinate(), components, (IIDCoordinate) coordinate2, true));
+                                this.AddEvent(new PointDerivedFromIDCoordinate(builder.PointNumber, builder.BuildCoordinate(), components, (IIDCoordinate) storedCoordinate, true));
                             }
                             else
                             {
-                                this.AddEvent(new PointDerivedFromCoordinate(builder.PointNumber, builder.BuildCoordinate(), components, RawDataStatus.Unset, coordinate2.CoordSystem, true));
+                                this.AddEvent(new PointDerivedFromCoordinate(builder.PointNumber, builder.BuildCoordinate(), components, RawDataStatus.Unset, storedCoordinate.CoordSystem, true));
                             }
                         }
                     }
@@ -190,54 +190,54 @@ internal partial class BacksightReducer
                 {
                     // No position could be found, so earlier matched results are promoted to
                     // resultant and used to compute the point.
-                    ArrayList list3 = (ArrayList) hashtable[point.SerialNumber];
-                    if (list3 != null)
+                    ArrayList pointEvents = (ArrayList) eventsByPoint[point.SerialNumber];
+                    if (pointEvents != null)
                     {
-                        foreach (PointDerivationEvent event2 in list3)
+                        foreach (PointDerivationEvent derivationEvent in pointEvents)
                         {
-                            if ((!event2.IsResultant) && (event2.Status == RawDataStatus.Match))
+                            if ((!derivationEvent.IsResultant) && (derivationEvent.Status == RawDataStatus.Match))
                             {
                                 // The flag is set before the lookup, so the event stays resultant
                                 // even if the loop stops at the break below.
-                                event2.IsResultant = true;
-                                CoordinateComponent builder2 = this.FindPoint(point.SerialNumber);
-                                if (builder2 == null)
+                                derivationEvent.IsResultant = true;
+                                CoordinateComponent pointComponent = this.FindPoint(point.SerialNumber);
+                                if (pointComponent == null)
                                 {
                                     break;
                                 }
-                                SurveyCoordinate b = new SurveyCoordinate(this.Transformer.ITransformer);
-                                ResultCoordinate resultCoordinate = event2.ResultCoordinate;
+                                SurveyCoordinate derived = new SurveyCoordinate(this.Transformer.ITransformer);
+                                ResultCoordinate resultCoordinate = derivationEvent.ResultCoordinate;
                                 // Horizontal values are copied only from geographic results;
                                 // elevation and ellipsoid height are copied whatever the
                                 // coordinate system.
                                 if (resultCoordinate.HasHorizontal && (resultCoordinate.CoordSystem == CoordSystem.Geo))
                                 {
-                                    Component component = resultCoordinate.GetComponent(CoordComponentType.Gps);
-                                    b.SetHorizontal(component[0], component[1], component.CoordQuality, component.MaxStdDev);
+                                    Component horizontal = resultCoordinate.GetComponent(CoordComponentType.Gps);
+                                    derived.SetHorizontal(horizontal[0], horizontal[1], horizontal.CoordQuality, horizontal.MaxStdDev);
                                 }
                                 if (resultCoordinate.HasElevation)
                                 {
-                                    Component component2 = resultCoordinate.GetComponent(CoordComponentType.GpsHeight);
-                                    b.SetElevation(component2[0], component2.CoordQuality, component2.StdDev[0]);
+                                    Component elevation = resultCoordinate.GetComponent(CoordComponentType.GpsHeight);
+                                    derived.SetElevation(elevation[0], elevation.CoordQuality, elevation.StdDev[0]);
                                 }
                                 if (resultCoordinate.HasEllipsHeight)
                                 {
-                                    Component component3 = resultCoordinate.GetComponent(CoordComponentType.GpsEllipsHeight);
-                                    b.SetEllipsHeight(component3[0], component3.CoordQuality, component3.StdDev[0]);
+                                    Component ellipsHeight = resultCoordinate.GetComponent(CoordComponentType.GpsEllipsHeight);
+                                    derived.SetEllipsHeight(ellipsHeight[0], ellipsHeight.CoordQuality, ellipsHeight.StdDev[0]);
                                 }
                                 // The point is recomputed only when the built coordinate yields at
                                 // least one component type.
-                                if (builder2.ComputeComponentTypes(b) != CoordComponentType.None)
+                                if (pointComponent.ComputeComponentTypes(derived) != CoordComponentType.None)
                                 {
                                     NotComputedPointError error = null;
-                                    foreach (ICompengineEvent event3 in this.ComputationResults.Events)
+                                    foreach (ICompengineEvent existingEvent in this.ComputationResults.Events)
                                     {
                                         // Only the first not-computed error for this point is
                                         // removed, so a later computation is not reported as
                                         // failed.
-                                        if ((event3 is NotComputedPointError) && (((EventBelongsToEntities) event3).SerialNumber == point.SerialNumber))
+                                        if ((existingEvent is NotComputedPointError) && (((EventBelongsToEntities) existingEvent).SerialNumber == point.SerialNumber))
                                         {
-                                            error = event3 as NotComputedPointError;
+                                            error = existingEvent as NotComputedPointError;
                                             break;
                                         }
                                     }
@@ -246,7 +246,7 @@ internal partial class BacksightReducer
                                         this.ComputationResults.Events.Remove(error);
                                     }
                                     Dictionary<uint, CoordinateComponent> resultCoordinates = new Dictionary<uint, CoordinateComponent>();
-                                    resultCoordinates.Add(point.SerialNumber, builder2);
+                                    resultCoordinates.Add(point.SerialNumber, pointComponent);
                                     // Computes just this one point through the shared path used
                                     // for all points.
                                     this.ComputeAllPoints(resultCoordinates);
@@ -265,36 +265,36 @@ internal partial class BacksightReducer
     /// </summary>
     private void DeriveFromProjectCoordinates(ProgressState state, double total, Project project)
     {
-        Hashtable hashtable = PointDerivationEvent.RemovePDEOverhead(this.Events);
-        using (ProgressLoop loop = new ProgressLoop(state, total, hashtable.Count))
+        Hashtable eventsByPoint = PointDerivationEvent.RemovePDEOverhead(this.Events);
+        using (ProgressLoop loop = new ProgressLoop(state, total, eventsByPoint.Count))
         {
-            foreach (DictionaryEntry entry in hashtable)
+            foreach (DictionaryEntry entry in eventsByPoint)
             {
                 loop.Move();
-                foreach (CoordEntityBase base2 in this.compEngine.GetSnapInsForPoint((uint) entry.Key))
+                foreach (CoordEntityBase snapIn in this.compEngine.GetSnapInsForPoint((uint) entry.Key))
                 {
-                    bool flag = false;
-                    foreach (PointDerivationEvent event2 in (ArrayList) entry.Value)
+                    bool alreadyReferenced = false;
+                    foreach (PointDerivationEvent derivationEvent in (ArrayList) entry.Value)
                     {
-                        if ((event2 is PointDerivedFromProjectCoordinate) && (((PointDerivedFromProjectCoordinate) event2).CoordEntitySerial == base2.SerialNumber))
+                        if ((derivationEvent is PointDerivedFromProjectCoordinate) && (((PointDerivedFromProjectCoordinate) derivationEvent).CoordEntitySerial == snapIn.SerialNumber))
                         {
-                            flag = true;
+                            alreadyReferenced = true;
                             break;
                         }
                     }
-                    if (!flag && (base2.Status != EnabledStatus.Disabled))
+                    if (!alreadyReferenced && (snapIn.Status != EnabledStatus.Disabled))
                     {
                         // A fallback coordinate is skipped when hidden, or when the point already
                         // has a recomputed result that supersedes it.
-                        if (base2.Coordinate is Fallback)
+                        if (snapIn.Coordinate is Fallback)
                         {
-                            if (!base2.IsVisible || (this.ComputationResults.ComputedPoints[(uint) entry.Key] is Recomputed))
+                            if (!snapIn.IsVisible || (this.ComputationResults.ComputedPoints[(uint) entry.Key] is Recomputed))
                             {
                                 continue;
                             }
                         }
                         SurveyCoordinate builder = new SurveyCoordinate(this.Transformer.ITransformer);
-                        ICoordinate incoming = this.ConvertToLocalCoordinate(base2.Coordinate, (uint) entry.Key);
+                        ICoordinate incoming = this.ConvertToLocalCoordinate(snapIn.Coordinate, (uint) entry.Key);
                         if (incoming != null)
                         {
                             // Assumes every serial in the event table resolves to a Point in the
@@ -302,7 +302,7 @@ internal partial class BacksightReducer
                             CoordComponentType components = this.ReportComponentQuality(incoming, builder, (uint) entry.Key, ((Point) project.Concordance.Lookup((uint) entry.Key)).PointID);
                             // The last argument is false here, while events from stored
                             // coordinates in the first pass pass true.
-                            this.AddEvent(new PointDerivedFromProjectCoordinate(builder.PointNumber, builder.BuildCoordinate(), components, base2, false));
+                            this.AddEvent(new PointDerivedFromProjectCoordinate(builder.PointNumber, builder.BuildCoordinate(), components, snapIn, false));
                         }
                     }
                 }
@@ -319,11 +319,11 @@ internal partial class BacksightReducer
 
     private void RecomputeWithProgress(ProgressState state, double total)
     {
-        Hashtable hashtable = PointDerivationEvent.RemovePDEOverhead(this.Events);
+        Hashtable eventsByPoint = PointDerivationEvent.RemovePDEOverhead(this.Events);
         // Progress advances once per point that has derivation events.
-        using (ProgressLoop loop = new ProgressLoop(state, total, hashtable.Count))
+        using (ProgressLoop loop = new ProgressLoop(state, total, eventsByPoint.Count))
         {
-            this.CheckPointTolerances(hashtable, loop);
+            this.CheckPointTolerances(eventsByPoint, loop);
         }
     }
 }

@@ -166,73 +166,73 @@ internal partial class BacksightReducer
 
     internal static CoordQuality GetComponentQuality(ICollection<CoordinateComponent> components, CoordComponentType componentType)
     {
-        CoordQuality coordQuality = 0;
+        CoordQuality bestQuality = 0;
         foreach (CoordinateComponent component in components)
         {
             switch (componentType)
             {
                 case CoordComponentType.Horiz:
-                    if (component.HorizontalQuality > coordQuality)
+                    if (component.HorizontalQuality > bestQuality)
                     {
-                        coordQuality = component.HorizontalQuality;
+                        bestQuality = component.HorizontalQuality;
                     }
                     break;
                 case CoordComponentType.Vert:
-                    if (component.ElevationQuality > coordQuality)
+                    if (component.ElevationQuality > bestQuality)
                     {
-                        coordQuality = component.ElevationQuality;
+                        bestQuality = component.ElevationQuality;
                     }
                     break;
                 default:
                     throw new ApplicationException(XorCharTransform.Transform("", 60167));
             }
         }
-        if (coordQuality != 0)
+        if (bestQuality != 0)
         {
-            return coordQuality;
+            return bestQuality;
         }
         return (CoordQuality)CoordQualityUnknown;
     }
 
-    internal static ObservationQuality ToObservationQuality(CoordQuality q)
+    internal static ObservationQuality ToObservationQuality(CoordQuality quality)
     {
-        if ((int)q <= CoordQualityExcellent)
+        if ((int)quality <= CoordQualityExcellent)
         {
             return ObservationQuality.Good;
         }
-        if ((int)q <= CoordQualityFair)
+        if ((int)quality <= CoordQualityFair)
         {
             return ObservationQuality.NotUsedInComputation;
         }
-        if ((int)q <= CoordQualityPoor)
+        if ((int)quality <= CoordQualityPoor)
         {
             return ObservationQuality.Medium;
         }
         return ObservationQuality.Bad;
     }
 
-    internal void AddEvent(ICompengineEvent e)
+    internal void AddEvent(ICompengineEvent compengineEvent)
     {
-        PointDerivationEvent pointDerivationEvent = e as PointDerivationEvent;
+        PointDerivationEvent pointDerivationEvent = compengineEvent as PointDerivationEvent;
         if (pointDerivationEvent != null)
         {
             if (pointDerivationEvent.ComputedPoint == 0u)
             {
                 throw new Exception(XorCharTransform.Transform("", 60509));
             }
-            List<PointDerivationEvent> list;
-            if (!this.DerivationEventsByPoint.TryGetValue(pointDerivationEvent.ComputedPoint, out list))
+            List<PointDerivationEvent> pointEvents;
+            if (!this.DerivationEventsByPoint.TryGetValue(pointDerivationEvent.ComputedPoint, out pointEvents))
             {
-                list = new List<PointDerivationEvent>();
-                list.Add(pointDerivationEvent);
-                this.DerivationEventsByPoint.Add(pointDerivationEvent.ComputedPoint, list);
+                pointEvents = new List<PointDerivationEvent>();
+                pointEvents.Add(pointDerivationEvent);
+                this.DerivationEventsByPoint.Add(pointDerivationEvent.ComputedPoint, pointEvents);
             }
             else
             {
                 if (pointDerivationEvent.IsResultant)
                 {
                     // A resultant event takes over the components it computes from earlier events
-                    foreach (PointDerivationEvent existing in list)
+                    foreach (PointDerivationEvent existing in pointEvents)
                     {
                         if ((existing.ComputedComponents & pointDerivationEvent.ComputedComponents) != 0)
                         {
@@ -240,10 +240,10 @@ internal partial class BacksightReducer
                         }
                     }
                 }
-                list.Add(pointDerivationEvent);
+                pointEvents.Add(pointDerivationEvent);
             }
         }
-        this.ComputationResults.Events.Add(e);
+        this.ComputationResults.Events.Add(compengineEvent);
     }
 
     internal void InitializeEvents()

@@ -10,153 +10,153 @@ internal partial class BacksightReducer
 	/// Returns true only when at least one entry had a valid setup (TotalStation) or a known
 	/// horizontal position (other codes), so callers can tell whether this pass produced anything.
 	/// </summary>
-	private bool ProcessRawData(ErrorCodes d)
+	private bool ProcessRawData(ErrorCodes stage)
 	{
-		// num is the position in the list, num2 the entries counted so far in this pass, num3 the
+		// index is the position in the list, passCount the entries counted so far in this pass, totalCount the
 		// running total checked at the end.
-		int num = 0;
-		int num2 = 0;
-		int num3 = 0;
-		List<RawDataEntry> list = StationPointPairs;
-		bool flag = default(bool);
-		foreach (RawDataEntry item in list)
+		int index = 0;
+		int passCount = 0;
+		int totalCount = 0;
+		List<RawDataEntry> pairs = StationPointPairs;
+		bool setupValid = default(bool);
+		foreach (RawDataEntry entry in pairs)
 		{
-			if (d == ErrorCodes.TotalStation)
+			if (stage == ErrorCodes.TotalStation)
 			{
-				flag = false;
-				if (item.Station is Brimeto.Vce.Data.RawData.RDTotalStation)
+				setupValid = false;
+				if (entry.Station is Brimeto.Vce.Data.RawData.RDTotalStation)
 				{
-					Brimeto.Vce.Data.RawData.RDTotalStation rDTotalStation = (Brimeto.Vce.Data.RawData.RDTotalStation)(object)item.Station;
+					Brimeto.Vce.Data.RawData.RDTotalStation totalStation = (Brimeto.Vce.Data.RawData.RDTotalStation)(object)entry.Station;
 					// Stations whose serial is in RemovedPointSerials are skipped before any setup
 					// check is done.
-					if (RemovedPointSerials.Contains(((Brimeto.Vce.Data.RawData.RawDataBase)rDTotalStation).SerialNumber))
+					if (RemovedPointSerials.Contains(((Brimeto.Vce.Data.RawData.RawDataBase)totalStation).SerialNumber))
 					{
 						continue;
 					}
-					switch (rDTotalStation.SetupType)
+					switch (totalStation.SetupType)
 					{
 					case Brimeto.Vce.Data.RawData.SetupType.TwoPoint:
-						flag = StationOrientation.IsSetupTypeOneValid(this, item.Point, rDTotalStation);
+						setupValid = StationOrientation.IsSetupTypeOneValid(this, entry.Point, totalStation);
 						break;
 					case Brimeto.Vce.Data.RawData.SetupType.ThreePoint:
-						flag = StationOrientation.IsSetupTypeTwoValid(this, item.Point, rDTotalStation);
+						setupValid = StationOrientation.IsSetupTypeTwoValid(this, entry.Point, totalStation);
 						break;
 					case Brimeto.Vce.Data.RawData.SetupType.ThreeSlope:
 					case Brimeto.Vce.Data.RawData.SetupType.TwoPlaneAngle:
-						flag = TotalStationSetupCalculator.ComputeSetup(this, item.Point, rDTotalStation);
+						setupValid = TotalStationSetupCalculator.ComputeSetup(this, entry.Point, totalStation);
 						break;
 					case Brimeto.Vce.Data.RawData.SetupType.Resection:
 						// A resection with more than one backsight point is validated like a
 						// three-point setup, or fully computed when the station has no horizontal
 						// position yet. With one backsight it falls back to the two-point check.
-						if (RawDataCache.GetBacksightPoints(rDTotalStation).Count > 1)
+						if (RawDataCache.GetBacksightPoints(totalStation).Count > 1)
 						{
 							// The setup is computed only when the station has neither a known
 							// horizontal position nor a primary CSD component; otherwise the
 							// existing position is checked.
-							if (!item.Point.IsHorizontalKnown && !Adjuster.HasPrimaryComponent(item.Point.PointNumber, Brimeto.Vce.Coordinates.CoordSystem.CSD))
+							if (!entry.Point.IsHorizontalKnown && !Adjuster.HasPrimaryComponent(entry.Point.PointNumber, Brimeto.Vce.Coordinates.CoordSystem.CSD))
 							{
-								flag = TotalStationSetupCalculator.ComputeSetup(this, item.Point, rDTotalStation);
+								setupValid = TotalStationSetupCalculator.ComputeSetup(this, entry.Point, totalStation);
 							}
 							else
 							{
-								flag = StationOrientation.IsSetupTypeTwoValid(this, item.Point, rDTotalStation);
+								setupValid = StationOrientation.IsSetupTypeTwoValid(this, entry.Point, totalStation);
 							}
 						}
 						else
 						{
-							flag = StationOrientation.IsSetupTypeOneValid(this, item.Point, rDTotalStation);
+							setupValid = StationOrientation.IsSetupTypeOneValid(this, entry.Point, totalStation);
 						}
 						break;
-					// A benchmark setup leaves flag false, so it is never reduced or counted.
+					// A benchmark setup leaves setupValid false, so it is never reduced or counted.
 					case Brimeto.Vce.Data.RawData.SetupType.Benchmark:
 						break;
 					}
-					if (flag)
+					if (setupValid)
 					{
 						// Observations are reduced only when the station is not pending, but a
 						// valid setup is counted either way.
-						if (!PendingStationSerials.Contains(((Brimeto.Vce.Data.RawData.RawDataBase)rDTotalStation).SerialNumber))
+						if (!PendingStationSerials.Contains(((Brimeto.Vce.Data.RawData.RawDataBase)totalStation).SerialNumber))
 						{
-							ReduceTotalStationObservations(rDTotalStation);
+							ReduceTotalStationObservations(totalStation);
 						}
-						num2++;
+						passCount++;
 					}
 				}
 			}
 			else
 			{
-				switch (d)
+				switch (stage)
 				{
 				case ErrorCodes.RtkVector:
-					HasRtkVectorObservations(item.Point);
+					HasRtkVectorObservations(entry.Point);
 					break;
 				case ErrorCodes.Intersection:
-					IntersectionDeriver.DerivePoint(this, item.Point);
+					IntersectionDeriver.DerivePoint(this, entry.Point);
 					break;
 				case ErrorCodes.Backsight:
-					DeriveBacksightPoints(item.Point);
+					DeriveBacksightPoints(entry.Point);
 					break;
 				case ErrorCodes.Laser:
-					HasLaserObservations(item.Point);
+					HasLaserObservations(entry.Point);
 					break;
 				case ErrorCodes.GroundVector:
-					HasGroundVectorObservations(item.Point);
+					HasGroundVectorObservations(entry.Point);
 					break;
 				}
-				if (item.Point.IsHorizontalKnown)
+				if (entry.Point.IsHorizontalKnown)
 				{
-					num2++;
+					passCount++;
 				}
 			}
 			// Progress is reported every 100 entries, skipping index 0.
-			if (num > 0 && num % 100 == 0)
+			if (index > 0 && index % 100 == 0)
 			{
 				ComputeProgress(0);
 			}
 			// On the last entry, this pass's count is added to the total. The counters are reset
 			// only when something was counted.
-			if (list.Count == num + 1)
+			if (pairs.Count == index + 1)
 			{
-				num3 += num2;
-				if (num2 != 0)
+				totalCount += passCount;
+				if (passCount != 0)
 				{
-					num = -1;
-					num2 = 0;
+					index = -1;
+					passCount = 0;
 				}
 			}
-			num++;
+			index++;
 		}
-		return num3 != 0;
+		return totalCount != 0;
 	}
 
 	/// <summary>
 	/// Results are grouped by station setup serial, so one station can hold several results of
 	/// different kinds.
 	/// </summary>
-	public void AddTotalStationSetup(Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult d)
+	public void AddTotalStationSetup(Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult setupResult)
 	{
-		List<Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult> value = default(List<Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult>);
-		if (!stationResults.TryGetValue(d.StationSetupSerialNumber, out value))
+		List<Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult> results = default(List<Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult>);
+		if (!stationResults.TryGetValue(setupResult.StationSetupSerialNumber, out results))
 		{
-			stationResults[d.StationSetupSerialNumber] = value = new List<Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult>();
+			stationResults[setupResult.StationSetupSerialNumber] = results = new List<Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult>();
 		}
-		value.Add(d);
+		results.Add(setupResult);
 	}
 
 	/// <summary>
 	/// Returns the first TotalStationSetupResult stored for the serial, or null when the serial is
 	/// unknown or holds no result of that type.
 	/// </summary>
-	public Brimeto.Vce.Data.Results.ComputationEngine.TotalStationSetupResult GetTotalStationSetup(uint d)
+	public Brimeto.Vce.Data.Results.ComputationEngine.TotalStationSetupResult GetTotalStationSetup(uint stationSetupSerial)
 	{
-		List<Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult> value = default(List<Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult>);
-		if (stationResults.TryGetValue(d, out value))
+		List<Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult> results = default(List<Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult>);
+		if (stationResults.TryGetValue(stationSetupSerial, out results))
 		{
-			foreach (Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult item in value)
+			foreach (Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult result in results)
 			{
-				Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult obj = item;
-				if (obj is Brimeto.Vce.Data.Results.ComputationEngine.TotalStationSetupResult tSResult)
+				Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult setupResult = result;
+				if (setupResult is Brimeto.Vce.Data.Results.ComputationEngine.TotalStationSetupResult tSResult)
 				{
 					return tSResult;
 				}
@@ -166,28 +166,28 @@ internal partial class BacksightReducer
 		return null;
 	}
 
-	public void AddPhotoStationSetup(Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult d)
+	public void AddPhotoStationSetup(Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult setupResult)
 	{
-		List<Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult> value = default(List<Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult>);
-		if (!photoStationSetups.TryGetValue(d.StationSetupSerialNumber, out value))
+		List<Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult> results = default(List<Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult>);
+		if (!photoStationSetups.TryGetValue(setupResult.StationSetupSerialNumber, out results))
 		{
-			photoStationSetups[d.StationSetupSerialNumber] = value = new List<Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult>();
+			photoStationSetups[setupResult.StationSetupSerialNumber] = results = new List<Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult>();
 		}
-		value.Add(d);
+		results.Add(setupResult);
 	}
 
 	/// <summary>
 	/// Returns the first PhotoStationSetupResult for the serial, or null when there is none.
 	/// </summary>
-	public Brimeto.Vce.Data.Results.ComputationEngine.PhotoStationSetupResult GetPhotoStationSetup(uint d)
+	public Brimeto.Vce.Data.Results.ComputationEngine.PhotoStationSetupResult GetPhotoStationSetup(uint stationSetupSerial)
 	{
-		List<Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult> value = default(List<Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult>);
-		if (photoStationSetups.TryGetValue(d, out value))
+		List<Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult> results = default(List<Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult>);
+		if (photoStationSetups.TryGetValue(stationSetupSerial, out results))
 		{
-			foreach (Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult item in value)
+			foreach (Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult result in results)
 			{
-				Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult obj = item;
-				if (obj is Brimeto.Vce.Data.Results.ComputationEngine.PhotoStationSetupResult pSResult)
+				Brimeto.Vce.Data.Results.ComputationEngine.IStationSetupResult setupResult = result;
+				if (setupResult is Brimeto.Vce.Data.Results.ComputationEngine.PhotoStationSetupResult pSResult)
 				{
 					return pSResult;
 				}
@@ -197,135 +197,135 @@ internal partial class BacksightReducer
 		return null;
 	}
 
-	public Brimeto.Vce.Data.Results.ComputationEngine.BearingMean GetBearingMean(uint d, uint e)
+	public Brimeto.Vce.Data.Results.ComputationEngine.BearingMean GetBearingMean(uint stationSerial, uint targetSerial)
 	{
 		// Serial 0 is rejected for either point before any lookup is made.
-		if (d == 0 || e == 0)
+		if (stationSerial == 0 || targetSerial == 0)
 		{
 			throw new ArgumentException();
 		}
-		return (Brimeto.Vce.Data.Results.ComputationEngine.BearingMean)ProcessState.GetCachedCalculateFeatureObject(Brimeto.Vce.Data.RawData.RawDataKey.Observations.Azimuth, d, FindPoint(d), e, FindPoint(e));
+		return (Brimeto.Vce.Data.Results.ComputationEngine.BearingMean)ProcessState.GetCachedCalculateFeatureObject(Brimeto.Vce.Data.RawData.RawDataKey.Observations.Azimuth, stationSerial, FindPoint(stationSerial), targetSerial, FindPoint(targetSerial));
 	}
 
 	/// <summary>
 	/// The bearing is turned into an azimuth, passed through the CSD grid-to-coordinate azimuth
 	/// conversion, and turned back into a bearing.
 	/// </summary>
-	internal double ConvertBearingToGridBearing(double d)
+	internal double ConvertBearingToGridBearing(double bearing)
 	{
-		double num = Reductions.ConvertBearingToAzimuth(d);
-		num = Transformer.CSD.GridAzimuthToCoordinateAzimuth(num);
-		return Reductions.ConvertAzimuthToBearing(num);
+		double azimuth = Reductions.ConvertBearingToAzimuth(bearing);
+		azimuth = Transformer.CSD.GridAzimuthToCoordinateAzimuth(azimuth);
+		return Reductions.ConvertAzimuthToBearing(azimuth);
 	}
 
-	internal List<Brimeto.Vce.Data.RawData.RDAzimuth> GetStationAzimuths(uint d)
+	internal List<Brimeto.Vce.Data.RawData.RDAzimuth> GetStationAzimuths(uint pointNumber)
 	{
-		List<Brimeto.Vce.Data.RawData.RDAzimuth> list = new List<Brimeto.Vce.Data.RawData.RDAzimuth>();
-		foreach (Brimeto.Vce.Data.RawData.RDTotalStation stationsAt in RawDataCache.GetStationsAt(Brimeto.Vce.Data.RawData.RawDataKey.Stations.TSStation, d))
+		List<Brimeto.Vce.Data.RawData.RDAzimuth> azimuths = new List<Brimeto.Vce.Data.RawData.RDAzimuth>();
+		foreach (Brimeto.Vce.Data.RawData.RDTotalStation station in RawDataCache.GetStationsAt(Brimeto.Vce.Data.RawData.RawDataKey.Stations.TSStation, pointNumber))
 		{
-			list.AddRange(stationsAt.Azimuths);
+			azimuths.AddRange(station.Azimuths);
 		}
-		return list;
+		return azimuths;
 	}
 
-	internal void GetTotalStationCounts(out int d, out int e, out int t)
+	internal void GetTotalStationCounts(out int planCount, out int heightCount, out int verticalCount)
 	{
-		BoundsCalculator.CountStations(knownPoints.Values, out d, out e, out t);
+		BoundsCalculator.CountStations(knownPoints.Values, out planCount, out heightCount, out verticalCount);
 	}
 
-	internal void GetPendingStationCounts(out int d, out int e, out int t)
+	internal void GetPendingStationCounts(out int planCount, out int heightCount, out int verticalCount)
 	{
-		BoundsCalculator.CountStations(pendingStationRecords.Values, out d, out e, out t);
+		BoundsCalculator.CountStations(pendingStationRecords.Values, out planCount, out heightCount, out verticalCount);
 	}
 
-	internal CoordinateComponent FindTotalStation(uint d)
+	internal CoordinateComponent FindTotalStation(uint pointNumber)
 	{
-		if (knownPoints.TryGetValue(d, out var value))
+		if (knownPoints.TryGetValue(pointNumber, out var station))
 		{
-			return value;
+			return station;
 		}
 		return null;
 	}
 
 	/// <summary>
-	/// The cache filter is switched to d for the scan and put back afterwards.
+	/// The cache filter is switched to scanFilter for the scan and put back afterwards.
 	/// </summary>
-	private void LoadObservedStations(Brimeto.SCS900.Data.VclData.RawDataCache.FilterCharacteristics d)
+	private void LoadObservedStations(Brimeto.SCS900.Data.VclData.RawDataCache.FilterCharacteristics scanFilter)
 	{
 		Brimeto.SCS900.Data.VclData.RawDataCache.FilterCharacteristics characteristic = RawDataCache.Characteristic;
-		RawDataCache.Characteristic = d;
+		RawDataCache.Characteristic = scanFilter;
 		RawDataSideShots rawDataSideShots = new RawDataSideShots(RawDataCache);
-		ArrayList arrayList = new ArrayList(RawDataCache.IRawDataAccess.AllOccupiedPoints);
+		ArrayList occupiedPoints = new ArrayList(RawDataCache.IRawDataAccess.AllOccupiedPoints);
 		// The first point of each trajectory is treated as an occupied station as well.
-		foreach (Brimeto.Vce.Data.GNSSData.Trajectory current in ActiveProject.GetMemberContainer(Brimeto.Vce.Interfaces.Client.MandatoryContainers.Trajectories).OfType<Brimeto.Vce.Data.GNSSData.Trajectory>())
+		foreach (Brimeto.Vce.Data.GNSSData.Trajectory trajectory in ActiveProject.GetMemberContainer(Brimeto.Vce.Interfaces.Client.MandatoryContainers.Trajectories).OfType<Brimeto.Vce.Data.GNSSData.Trajectory>())
 		{
-			arrayList.Add(current.Point1.SerialNumber);
+			occupiedPoints.Add(trajectory.Point1.SerialNumber);
 		}
-		foreach (uint item in arrayList)
+		foreach (uint occupiedPoint in occupiedPoints)
 		{
-			GetOrCreateStation(item);
-			foreach (uint observedPointsFrom in RawDataCache.GetObservedPointsFrom(item))
+			GetOrCreateStation(occupiedPoint);
+			foreach (uint observedPoint in RawDataCache.GetObservedPointsFrom(occupiedPoint))
 			{
 				// Non-side-shot points become stations. A side shot gets a plain component only if
 				// neither entry table holds it yet.
-				if (!rawDataSideShots.IsSideShot(observedPointsFrom))
+				if (!rawDataSideShots.IsSideShot(observedPoint))
 				{
-					GetOrCreateStation(observedPointsFrom);
+					GetOrCreateStation(observedPoint);
 				}
-				else if (!SecondaryEntries.ContainsKey(observedPointsFrom) && !PrimaryEntries.ContainsKey(observedPointsFrom))
+				else if (!SecondaryEntries.ContainsKey(observedPoint) && !PrimaryEntries.ContainsKey(observedPoint))
 				{
-					CoordinateComponent bn2 = new CoordinateComponent(observedPointsFrom, compEngine.GetDefaultLabel(observedPointsFrom), Transformer.ITransformer, PointStore);
-					RegisterUpdatedPoint(bn2);
+					CoordinateComponent sideShotPoint = new CoordinateComponent(observedPoint, compEngine.GetDefaultLabel(observedPoint), Transformer.ITransformer, PointStore);
+					RegisterUpdatedPoint(sideShotPoint);
 				}
 			}
 		}
 		RawDataCache.Characteristic = characteristic;
 	}
 
-	private void ApplyComputeRequests(Brimeto.SCS900.Data.VclData.RawDataCache.FilterCharacteristics d)
+	private void ApplyComputeRequests(Brimeto.SCS900.Data.VclData.RawDataCache.FilterCharacteristics scanFilter)
 	{
 		Brimeto.SCS900.Data.VclData.RawDataCache.FilterCharacteristics characteristic = RawDataCache.Characteristic;
-		RawDataCache.Characteristic = d;
+		RawDataCache.Characteristic = scanFilter;
 		uint serialNumber = default(uint);
-		foreach (Brimeto.Vce.Data.RawData.RawDataBase item in RawDataCache.IRawDataAccess.AllRawData)
+		foreach (Brimeto.Vce.Data.RawData.RawDataBase rawData in RawDataCache.IRawDataAccess.AllRawData)
 		{
-			if (!(item is Brimeto.Vce.Data.RawData.IRequestComputeStation requestComputeStation) || !requestComputeStation.RequestCompute)
+			if (!(rawData is Brimeto.Vce.Data.RawData.IRequestComputeStation requestComputeStation) || !requestComputeStation.RequestCompute)
 			{
 				continue;
 			}
-			serialNumber = RawDataCache.IRawDataAccess.FindPoint((Brimeto.Vce.Data.RawData.IPointIDProvider)item).SerialNumber;
+			serialNumber = RawDataCache.IRawDataAccess.FindPoint((Brimeto.Vce.Data.RawData.IPointIDProvider)rawData).SerialNumber;
 			GetOrCreateStation(serialNumber);
 		}
 		RawDataCache.Characteristic = characteristic;
 	}
 
 	/// <summary>
-	/// Any pending record for d is removed first, even when a known station is returned. A pending
+	/// Any pending record for pointNumber is removed first, even when a known station is returned. A pending
 	/// record that is not yet known is reused rather than rebuilt.
 	/// </summary>
-	internal CoordinateComponent GetOrCreateStation(uint d)
+	internal CoordinateComponent GetOrCreateStation(uint pointNumber)
 	{
-		CoordinateComponent value = null;
-		if (pendingStationRecords.ContainsKey(d))
+		CoordinateComponent pending = null;
+		if (pendingStationRecords.ContainsKey(pointNumber))
 		{
-			value = pendingStationRecords[d];
-			pendingStationRecords.Remove(d);
+			pending = pendingStationRecords[pointNumber];
+			pendingStationRecords.Remove(pointNumber);
 		}
-		CoordinateComponent bn2 = FindTotalStation(d);
-		if (bn2 != null)
+		CoordinateComponent station = FindTotalStation(pointNumber);
+		if (station != null)
 		{
-			return bn2;
+			return station;
 		}
-		if (value != null)
+		if (pending != null)
 		{
-			bn2 = value;
+			station = pending;
 		}
 		else
 		{
-			bn2 = new CoordinateComponent(d, compEngine.GetDefaultLabel(d), Transformer.ITransformer, PointStore);
+			station = new CoordinateComponent(pointNumber, compEngine.GetDefaultLabel(pointNumber), Transformer.ITransformer, PointStore);
 		}
 		// Dictionary.Add throws if PrimaryEntries already holds this point number.
-		PrimaryEntries.Add(bn2.PointNumber, bn2);
-		return bn2;
+		PrimaryEntries.Add(station.PointNumber, station);
+		return station;
 	}
 }

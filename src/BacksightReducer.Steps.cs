@@ -19,9 +19,9 @@ using Brimeto.SCS900.Data.VclData;
 		private void DeriveTrajectoryPoints()
 		{
 			ICoordinate coordinate;
-			CoordComponentType coordComponentType;
-			CoordComponentType coordComponentType2;
-			CoordQuality coordQuality;
+			CoordComponentType changedComponents;
+			CoordComponentType availableComponents;
+			CoordQuality ellipsHeightQuality;
 			CoordQuality horizontalQuality;
 			CoordQuality verticalQuality;
 			foreach (Trajectory trajectory in from t in this.ActiveProject.GetMemberContainer(MandatoryContainers.Trajectories).OfType<Trajectory>()
@@ -29,101 +29,101 @@ using Brimeto.SCS900.Data.VclData;
 				select t)
 			{
 				Point point = trajectory.Point1;
-				CoordinateComponent tb = this.FindPoint(point.SerialNumber);
-				if (tb == null || !tb.Is3D)
+				CoordinateComponent anchor = this.FindPoint(point.SerialNumber);
+				if (anchor == null || !anchor.Is3D)
 				{
 					continue;
 				}
-				ICoordinate coordinate2 = tb.LlhCoordinate;
-				if (coordinate2 != null && coordinate2.Is3D)
+				ICoordinate anchorCoordinate = anchor.LlhCoordinate;
+				if (anchorCoordinate != null && anchorCoordinate.Is3D)
 				{
-					List<ITrajectoryElement> markersForPoints = trajectory.GetMarkersForPoints(coordinate2, out horizontalQuality, out verticalQuality);
+					List<ITrajectoryElement> markersForPoints = trajectory.GetMarkersForPoints(anchorCoordinate, out horizontalQuality, out verticalQuality);
 					using (List<ITrajectoryElement>.Enumerator enumerator2 = markersForPoints.GetEnumerator())
 					{
 						while (enumerator2.MoveNext())
 						{
-							ITrajectoryElement b = enumerator2.Current;
+							ITrajectoryElement marker = enumerator2.Current;
 							// A point seen along the trajectory but not yet known is created with
 							// a default label and registered as updated, so later steps see it.
-							CoordinateComponent tb3 = this.FindPoint(b.PointSerial);
-							if (tb3 == null)
+							CoordinateComponent target = this.FindPoint(marker.PointSerial);
+							if (target == null)
 							{
-								tb3 = new CoordinateComponent(b.PointSerial, this.compEngine.GetDefaultLabel(b.PointSerial), this.Transformer.ITransformer, this.PointStore);
-								this.RegisterUpdatedPoint(tb3);
+								target = new CoordinateComponent(marker.PointSerial, this.compEngine.GetDefaultLabel(marker.PointSerial), this.Transformer.ITransformer, this.PointStore);
+								this.RegisterUpdatedPoint(target);
 							}
-							bool flag = false;
-							List<PointDerivationEvent> list;
+							bool alreadyDerived = false;
+							List<PointDerivationEvent> derivations;
 							// A point already derived from this same anchor point is skipped, so
 							// re-running the step does not log a duplicate derivation.
-							if (this.DerivationEventsByPoint.TryGetValue(b.PointSerial, out list))
+							if (this.DerivationEventsByPoint.TryGetValue(marker.PointSerial, out derivations))
 							{
-								foreach (PointDerivationEvent obj in from ev in list
+								foreach (PointDerivationEvent derivationEvent in from ev in derivations
 									where ev is PointDerivedFromTrajectory
 									select ev)
 								{
-									PointDerivedFromTrajectory pointDerivedFromTrajectory2 = (PointDerivedFromTrajectory)obj;
-									if (pointDerivedFromTrajectory2.ComputedFrom == point.SerialNumber)
+									PointDerivedFromTrajectory trajectoryEvent = (PointDerivedFromTrajectory)derivationEvent;
+									if (trajectoryEvent.ComputedFrom == point.SerialNumber)
 									{
-										flag = true;
+										alreadyDerived = true;
 										break;
 									}
 								}
 							}
-							if (!flag)
+							if (!alreadyDerived)
 							{
-								Point3D position = b.Position;
+								Point3D position = marker.Position;
 								if (position.Is3D)
 								{
 									// Easting and northing are passed as Y then X, the order
 									// ResultCoordinate expects here; the same swap is used for
 									// SetHorizontal below.
-									ResultCoordinate resultCoordinate = new ResultCoordinate(CoordSystem.Local, b.Position.Y, b.Position.X, horizontalQuality, EnabledStatus.Enabled, b.Position.Z, verticalQuality, EnabledStatus.Enabled, CoordComponentType.Elevation);
+									ResultCoordinate resultCoordinate = new ResultCoordinate(CoordSystem.Local, marker.Position.Y, marker.Position.X, horizontalQuality, EnabledStatus.Enabled, marker.Position.Z, verticalQuality, EnabledStatus.Enabled, CoordComponentType.Elevation);
 									coordinate = this.Transformer.ITransformer.Transform(resultCoordinate, CoordType.LLHLocal);
-									coordComponentType = 0;
-									coordComponentType2 = CoordComponentType.Horizontal | CoordComponentType.Elevation;
+									changedComponents = 0;
+									availableComponents = CoordComponentType.Horizontal | CoordComponentType.Elevation;
 									if (coordinate.HasEllipsHeight)
 									{
 										Component component = coordinate.GetComponent(CoordComponentType.EllipsHeight);
-										coordComponentType2 |= CoordComponentType.EllipsHeight;
+										availableComponents |= CoordComponentType.EllipsHeight;
 										// The derived ellipsoid height keeps RTK fixed or float
 										// status as a "derived" quality; any other vertical
 										// quality becomes Computed.
-										coordQuality = CoordQuality.Computed;
+										ellipsHeightQuality = CoordQuality.Computed;
 										if (verticalQuality == CoordQuality.RtkFixed)
 										{
-											coordQuality = CoordQuality.RtkFixedDerived;
+											ellipsHeightQuality = CoordQuality.RtkFixedDerived;
 										}
 										if (verticalQuality == CoordQuality.RtkFloat)
 										{
-											coordQuality = CoordQuality.RtkFloatDerived;
+											ellipsHeightQuality = CoordQuality.RtkFloatDerived;
 										}
-										if (tb3.SetEllipsHeight(component[0], coordQuality))
+										if (target.SetEllipsHeight(component[0], ellipsHeightQuality))
 										{
-											coordComponentType |= CoordComponentType.EllipsHeight;
+											changedComponents |= CoordComponentType.EllipsHeight;
 										}
 										// Rebuilt with the ellipsoid height so the fallback event
 										// below carries all three components.
-										resultCoordinate = new ResultCoordinate(CoordSystem.Local, position.Y, position.X, horizontalQuality, EnabledStatus.Enabled, position.Z, verticalQuality, EnabledStatus.Enabled, component[0], coordQuality, EnabledStatus.Enabled);
+										resultCoordinate = new ResultCoordinate(CoordSystem.Local, position.Y, position.X, horizontalQuality, EnabledStatus.Enabled, position.Z, verticalQuality, EnabledStatus.Enabled, component[0], ellipsHeightQuality, EnabledStatus.Enabled);
 									}
-									if (tb3.SetHorizontal(position.Y, position.X, horizontalQuality))
+									if (target.SetHorizontal(position.Y, position.X, horizontalQuality))
 									{
-										coordComponentType |= CoordComponentType.Horizontal;
+										changedComponents |= CoordComponentType.Horizontal;
 									}
-									if (tb3.SetElevation(position.Z, verticalQuality))
+									if (target.SetElevation(position.Z, verticalQuality))
 									{
-										coordComponentType |= CoordComponentType.Elevation;
+										changedComponents |= CoordComponentType.Elevation;
 									}
 									// If any component was actually changed, the event records the
 									// point's stored coordinate and which components changed;
 									// otherwise it records the trajectory's own coordinate with
 									// every available component, flagged as not applied.
-									if (coordComponentType != 0)
+									if (changedComponents != 0)
 									{
-										this.AddEvent(new PointDerivedFromTrajectory(tb3.PointNumber, tb3.BuildCoordinate(), b.Covariance, b.Time, coordComponentType, tb.PointNumber, trajectory.SerialNumber, true));
+										this.AddEvent(new PointDerivedFromTrajectory(target.PointNumber, target.BuildCoordinate(), marker.Covariance, marker.Time, changedComponents, anchor.PointNumber, trajectory.SerialNumber, true));
 									}
 									else
 									{
-										this.AddEvent(new PointDerivedFromTrajectory(tb3.PointNumber, resultCoordinate, b.Covariance, b.Time, coordComponentType2, tb.PointNumber, trajectory.SerialNumber, false));
+										this.AddEvent(new PointDerivedFromTrajectory(target.PointNumber, resultCoordinate, marker.Covariance, marker.Time, availableComponents, anchor.PointNumber, trajectory.SerialNumber, false));
 									}
 								}
 							}
@@ -160,85 +160,85 @@ using Brimeto.SCS900.Data.VclData;
 							// coordinates; any other mode only compares them with earlier stored
 							// adjustments.
 							bool coordinates = traverse.AdjustmentMode == TraverseAdjustmentMode.None;
-							double num10 = this.CompSettings.TraverseStaticCompareHzTolerance;
-							double num9 = this.CompSettings.TraverseStaticCompareVtTolerance;
+							double hzCompareTolerance = this.CompSettings.TraverseStaticCompareHzTolerance;
+							double vtCompareTolerance = this.CompSettings.TraverseStaticCompareVtTolerance;
 							// The angular tolerance grows with the number of stations, e.g. 10 per
 							// station over 6 stations allows 60.
-							double num = this.CompSettings.TraverseMaxAngleMisclosePerStation * traverse.Stations.Count;
-							double num2;
-							double num3;
+							double angleTolerance = this.CompSettings.TraverseMaxAngleMisclosePerStation * traverse.Stations.Count;
+							double horizontalPrecision;
+							double elevationPrecision;
 							// NaN marks "within tolerance"; only values that break a limit are
 							// reported in the closure failure.
-							double num4 = num2 = (num3 = double.NaN);
-							double num5 = this.CompSettings.TraverseMinHzAccuracy;
-							double num6 = this.CompSettings.TraverseMinVtAccuracy;
-							if (Math.Abs(traverseAdjustmentCalculator.RawAngleMisclosure) > num)
+							double angularMisclosure = horizontalPrecision = (elevationPrecision = double.NaN);
+							double minHorizontalPrecision = this.CompSettings.TraverseMinHzAccuracy;
+							double minElevationPrecision = this.CompSettings.TraverseMinVtAccuracy;
+							if (Math.Abs(traverseAdjustmentCalculator.RawAngleMisclosure) > angleTolerance)
 							{
-								num4 = traverseAdjustmentCalculator.RawAngleMisclosure;
+								angularMisclosure = traverseAdjustmentCalculator.RawAngleMisclosure;
 							}
 							// Precision is a ratio where smaller is worse, so a value below the
 							// minimum fails.
-							if (traverseAdjustmentCalculator.MidHorizontalPrecision < num5)
+							if (traverseAdjustmentCalculator.MidHorizontalPrecision < minHorizontalPrecision)
 							{
-								num2 = traverseAdjustmentCalculator.MidHorizontalPrecision;
+								horizontalPrecision = traverseAdjustmentCalculator.MidHorizontalPrecision;
 							}
-							if (traverseAdjustmentCalculator.MidElevationPrecision < num6)
+							if (traverseAdjustmentCalculator.MidElevationPrecision < minElevationPrecision)
 							{
-								num3 = traverseAdjustmentCalculator.MidElevationPrecision;
+								elevationPrecision = traverseAdjustmentCalculator.MidElevationPrecision;
 							}
-							if (!double.IsNaN(num4) || !double.IsNaN(num2) || !double.IsNaN(num3))
+							if (!double.IsNaN(angularMisclosure) || !double.IsNaN(horizontalPrecision) || !double.IsNaN(elevationPrecision))
 							{
-								TraverseClosureFailure traverseClosureFailure = new TraverseClosureFailure(traverse, num4, num3, double.NaN, num2, this.Units);
+								TraverseClosureFailure traverseClosureFailure = new TraverseClosureFailure(traverse, angularMisclosure, elevationPrecision, double.NaN, horizontalPrecision, this.Units);
 								this.AddEvent(traverseClosureFailure);
 							}
 							Point point = null;
-							Vector3D vector3D = Vector3D.Zero;
-							double num7;
-							double num8;
-							int num11 = 0;
-							uint[] array = new uint[traverseAdjustmentCalculator.AdjustedPointPositions.Count];
-							foreach (KeyValuePair<Point, Brimeto.SCS900.Framework.Data.Tuple<RDTotalStation, ICoordinate>> keyValuePair in traverseAdjustmentCalculator.AdjustedPointPositions)
+							Vector3D largestShift = Vector3D.Zero;
+							double longitudinalMisclosure;
+							double transversalMisclosure;
+							int storedCount = 0;
+							uint[] adjustedSerials = new uint[traverseAdjustmentCalculator.AdjustedPointPositions.Count];
+							foreach (KeyValuePair<Point, Brimeto.SCS900.Framework.Data.Tuple<RDTotalStation, ICoordinate>> adjustedPoint in traverseAdjustmentCalculator.AdjustedPointPositions)
 							{
 								if (coordinates)
 								{
 									// Adjusted stations are taken out of the removed set so they
 									// are not dropped later.
-									this.RemovedPointSerials.Remove(keyValuePair.Value.Item1.SerialNumber);
-									Point3D adjustedPosition = keyValuePair.Value.Item2.Position;
+									this.RemovedPointSerials.Remove(adjustedPoint.Value.Item1.SerialNumber);
+									Point3D adjustedPosition = adjustedPoint.Value.Item2.Position;
 									TravAdjusted travAdjusted = new TravAdjusted(adjustedPosition.X, adjustedPosition.Y, traverseAdjustmentCalculator.HorizontalQuality, adjustedPosition.Z, traverseAdjustmentCalculator.ElevationQuality);
-									TravAdjustedCoord.AddTravAdjustedCoord(this.compEngine.Project, keyValuePair.Key, travAdjusted, traverse.SerialNumber);
-									this.PointStore.AddCoordinate2(keyValuePair.Key.SerialNumber, travAdjusted, this.transformer.ITransformer);
+									TravAdjustedCoord.AddTravAdjustedCoord(this.compEngine.Project, adjustedPoint.Key, travAdjusted, traverse.SerialNumber);
+									this.PointStore.AddCoordinate2(adjustedPoint.Key.SerialNumber, travAdjusted, this.transformer.ITransformer);
 									result = true;
 									// Collects the serials of the stored points for the adjustment
 									// result; slots stay zero when nothing is stored.
-									array[num11++] = keyValuePair.Key.SerialNumber;
+									adjustedSerials[storedCount++] = adjustedPoint.Key.SerialNumber;
 								}
 							}
 							if (!coordinates)
 							{
-								foreach (KeyValuePair<Point, Brimeto.SCS900.Framework.Data.Tuple<RDTotalStation, ICoordinate>> keyValuePair2 in traverseAdjustmentCalculator.AdjustedPointPositions)
+								foreach (KeyValuePair<Point, Brimeto.SCS900.Framework.Data.Tuple<RDTotalStation, ICoordinate>> adjustedPoint in traverseAdjustmentCalculator.AdjustedPointPositions)
 								{
-									Point3D position = keyValuePair2.Value.Item2.Position;
-									foreach (ICoordinate coordinate in keyValuePair2.Key.Coordinates)
+									Point3D position = adjustedPoint.Value.Item2.Position;
+									foreach (ICoordinate coordinate in adjustedPoint.Key.Coordinates)
 									{
 										if (coordinate is TravAdjusted)
 										{
-											Point3D position2 = coordinate.Position;
-											double num12 = position2.X;
+											Point3D storedPosition = coordinate.Position;
+											double storedX = storedPosition.X;
 											// Stored TravAdjusted positions hold X and Y swapped
 											// relative to the adjusted position, so they are
 											// swapped back before taking the difference.
-											position2.X = position2.Y;
-											position2.Y = num12;
-											Vector3D vector3D2 = position - position2;
-											double num13 = Math.Sqrt(vector3D2.X * vector3D2.X + vector3D2.Y * vector3D2.Y);
+											storedPosition.X = storedPosition.Y;
+											storedPosition.Y = storedX;
+											Vector3D shift = position - storedPosition;
+											double horizontalShift = Math.Sqrt(shift.X * shift.X + shift.Y * shift.Y);
 											// Keeps the point with the largest horizontal or
 											// vertical shift beyond the static compare tolerances;
 											// NaN components are ignored.
-											if (((!double.IsNaN(num13) && num13 > num10) || (!double.IsNaN(vector3D2.Z) && Math.Abs(vector3D2.Z) > num9)) && (point == null || num13 > vector3D.Length2D || Math.Abs(vector3D2.Z) > Math.Abs(vector3D.Z)))
+											if (((!double.IsNaN(horizontalShift) && horizontalShift > hzCompareTolerance) || (!double.IsNaN(shift.Z) && Math.Abs(shift.Z) > vtCompareTolerance)) && (point == null || horizontalShift > largestShift.Length2D || Math.Abs(shift.Z) > Math.Abs(largestShift.Z)))
 											{
-												point = keyValuePair2.Key;
-												vector3D = vector3D2;
+												point = adjustedPoint.Key;
+												largestShift = shift;
 											}
 										}
 									}
@@ -262,12 +262,12 @@ using Brimeto.SCS900.Data.VclData;
 								residuals.ElevationPrecision = traverseAdjustmentCalculator.MidElevationPrecision;
 								// Rotates the easting and northing misclosures into along-line and
 								// cross-line parts, first raw, then adjusted.
-								traverseAdjustmentCalculator.RotateMisclosure(traverseAdjustmentCalculator.RawEastingMisclosure, traverseAdjustmentCalculator.RawNorthingMisclosure, out num7, out num8);
-								residuals.RawLongitudinalMisclosure = num7;
-								residuals.RawTransversalMisclosure = num8;
-								traverseAdjustmentCalculator.RotateMisclosure(traverseAdjustmentCalculator.MidEastingMisclosure, traverseAdjustmentCalculator.MidNorthingMisclosure, out num7, out num8);
-								residuals.LongitudinalMisclosure = num7;
-								residuals.TransversalMisclosure = num8;
+								traverseAdjustmentCalculator.RotateMisclosure(traverseAdjustmentCalculator.RawEastingMisclosure, traverseAdjustmentCalculator.RawNorthingMisclosure, out longitudinalMisclosure, out transversalMisclosure);
+								residuals.RawLongitudinalMisclosure = longitudinalMisclosure;
+								residuals.RawTransversalMisclosure = transversalMisclosure;
+								traverseAdjustmentCalculator.RotateMisclosure(traverseAdjustmentCalculator.MidEastingMisclosure, traverseAdjustmentCalculator.MidNorthingMisclosure, out longitudinalMisclosure, out transversalMisclosure);
+								residuals.LongitudinalMisclosure = longitudinalMisclosure;
+								residuals.TransversalMisclosure = transversalMisclosure;
 								residuals.FinalEastingMisclosure = traverseAdjustmentCalculator.FinalEastingMisclosure;
 								residuals.FinalNorthingMisclosure = traverseAdjustmentCalculator.FinalNorthingMisclosure;
 								residuals.FinalElevationMisclosure = traverseAdjustmentCalculator.FinalElevationMisclosure;
@@ -279,7 +279,7 @@ using Brimeto.SCS900.Data.VclData;
 								residuals.LastOrientation = traverse.LastOrientationSource;
 								residuals.AngularDistribution = traverse.AngularDistribution;
 								residuals.ElevationDistribution = traverse.ElevationDistribution;
-								residuals.AdjustedPoints = array;
+								residuals.AdjustedPoints = adjustedSerials;
 								residuals.IsLatest = true;
 								residuals.IsOfficeComputed = true;
 								// DateTime.Now is converted to UTC; DateTime.UtcNow gives the same
@@ -310,7 +310,7 @@ using Brimeto.SCS900.Data.VclData;
 							// one beyond tolerance.
 							if (point != null)
 							{
-								TraverseNeedsRecomputeFailure traverseNeedsRecomputeFailure = new TraverseNeedsRecomputeFailure(traverse, point, vector3D, this.Units);
+								TraverseNeedsRecomputeFailure traverseNeedsRecomputeFailure = new TraverseNeedsRecomputeFailure(traverse, point, largestShift, this.Units);
 								this.AddEvent(traverseNeedsRecomputeFailure);
 							}
 						}
@@ -340,11 +340,11 @@ using Brimeto.SCS900.Data.VclData;
 			}
 		}
 
-		internal void Run(Project A_0)
+		internal void Run(Project project)
 		{
 			// Runs the computation steps before mean results are processed, so the means use the
 			// finished computations.
-			this.RunComputationSteps(A_0);
+			this.RunComputationSteps(project);
 			this.ProcessMeanResults();
 		}
 	}

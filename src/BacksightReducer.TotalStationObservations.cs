@@ -14,43 +14,43 @@ internal partial class BacksightReducer
     {
         SerialCollector collector = new SerialCollector();
         collector.SerialNumbers = serialList;
-        List<RDMeanTurnedAngle> list = new List<RDMeanTurnedAngle>();
-        List<ITSObservation> list2 = new List<ITSObservation>();
-        List<ITSObservation> list3 = new List<ITSObservation>();
-        ITSObservation itsobservation = null;
+        List<RDMeanTurnedAngle> meanTurnedAngles = new List<RDMeanTurnedAngle>();
+        List<ITSObservation> observations = new List<ITSObservation>();
+        List<ITSObservation> pendingForesights = new List<ITSObservation>();
+        ITSObservation orientingBacksight = null;
         // Each mean turned angle is kept once, however many raw observations share it. It takes
-        // the place of those observations, so list2 keeps mixed items in first-seen order. Raw
+        // the place of those observations, so observations keeps mixed items in first-seen order. Raw
         // observations without one are processed directly.
         using (IEnumerator<RDTSObservation> enumerator = observationList.Where(new Func<RDTSObservation, bool>(collector.IsUsable)).GetEnumerator())
         {
             while (enumerator.MoveNext())
             {
-                RDTSObservation rdtsobservation = enumerator.Current;
+                RDTSObservation rawObservation = enumerator.Current;
                 // Serial numbers of every usable observation are added to the caller's serialList,
                 // because the collector holds that same list.
-                collector.SerialNumbers.Add(rdtsobservation.SerialNumber);
-                RDMeanTurnedAngle mta = rdtsobservation.MTA;
+                collector.SerialNumbers.Add(rawObservation.SerialNumber);
+                RDMeanTurnedAngle mta = rawObservation.MTA;
                 if (mta != null)
                 {
-                    if (!list.Contains(mta) && !list2.Contains(mta))
+                    if (!meanTurnedAngles.Contains(mta) && !observations.Contains(mta))
                     {
-                        list.Add(mta);
-                        list2.Add(mta);
+                        meanTurnedAngles.Add(mta);
+                        observations.Add(mta);
                     }
                 }
                 else
                 {
-                    list2.Add(rdtsobservation);
+                    observations.Add(rawObservation);
                 }
             }
         }
-        foreach (ITSObservation itsobservation2 in list2)
+        foreach (ITSObservation observation in observations)
         {
-            if (itsobservation2.IsBackSight)
+            if (observation.IsBackSight)
             {
-                if (itsobservation2.Status == RawDataStatus.Usable)
+                if (observation.Status == RawDataStatus.Usable)
                 {
-                    CoordinateComponent backsightPoint = this.FindPoint(this.rawDataCache.FindPoint(itsobservation2 as RDPoint).SerialNumber);
+                    CoordinateComponent backsightPoint = this.FindPoint(this.rawDataCache.FindPoint(observation as RDPoint).SerialNumber);
                     if (backsightPoint == null)
                     {
                         // A backsight point with no coordinates, or a missing azimuth, stops the
@@ -63,12 +63,12 @@ internal partial class BacksightReducer
                         return false;
                     }
                     // Marks that an orientation now exists. Foresights met before this point are
-                    // held in list3 until then.
-                    itsobservation = itsobservation2;
-                    double num;
-                    if (itsobservation2 is RDMeanTurnedAngle)
+                    // held in pendingForesights until then.
+                    orientingBacksight = observation;
+                    double backsightDirection;
+                    if (observation is RDMeanTurnedAngle)
                     {
-                        if (!this.TryGetMeanHorizontalAngle(itsobservation2.HorizontalAngle.HzAngleBackReadings, stationK, out num))
+                        if (!this.TryGetMeanHorizontalAngle(observation.HorizontalAngle.HzAngleBackReadings, stationK, out backsightDirection))
                         {
                             return false;
                         }
@@ -77,50 +77,50 @@ internal partial class BacksightReducer
                     {
                         // A reverse-face reading is turned by a half circle so both faces give the
                         // same orientation.
-                        num = ((RDTSObservation)itsobservation2).HzCircleReading;
-                        if (itsobservation2.ObservationType == RDTSObservationType.Reverse)
+                        backsightDirection = ((RDTSObservation)observation).HzCircleReading;
+                        if (observation.ObservationType == RDTSObservationType.Reverse)
                         {
-                            num += 3.141592653589793;
+                            backsightDirection += 3.141592653589793;
                         }
                     }
                     // Orientation is the known azimuth less the observed direction. Every later
                     // observation is derived with this value until the next usable backsight
                     // replaces it.
-                    orientationAngle = backsightAzimuth - num;
+                    orientationAngle = backsightAzimuth - backsightDirection;
                 }
                 // Backsights that are not usable are still derived, using the orientation from an
                 // earlier backsight or the value passed in.
-                this.TryDerivePointFromStation(datum, itsobservation2, orientationAngle, targetK, 0.0);
+                this.TryDerivePointFromStation(datum, observation, orientationAngle, targetK, 0.0);
             }
             else
             {
-                if (itsobservation != null)
+                if (orientingBacksight != null)
                 {
                     // Foresights queued before the first backsight are derived with the first
                     // orientation, then the queue is cleared so none is derived twice.
-                    if (list3.Count > 0)
+                    if (pendingForesights.Count > 0)
                     {
-                        foreach (ITSObservation cpsObservation in list3)
+                        foreach (ITSObservation foresight in pendingForesights)
                         {
-                            this.TryDerivePointFromStation(datum, cpsObservation, orientationAngle, targetK, 0.0);
+                            this.TryDerivePointFromStation(datum, foresight, orientationAngle, targetK, 0.0);
                         }
-                        list3.Clear();
+                        pendingForesights.Clear();
                     }
-                    this.TryDerivePointFromStation(datum, itsobservation2, orientationAngle, targetK, 0.0);
+                    this.TryDerivePointFromStation(datum, observation, orientationAngle, targetK, 0.0);
                 }
                 else
                 {
-                    list3.Add(itsobservation2);
+                    pendingForesights.Add(observation);
                 }
             }
         }
         // If no usable backsight was found, queued foresights are still derived with the incoming
         // orientationAngle.
-        foreach (ITSObservation cpsObservation2 in list3)
+        foreach (ITSObservation foresight in pendingForesights)
         {
-            this.TryDerivePointFromStation(datum, cpsObservation2, orientationAngle, targetK, 0.0);
+            this.TryDerivePointFromStation(datum, foresight, orientationAngle, targetK, 0.0);
         }
-        list3.Clear();
+        pendingForesights.Clear();
         return true;
     }
 
@@ -218,44 +218,44 @@ internal partial class BacksightReducer
     /// </summary>
     private static bool HasMixedPointRounds(RDTotalStation station)
     {
-        uint num = 0U;
-        string a = string.Empty;
-        foreach (RDTSRounds rdtsrounds in station.Rounds)
+        uint referenceSerial = 0U;
+        string pointId = string.Empty;
+        foreach (RDTSRounds rounds in station.Rounds)
         {
-            using (List<RDTSRound>.Enumerator enumerator2 = rdtsrounds.Rounds.GetEnumerator())
+            using (List<RDTSRound>.Enumerator enumerator2 = rounds.Rounds.GetEnumerator())
             {
                 while (enumerator2.MoveNext())
                 {
-                    RDTSRound rdtsround = enumerator2.Current;
-                    bool flag2 = false;
+                    RDTSRound round = enumerator2.Current;
+                    bool hasValidObservation = false;
                     // The filter delegate is created on first use and cached in the static field.
                     if (observationFilter == null)
                     {
                         observationFilter = new Func<RDTSObservation, bool>(IsValidObservation);
                     }
-                    using (IEnumerator<RDTSObservation> enumerator3 = rdtsround.Observations.Where(observationFilter).GetEnumerator())
+                    using (IEnumerator<RDTSObservation> enumerator3 = round.Observations.Where(observationFilter).GetEnumerator())
                     {
                         while (enumerator3.MoveNext())
                         {
-                            RDTSObservation rdtsobservation = enumerator3.Current;
-                            if (a == string.Empty)
+                            RDTSObservation observation = enumerator3.Current;
+                            if (pointId == string.Empty)
                             {
-                                a = rdtsobservation.PointID;
+                                pointId = observation.PointID;
                             }
-                            else if (a != rdtsobservation.PointID)
+                            else if (pointId != observation.PointID)
                             {
                                 return false;
                             }
-                            flag2 = true;
+                            hasValidObservation = true;
                         }
                     }
-                    if (flag2)
+                    if (hasValidObservation)
                     {
-                        if (num == 0U)
+                        if (referenceSerial == 0U)
                         {
-                            num = rdtsrounds.SerialNumber;
+                            referenceSerial = rounds.SerialNumber;
                         }
-                        else if (rdtsrounds.SerialNumber != num)
+                        else if (rounds.SerialNumber != referenceSerial)
                         {
                             return true;
                         }
@@ -273,136 +273,136 @@ internal partial class BacksightReducer
     /// </summary>
     private static bool HasInvalidOrientations(RDTotalStation station)
     {
-        uint num = 0U;
-        string text = string.Empty;
-        foreach (RDTSOrientation rdtsorientation in station.Orientations)
+        uint orientationCount = 0U;
+        string backsightPointId = string.Empty;
+        foreach (RDTSOrientation orientation in station.Orientations)
         {
-            bool flag2 = false;
-            bool flag3 = false;
-            using (List<RDTSObservation>.Enumerator enumerator2 = rdtsorientation.Observations.GetEnumerator())
+            bool hasBacksight = false;
+            bool hasForesight = false;
+            using (List<RDTSObservation>.Enumerator enumerator2 = orientation.Observations.GetEnumerator())
             {
                 while (enumerator2.MoveNext())
                 {
-                    RDTSObservation rdtsobservation = enumerator2.Current;
-                    if (rdtsobservation.Status == RawDataStatus.Usable && !double.IsNaN(rdtsobservation.HzCircleReading) && rdtsobservation.MTA == null)
+                    RDTSObservation observation = enumerator2.Current;
+                    if (observation.Status == RawDataStatus.Usable && !double.IsNaN(observation.HzCircleReading) && observation.MTA == null)
                     {
-                        if (rdtsobservation.IsBackSight)
+                        if (observation.IsBackSight)
                         {
-                            if (text == string.Empty)
+                            if (backsightPointId == string.Empty)
                             {
-                                text = rdtsobservation.PointID;
+                                backsightPointId = observation.PointID;
                             }
-                            else if (text != rdtsobservation.PointID)
+                            else if (backsightPointId != observation.PointID)
                             {
                                 return false;
                             }
-                            flag2 = true;
-                            if (flag2)
+                            hasBacksight = true;
+                            if (hasBacksight)
                             {
                                 continue;
                             }
                         }
-                        flag3 = true;
+                        hasForesight = true;
                     }
                 }
             }
-            if (flag2)
+            if (hasBacksight)
             {
-                if (flag3)
+                if (hasForesight)
                 {
-                    num++;
+                    orientationCount++;
                 }
             }
         }
-        return num > 1U;
+        return orientationCount > 1U;
     }
 
     internal double ComputeMeanCollimationError(RDTotalStation station)
     {
-        List<RDTSObservation> list = null;
+        List<RDTSObservation> newFaceReadings = null;
         double result = 0.0;
-        Dictionary<string, Dictionary<RDTSObservationType, List<RDTSObservation>>> dictionary = new Dictionary<string, Dictionary<RDTSObservationType, List<RDTSObservation>>>();
-        foreach (RDGenericObs rdgenericObs in station.ObservationsSorted)
+        Dictionary<string, Dictionary<RDTSObservationType, List<RDTSObservation>>> readingsByPoint = new Dictionary<string, Dictionary<RDTSObservationType, List<RDTSObservation>>>();
+        foreach (RDGenericObs sortedObservation in station.ObservationsSorted)
         {
-            RDTSObservation rdtsobservation = rdgenericObs as RDTSObservation;
+            RDTSObservation observation = sortedObservation as RDTSObservation;
             // This loop runs at most once. Each branch breaks, so it only groups usable backsights
             // with a horizontal reading by point ID and then by face.
-            while (rdtsobservation != null && rdtsobservation.IsBackSight && rdtsobservation.Status == RawDataStatus.Usable && !double.IsNaN(rdtsobservation.HzCircleReading))
+            while (observation != null && observation.IsBackSight && observation.Status == RawDataStatus.Usable && !double.IsNaN(observation.HzCircleReading))
             {
-                Dictionary<RDTSObservationType, List<RDTSObservation>> dictionary2;
-                if (dictionary.TryGetValue(rdtsobservation.PointID, out dictionary2))
+                Dictionary<RDTSObservationType, List<RDTSObservation>> readingsByFace;
+                if (readingsByPoint.TryGetValue(observation.PointID, out readingsByFace))
                 {
-                    List<RDTSObservation> list2;
-                    if (dictionary2.TryGetValue(rdtsobservation.ObservationType, out list2))
+                    List<RDTSObservation> faceReadings;
+                    if (readingsByFace.TryGetValue(observation.ObservationType, out faceReadings))
                     {
-                        list2.Add(rdtsobservation);
+                        faceReadings.Add(observation);
                         break;
                     }
-                    list2 = new List<RDTSObservation>();
-                    list2.Add(rdtsobservation);
-                    dictionary2.Add(rdtsobservation.ObservationType, list2);
+                    faceReadings = new List<RDTSObservation>();
+                    faceReadings.Add(observation);
+                    readingsByFace.Add(observation.ObservationType, faceReadings);
                     break;
                 }
                 else
                 {
-                    dictionary2 = new Dictionary<RDTSObservationType, List<RDTSObservation>>();
-                    list = new List<RDTSObservation>();
-                    list.Add(rdtsobservation);
-                    dictionary2.Add(rdtsobservation.ObservationType, list);
-                    dictionary.Add(rdtsobservation.PointID, dictionary2);
+                    readingsByFace = new Dictionary<RDTSObservationType, List<RDTSObservation>>();
+                    newFaceReadings = new List<RDTSObservation>();
+                    newFaceReadings.Add(observation);
+                    readingsByFace.Add(observation.ObservationType, newFaceReadings);
+                    readingsByPoint.Add(observation.PointID, readingsByFace);
                     break;
                 }
             }
         }
-        int num = 0;
-        using (Dictionary<string, Dictionary<RDTSObservationType, List<RDTSObservation>>>.ValueCollection.Enumerator enumerator2 = dictionary.Values.GetEnumerator())
+        int pairCount = 0;
+        using (Dictionary<string, Dictionary<RDTSObservationType, List<RDTSObservation>>>.ValueCollection.Enumerator enumerator2 = readingsByPoint.Values.GetEnumerator())
         {
             while (enumerator2.MoveNext())
             {
-                Dictionary<RDTSObservationType, List<RDTSObservation>> dictionary3 = enumerator2.Current;
-                List<RDTSObservation> list3;
-                List<RDTSObservation> list4;
-                if (dictionary3.TryGetValue(RDTSObservationType.Normal, out list3) && dictionary3.TryGetValue(RDTSObservationType.Reverse, out list4))
+                Dictionary<RDTSObservationType, List<RDTSObservation>> readingsByFace = enumerator2.Current;
+                List<RDTSObservation> normalReadings;
+                List<RDTSObservation> reverseReadings;
+                if (readingsByFace.TryGetValue(RDTSObservationType.Normal, out normalReadings) && readingsByFace.TryGetValue(RDTSObservationType.Reverse, out reverseReadings))
                 {
-                    double num2 = double.NaN;
+                    double zenithAngle = double.NaN;
                     // Pairs by list position up to the shorter list, so extra readings on one face
                     // are ignored. Normal and reverse readings are matched in the order
                     // ObservationsSorted gave them.
-                    int num3 = (list3.Count > list4.Count) ? list4.Count : list3.Count;
-                    for (int i = 0; i < num3; i++)
+                    int pairLimit = (normalReadings.Count > reverseReadings.Count) ? reverseReadings.Count : normalReadings.Count;
+                    for (int i = 0; i < pairLimit; i++)
                     {
-                        RDTSObservation rdtsobservation2 = list3[i];
-                        RDTSObservation rdtsobservation3 = list4[i];
+                        RDTSObservation normalReading = normalReadings[i];
+                        RDTSObservation reverseReading = reverseReadings[i];
                         // Half the difference between the reverse reading less a half circle and
                         // the normal reading, wrapped by Angle.HalfCircle, is the collimation
                         // error of one face pair. For example, normal 1.0000 rad and reverse
                         // 4.1436 rad give (4.1436 - 3.1416 - 1.0000) / 2 = 0.0010 rad.
-                        double num4 = Angle.HalfCircle(rdtsobservation3.HzCircleReading - 3.141592653589793 - rdtsobservation2.HzCircleReading) / 2.0;
+                        double pairError = Angle.HalfCircle(reverseReading.HzCircleReading - 3.141592653589793 - normalReading.HzCircleReading) / 2.0;
                         // The first valid normal-face vertical reading for this point scales every
                         // later pair of the point. When none is found, the error stays unscaled.
-                        if (double.IsNaN(num2) && !double.IsNaN(rdtsobservation2.VtCircleReading))
+                        if (double.IsNaN(zenithAngle) && !double.IsNaN(normalReading.VtCircleReading))
                         {
-                            num2 = rdtsobservation2.VtCircleReading;
+                            zenithAngle = normalReading.VtCircleReading;
                         }
-                        if (!double.IsNaN(num2))
+                        if (!double.IsNaN(zenithAngle))
                         {
-                            num4 *= Math.Sin(num2);
+                            pairError *= Math.Sin(zenithAngle);
                         }
                         // Pairs whose error exceeds 0.0872664626 rad (5 degrees) are left out of
                         // the mean and are not counted.
-                        if (Math.Abs(num4) <= 0.087266462599716474)
+                        if (Math.Abs(pairError) <= 0.087266462599716474)
                         {
-                            result += num4;
-                            num++;
+                            result += pairError;
+                            pairCount++;
                         }
                     }
                 }
             }
         }
         // With no accepted pair, the mean is 0 rather than a division by zero.
-        if (num > 0)
+        if (pairCount > 0)
         {
-            result /= (double)num;
+            result /= (double)pairCount;
         }
         else
         {
@@ -413,42 +413,42 @@ internal partial class BacksightReducer
 
     public void ComputeGridAndElevation(ICoordinate monument, ICoordinate ts, ITSObservation obs, out double distanceK, out double elevationK)
     {
-        double num;
+        double targetHeight;
         if (obs is TargetHeightObservation)
         {
-            num = ((TargetHeightObservation)obs).TargetHeight;
+            targetHeight = ((TargetHeightObservation)obs).TargetHeight;
         }
         else
         {
-            num = obs.TargetHeight;
+            targetHeight = obs.TargetHeight;
         }
-        double num2 = obs.VtCircleReading;
+        double zenithAngle = obs.VtCircleReading;
         Prism prism = null;
         // A vertical reading above a half circle is a reverse-face zenith angle and is mirrored to
         // its face-left value. For example, 4.8 rad becomes 6.2832 - 4.8 = 1.4832 rad.
-        if (num2 > 3.141592653589793)
+        if (zenithAngle > 3.141592653589793)
         {
-            num2 = 6.2831853071795862 - num2;
+            zenithAngle = 6.2831853071795862 - zenithAngle;
         }
         // A missing target height falls back to the prism's default height only when the prism
         // defines one. Otherwise NaN is passed on to the elevation calculation.
-        if (double.IsNaN(num))
+        if (double.IsNaN(targetHeight))
         {
             prism = Library.Manager.GetPrism(obs.PrismType);
             if (prism.IsDefaultHeight)
             {
-                num = prism.DefaultHeight;
+                targetHeight = prism.DefaultHeight;
             }
         }
         double sd = obs.SlopeDistance;
         // The EDM offset is applied before the atmospheric ppm correction, and the corrected slope
         // distance feeds both the grid distance and the elevation difference.
-        double sd2 = Brimeto.Vce.Data.RawData.Reductions.ApplyEDMOffsetCorrection(obs, sd);
-        sd = sd2;
+        double offsetCorrectedDistance = Brimeto.Vce.Data.RawData.Reductions.ApplyEDMOffsetCorrection(obs, sd);
+        sd = offsetCorrectedDistance;
         sd = Brimeto.Vce.Data.RawData.Reductions.ApplyAtmosphericPPMCorrection(obs, sd);
-        Reductions.CalculateGridHorizontalDistance(Transformer.ITransformer, monument, ts, num2, Transformer.ApplySeaLevelReduction, CompSettings.MeanProjectElevation, ((RDImageStation)obs.TSStation).RefractionCoefficient, ((RDImageStation)obs.TSStation).ApplyCurvature, sd, out distanceK);
+        Reductions.CalculateGridHorizontalDistance(Transformer.ITransformer, monument, ts, zenithAngle, Transformer.ApplySeaLevelReduction, CompSettings.MeanProjectElevation, ((RDImageStation)obs.TSStation).RefractionCoefficient, ((RDImageStation)obs.TSStation).ApplyCurvature, sd, out distanceK);
         // The grid horizontal distance computed above is an input here, so the two calls must stay
         // in this order.
-        Reductions.CalculateElevationDifference(Transformer.ITransformer, monument, ts, num2, sd, distanceK, ((InstrumentHeightStation)obs.TSStation).InstrumentHeight, num, Transformer.ApplySeaLevelReduction, CompSettings.MeanProjectElevation, CompSettings.DefaultEarthRadius, ((RDImageStation)obs.TSStation).RefractionCoefficient, ((RDImageStation)obs.TSStation).ApplyCurvature, out elevationK);
+        Reductions.CalculateElevationDifference(Transformer.ITransformer, monument, ts, zenithAngle, sd, distanceK, ((InstrumentHeightStation)obs.TSStation).InstrumentHeight, targetHeight, Transformer.ApplySeaLevelReduction, CompSettings.MeanProjectElevation, CompSettings.DefaultEarthRadius, ((RDImageStation)obs.TSStation).RefractionCoefficient, ((RDImageStation)obs.TSStation).ApplyCurvature, out elevationK);
     }
 }

@@ -57,20 +57,20 @@ internal partial class BacksightReducer
 
 	private static Func<RDTSObservation, bool> observationFilter;
 
-	internal BacksightReducer(Transformer d, CompEngine e, IRawDataAccess t, SortedList v, TraverseContainer x, CompResultBlockBase.ProcessData y, IUnits z)
+	internal BacksightReducer(Transformer projectTransformer, CompEngine engine, IRawDataAccess rawDataAccess, SortedList inputCoordinates, TraverseContainer traverses, CompResultBlockBase.ProcessData resultData, IUnits projectUnits)
 	{
-		if (d == null || e == null || t == null || v == null || y == null || z == null)
+		if (projectTransformer == null || engine == null || rawDataAccess == null || inputCoordinates == null || resultData == null || projectUnits == null)
 		{
 			throw new ArgumentNullException();
 		}
-		transformer = d;
-		compEngine = e;
-		processData = y;
-		rawDataCache = new RawDataCache(t);
-		TraverseContainer = x;
-		units = z;
+		transformer = projectTransformer;
+		compEngine = engine;
+		processData = resultData;
+		rawDataCache = new RawDataCache(rawDataAccess);
+		TraverseContainer = traverses;
+		units = projectUnits;
 		previousHandler = new ProcessStateHost(this);
-		PointStore = new CoordinateRegistry(v, d.ITransformer);
+		PointStore = new CoordinateRegistry(inputCoordinates, projectTransformer.ITransformer);
 		AddTiltOrientations();
 	}
 
@@ -163,11 +163,11 @@ internal partial class BacksightReducer
 	/// A nonzero value is reported as given. Zero asks for an estimate from the station counts, and
 	/// nothing is reported while that estimate is zero.
 	/// </summary>
-	internal void ComputeProgress(int d)
+	internal void ComputeProgress(int progress)
 	{
-		if (d != 0)
+		if (progress != 0)
 		{
-			ReportProgress(d);
+			ReportProgress(progress);
 			return;
 		}
 		GetTotalStationCounts(out var first, out var second, out var third);
@@ -190,7 +190,7 @@ internal partial class BacksightReducer
 	/// Cancellation is checked only when a progress bar is attached. It surfaces as
 	/// ProgressBarCancelledException thrown out of the computation.
 	/// </summary>
-	internal void ReportProgress(int d)
+	internal void ReportProgress(int progress)
 	{
 		IProgressBarControl progressBar = compEngine.ProgressBarControl;
 		if (progressBar != null)
@@ -199,7 +199,7 @@ internal partial class BacksightReducer
 			{
 				throw new ProgressBarCancelledException();
 			}
-			compEngine.ProgressBarControl.SetProgress(d);
+			compEngine.ProgressBarControl.SetProgress(progress);
 		}
 	}
 
@@ -231,7 +231,7 @@ internal partial class BacksightReducer
 	{
 		get
 		{
-			List<RawDataEntry> list = new List<RawDataEntry>();
+			List<RawDataEntry> pairs = new List<RawDataEntry>();
 			foreach (CoordinateComponent entry in PrimaryEntries.Values)
 			{
 				ICollection stationsAt = RawDataCache.GetStationsAt(entry.PointNumber);
@@ -244,7 +244,7 @@ internal partial class BacksightReducer
 						{
 							continue;
 						}
-						list.Add(new RawDataEntry(station, entry));
+						pairs.Add(new RawDataEntry(station, entry));
 						added = true;
 					}
 					if (added)
@@ -254,9 +254,9 @@ internal partial class BacksightReducer
 				}
 				// A point with no usable station still gets one entry with a null station, so
 				// every known point appears at least once.
-				list.Add(new RawDataEntry(null, entry));
+				pairs.Add(new RawDataEntry(null, entry));
 			}
-			return list;
+			return pairs;
 		}
 	}
 
