@@ -9,7 +9,7 @@ using Brimeto.Vce.Data.LogMessage;
 
 internal class CoordinateSystemImporter : RecordProcessor
 {
-	public CoordinateSystemImporter(FileReader d) : base(d)
+	public CoordinateSystemImporter(FileReader reader) : base(reader)
 	{
 		this.RecordProcessed += new RecordHandler(this.OnRecordProcessed);
 		this.Finished += new FinishedHandler(this.OnFinished);
@@ -25,14 +25,14 @@ internal class CoordinateSystemImporter : RecordProcessor
 		}
 	}
 
-	private void OnRecordProcessed(RecordBase d, int e)
+	private void OnRecordProcessed(RecordBase record, int index)
 	{
-		IItemProcessor processor = d as IItemProcessor;
+		IItemProcessor processor = record as IItemProcessor;
 		if (processor == null)
 		{
 			return;
 		}
-		processor.Process(this, e);
+		processor.Process(this, index);
 		this.hasRecords = true;
 	}
 
@@ -80,34 +80,34 @@ internal class CoordinateSystemImporter : RecordProcessor
 		{
 			string message = AssemblyContext.GetResourceText(XorCharTransform.Transform("", 62747));
 			this.Reader.AddReportMessage(ReportMessageType.Information, message, 0u);
-			double num;
-			double num2;
-			string text;
-			if (this.FindReferenceCoordinate(out num, out num2, out text, ProjectionMode.Origin))
+			double northing;
+			double easting;
+			string coordName;
+			if (this.FindReferenceCoordinate(out northing, out easting, out coordName, ProjectionMode.Origin))
 			{
-				this.CoordinateDefinition.Projection.CentralLatitude = num;
-				this.CoordinateDefinition.Projection.CentralLongitude = num2;
-				double num3;
-				double num4;
-				num3 = (num4 = 0.0);
+				this.CoordinateDefinition.Projection.CentralLatitude = northing;
+				this.CoordinateDefinition.Projection.CentralLongitude = easting;
+				double falseNorthing;
+				double falseEasting;
+				falseNorthing = (falseEasting = 0.0);
 				if (this.Reader.ImportDialogs != null)
 				{
-					this.Reader.ImportDialogs.DefaultProjectionOrigin(ref num3, ref num4, num, num2, CoordSystem.ANY, text);
+					this.Reader.ImportDialogs.DefaultProjectionOrigin(ref falseNorthing, ref falseEasting, northing, easting, CoordSystem.ANY, coordName);
 				}
-				this.CoordinateDefinition.Projection.FalseNorthing = num3;
-				this.CoordinateDefinition.Projection.FalseEasting = num4;
+				this.CoordinateDefinition.Projection.FalseNorthing = falseNorthing;
+				this.CoordinateDefinition.Projection.FalseEasting = falseEasting;
 				this.CoordinateDefinition.IsDefaultProjectionOrigin = false;
 			}
-			else if (this.FindReferenceCoordinate(out num, out num2, out text, ProjectionMode.Geographic))
+			else if (this.FindReferenceCoordinate(out northing, out easting, out coordName, ProjectionMode.Geographic))
 			{
 				this.CoordinateDefinition.Projection.CentralLatitude = 0.0;
 				this.CoordinateDefinition.Projection.CentralLongitude = 0.0;
 				if (this.Reader.ImportDialogs != null)
 				{
-					this.Reader.ImportDialogs.FalseNorthingEasting(ref num, ref num2, text);
+					this.Reader.ImportDialogs.FalseNorthingEasting(ref northing, ref easting, coordName);
 				}
-				this.CoordinateDefinition.Projection.FalseNorthing = num;
-				this.CoordinateDefinition.Projection.FalseEasting = num2;
+				this.CoordinateDefinition.Projection.FalseNorthing = northing;
+				this.CoordinateDefinition.Projection.FalseEasting = easting;
 				this.CoordinateDefinition.IsDefaultProjectionFalseNorthingEasting = false;
 			}
 			else
@@ -147,17 +147,17 @@ internal class CoordinateSystemImporter : RecordProcessor
 	{
 		this.definition = ScaleOnly.CreateScaleOnly(this.definition);
 		Projection projection = this.CoordinateDefinition.Projection;
-		string text;
-		double num;
-		double num2;
-		this.FindReferenceCoordinate(out num, out num2, out text, ProjectionMode.Default);
+		string coordName;
+		double northing;
+		double easting;
+		this.FindReferenceCoordinate(out northing, out easting, out coordName, ProjectionMode.Default);
 		double scaleFactor = projection.ScaleFactor;
 		if (this.Reader.ImportDialogs != null && this.Container.CanImport(this.definition))
 		{
 			this.Reader.ImportDialogs.DefineScaleOnlyProjection(ref scaleFactor);
 		}
-		projection.FalseNorthing = num;
-		projection.FalseEasting = num2;
+		projection.FalseNorthing = northing;
+		projection.FalseEasting = easting;
 		projection.ScaleFactor = scaleFactor;
 		this.definition.IsDefaultProjectionFalseNorthingEasting = false;
 	}
@@ -274,14 +274,14 @@ internal class CoordinateSystemImporter : RecordProcessor
 		}
 	}
 
-	public void SendOutput(CalibrationPoint d)
+	public void SendOutput(CalibrationPoint calibrationPoint)
 	{
 		if (this.IsBusy)
 		{
 			this.IsBusy = false;
 			this.Reader.CalibrationPairSource.ClearObservations();
 		}
-		this.Reader.CalibrationPairSource.AddObservation(d);
+		this.Reader.CalibrationPairSource.AddObservation(calibrationPoint);
 	}
 
 	public string GridName

@@ -34,9 +34,9 @@ abstract internal class CriterionBase : IGCInspectionDesignCriterion
 
     private bool m_passedInspection = false;
 
-    public CriterionBase(Brimeto.Vce.Utility.InspectionCriteria d)
+    public CriterionBase(Brimeto.Vce.Utility.InspectionCriteria criteria)
     {
-        this.Criteria = d;
+        this.Criteria = criteria;
     }
 
     public abstract DesignValue? ComputePropertyValue(NLLocation designLoc);
@@ -48,10 +48,10 @@ internal class NodeCriterion : CriterionBase
 {
     protected UtilityNode Node { get; private set; }
 
-    public NodeCriterion(InspectionCriteria d, UtilityNode e)
-        : base(d)
+    public NodeCriterion(InspectionCriteria criteria, UtilityNode node)
+        : base(criteria)
     {
-        this.Node = e;
+        this.Node = node;
     }
 
     public override double? AdjustElevation(DesignValue designValue, DesignValueSubTypes measurementType, double? elevation)

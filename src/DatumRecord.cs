@@ -6,7 +6,7 @@ using Brimeto.Vce.Data.DC.Records;
 [ImportType(ImportType.Points)]
 internal class DatumRecord : AttributeRecordBase, IItemProcessor
 {
-	public DatumRecord(FileWriter d) : base(d, "[BaseFileVersion]", "[ReferenceVersion]", 149, "[InstrumentModelName]")
+	public DatumRecord(FileWriter fileWriter) : base(fileWriter, "[BaseFileVersion]", "[ReferenceVersion]", 149, "[InstrumentModelName]")
 	{WriteDatum();
 	}
 
@@ -29,23 +29,23 @@ internal class DatumRecord : AttributeRecordBase, IItemProcessor
 		CoordinateSystemDefinition.SevenParameterDirectionConverter sevenParameterDirectionConverter = new CoordinateSystemDefinition.SevenParameterDirectionConverter();
 		if (sevenParameterDatum != null)
 		{
-			double value;
-			double value2;
-			double value3;
-			double value4;
-			double value5;
-			double value6;
-			double value7;
+			double tx;
+			double ty;
+			double tz;
+			double rx;
+			double ry;
+			double rz;
+			double scale;
 			datumKind.Value = DatumKind.SevenParameter;
 			sevenParameterDirectionConverter.ForwardParameters(sevenParameterDatum.TranslationX, sevenParameterDatum.TranslationY, sevenParameterDatum.TranslationZ, sevenParameterDatum.RotationX, sevenParameterDatum.RotationY, sevenParameterDatum.RotationZ, sevenParameterDatum.ScaleFactor);
-			sevenParameterDirectionConverter.ReverseParameters(out value, out value2, out value3, out value4, out value5, out value6, out value7);
-			rotationX.Value = value4;
-			rotationY.Value = value5;
-			rotationZ.Value = value6;
-			translationX.Value = value;
-			translationY.Value = value2;
-			translationZ.Value = value3;
-			scaleFactor.Value = (value7 - 1.0) * 1000000.0;
+			sevenParameterDirectionConverter.ReverseParameters(out tx, out ty, out tz, out rx, out ry, out rz, out scale);
+			rotationX.Value = rx;
+			rotationY.Value = ry;
+			rotationZ.Value = rz;
+			translationX.Value = tx;
+			translationY.Value = ty;
+			translationZ.Value = tz;
+			scaleFactor.Value = (scale - 1.0) * 1000000.0;
 			return;
 		}
 		if (molodenskyDatum != null)
@@ -62,11 +62,11 @@ internal class DatumRecord : AttributeRecordBase, IItemProcessor
 		}
 	}
 
-	public DatumRecord(ByteBuffer d, FileReader e) : base("[BaseFileVersion]", "[ReferenceVersion]", 149, "[InstrumentModelName]")
-	{ReadFields(d, e);
+	public DatumRecord(ByteBuffer buffer, FileReader reader) : base("[BaseFileVersion]", "[ReferenceVersion]", 149, "[InstrumentModelName]")
+	{ReadFields(buffer, reader);
 	}
 
-	public void Process(CoordinateSystemImporter d, int e)
+	public void Process(CoordinateSystemImporter importer, int index)
 	{
 		CoordinateSystemDefinition.Datum datum;
 		switch ((DatumKind)datumKind.FirstDigit)
@@ -83,18 +83,18 @@ internal class DatumRecord : AttributeRecordBase, IItemProcessor
 		default:
 			return;
 		}
-		double value = translationX.AsDouble;
-		double value2 = translationY.AsDouble;
-		double value3 = translationZ.AsDouble;
-		double value4 = rotationX.AsDouble;
-		double value5 = rotationY.AsDouble;
-		double value6 = rotationZ.AsDouble;
-		double num = scaleFactor.AsDouble / 1000000.0 + 1.0;
+		double tx = translationX.AsDouble;
+		double ty = translationY.AsDouble;
+		double tz = translationZ.AsDouble;
+		double rx = rotationX.AsDouble;
+		double ry = rotationY.AsDouble;
+		double rz = rotationZ.AsDouble;
+		double scale = scaleFactor.AsDouble / 1000000.0 + 1.0;
 		if (!(datum is CoordinateSystemDefinition.WGS84Datum))
 		{
 			datum.Name = CoordinateSystemDefinition.CSDefinition.DatumFromDataCollector;
 		}
-		CoordinateSystemRecord2 crdSysRecord = d.Reader.EntityStore.FindPrevious(typeof(CoordinateSystemRecord2), d.Reader.EntityStore.Count - 1) as CoordinateSystemRecord2;
+		CoordinateSystemRecord2 crdSysRecord = importer.Reader.EntityStore.FindPrevious(typeof(CoordinateSystemRecord2), importer.Reader.EntityStore.Count - 1) as CoordinateSystemRecord2;
 		if (crdSysRecord != null)
 		{
 			if (crdSysRecord.DatumName != string.Empty)
@@ -106,22 +106,22 @@ internal class DatumRecord : AttributeRecordBase, IItemProcessor
 		{
 			CoordinateSystemDefinition.SevenParameterDatum sevenParameterDatum = datum as CoordinateSystemDefinition.SevenParameterDatum;
 			CoordinateSystemDefinition.SevenParameterDirectionConverter sevenParameterDirectionConverter = new CoordinateSystemDefinition.SevenParameterDirectionConverter();
-			sevenParameterDirectionConverter.ForwardParameters(value, value2, value3, value4, value5, value6, num);
-			sevenParameterDirectionConverter.ReverseParameters(out value, out value2, out value3, out value4, out value5, out value6, out num);
-			sevenParameterDatum.RotationX = value4;
-			sevenParameterDatum.RotationY = value5;
-			sevenParameterDatum.RotationZ = value6;
-			sevenParameterDatum.TranslationX = value;
-			sevenParameterDatum.TranslationY = value2;
-			sevenParameterDatum.TranslationZ = value3;
-			sevenParameterDatum.ScaleFactor = num;
+			sevenParameterDirectionConverter.ForwardParameters(tx, ty, tz, rx, ry, rz, scale);
+			sevenParameterDirectionConverter.ReverseParameters(out tx, out ty, out tz, out rx, out ry, out rz, out scale);
+			sevenParameterDatum.RotationX = rx;
+			sevenParameterDatum.RotationY = ry;
+			sevenParameterDatum.RotationZ = rz;
+			sevenParameterDatum.TranslationX = tx;
+			sevenParameterDatum.TranslationY = ty;
+			sevenParameterDatum.TranslationZ = tz;
+			sevenParameterDatum.ScaleFactor = scale;
 		}
 		else if (datum is CoordinateSystemDefinition.MolodenskyDatum)
 		{
 			CoordinateSystemDefinition.MolodenskyDatum molodenskyDatum = datum as CoordinateSystemDefinition.MolodenskyDatum;
-			molodenskyDatum.TranslationY = -1.0 * value2;
-			molodenskyDatum.TranslationZ = -1.0 * value3;
-			molodenskyDatum.TranslationX = -1.0 * value;
+			molodenskyDatum.TranslationY = -1.0 * ty;
+			molodenskyDatum.TranslationZ = -1.0 * tz;
+			molodenskyDatum.TranslationX = -1.0 * tx;
 			if (molodenskyDatum.IsWGS84Datum)
 			{
 				datum = CoordinateSystemDefinition.CSDefinition.CreateDatum(CoordinateSystemDefinition.DatumMethodID.WGS84);
@@ -129,10 +129,10 @@ internal class DatumRecord : AttributeRecordBase, IItemProcessor
 		}
 		if (!(datum is CoordinateSystemDefinition.WGS84Datum))
 		{
-			MolodenskyPointImport pointImport = d.ProjectDatabase.FindPrevious(typeof(MolodenskyPointImport), e) as MolodenskyPointImport;
+			MolodenskyPointImport pointImport = importer.ProjectDatabase.FindPrevious(typeof(MolodenskyPointImport), index) as MolodenskyPointImport;
 			if (pointImport == null)
 			{
-				pointImport = (d.ProjectDatabase.FindNext(typeof(MolodenskyPointImport), e) as MolodenskyPointImport);
+				pointImport = (importer.ProjectDatabase.FindNext(typeof(MolodenskyPointImport), index) as MolodenskyPointImport);
 				if (pointImport == null)
 				{
 					throw new ReadException(AssemblyContext.GetResourceText(XorCharTransform.Transform("", 58478)));
@@ -140,7 +140,7 @@ internal class DatumRecord : AttributeRecordBase, IItemProcessor
 			}
 			datum = pointImport.ResolveDatum(datum);
 		}
-		d.CoordinateDefinition.Datum = datum;
+		importer.CoordinateDefinition.Datum = datum;
 	}
 
 	private Field datumKind = new Field(FieldKind.Digit, 4, 1);

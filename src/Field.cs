@@ -270,8 +270,8 @@ internal class Field
                 Content = double.NaN;
                 return;
             }
-            double num0 = System.Convert.ToDouble(valEd, System.Globalization.NumberFormatInfo.InvariantInfo);
-            Content = num0;
+            double parsedValue = System.Convert.ToDouble(valEd, System.Globalization.NumberFormatInfo.InvariantInfo);
+            Content = parsedValue;
             return;
         }
 
@@ -282,8 +282,8 @@ internal class Field
                 Content = double.NaN;
                 return;
             }
-            double num0 = System.Convert.ToDouble(valEd, System.Globalization.NumberFormatInfo.InvariantInfo);
-            Content = num0 * fileReader.FileContainer.RadiansPerAngularUnit;
+            double parsedValue = System.Convert.ToDouble(valEd, System.Globalization.NumberFormatInfo.InvariantInfo);
+            Content = parsedValue * fileReader.FileContainer.RadiansPerAngularUnit;
             Content = Brimeto.Vce.Units.Angular.SingleRevolution(default(Brimeto.Vce.Units.SingleRevolutionMode), (double)Content);
             return;
         }
@@ -295,8 +295,8 @@ internal class Field
                 Content = double.NaN;
                 return;
             }
-            double num0 = System.Convert.ToDouble(valEd, System.Globalization.NumberFormatInfo.InvariantInfo);
-            Content = num0 * fileReader.FileContainer.LinearToMetresFactor;
+            double parsedValue = System.Convert.ToDouble(valEd, System.Globalization.NumberFormatInfo.InvariantInfo);
+            Content = parsedValue * fileReader.FileContainer.LinearToMetresFactor;
             return;
         }
 
@@ -307,13 +307,13 @@ internal class Field
                 Content = double.NaN;
                 return;
             }
-            double num0 = System.Convert.ToDouble(valEd, System.Globalization.NumberFormatInfo.InvariantInfo);
-            if (!(num0 <= 90.0) || !(num0 >= -90.0))
+            double parsedValue = System.Convert.ToDouble(valEd, System.Globalization.NumberFormatInfo.InvariantInfo);
+            if (!(parsedValue <= 90.0) || !(parsedValue >= -90.0))
             {
                 Content = double.NaN;
                 return;
             }
-            Content = num0 * degreesToRadians;
+            Content = parsedValue * degreesToRadians;
             return;
         }
 
@@ -324,13 +324,13 @@ internal class Field
                 Content = double.NaN;
                 return;
             }
-            double num0 = System.Convert.ToDouble(valEd, System.Globalization.NumberFormatInfo.InvariantInfo);
-            if (!(num0 <= 180.0) || !(num0 >= -180.0))
+            double parsedValue = System.Convert.ToDouble(valEd, System.Globalization.NumberFormatInfo.InvariantInfo);
+            if (!(parsedValue <= 180.0) || !(parsedValue >= -180.0))
             {
                 Content = double.NaN;
                 return;
             }
-            Content = num0 * degreesToRadians;
+            Content = parsedValue * degreesToRadians;
             return;
         }
 
@@ -359,22 +359,22 @@ internal class Field
                 Content = double.NaN;
                 return;
             }
-            double num0 = System.Convert.ToDouble(valEd, System.Globalization.NumberFormatInfo.InvariantInfo);
+            double parsedValue = System.Convert.ToDouble(valEd, System.Globalization.NumberFormatInfo.InvariantInfo);
             switch (fileReader.FileContainer.PressureDisplay)
             {
                 case UnitKind.InchesMercury:
-                    num0 /= inchesHgPerPascal;
+                    parsedValue /= inchesHgPerPascal;
                     break;
                 case UnitKind.Millibars:
-                    num0 /= millibarsPerPascal;
+                    parsedValue /= millibarsPerPascal;
                     break;
                 case UnitKind.MillimetresMercury:
-                    num0 /= mmHgPerPascal;
+                    parsedValue /= mmHgPerPascal;
                     break;
                 default:
                     throw new System.ApplicationException(Brimeto.SCS900.Resources.Strings.LocalizedString("ar.runData_TypeHandling.000000"));
             }
-            Content = num0;
+            Content = parsedValue;
             return;
         }
 
@@ -385,11 +385,11 @@ internal class Field
                 Content = double.NaN;
                 return;
             }
-            double num0 = System.Convert.ToDouble(valEd, System.Globalization.NumberFormatInfo.InvariantInfo);
+            double parsedValue = System.Convert.ToDouble(valEd, System.Globalization.NumberFormatInfo.InvariantInfo);
             switch (fileReader.FileContainer.TemperatureDisplay)
             {
                 case ScaleKind.Fahrenheit:
-                    num0 = (num0 - 32.0) * 5.0 / 9.0;
+                    parsedValue = (parsedValue - 32.0) * 5.0 / 9.0;
                     break;
 
                 // No conversion needed for this scale.
@@ -398,7 +398,7 @@ internal class Field
                 default:
                     throw new System.ApplicationException(Brimeto.SCS900.Resources.Strings.LocalizedString("ar.runData_TypeHandling.000000"));
             }
-            Content = num0;
+            Content = parsedValue;
             return;
         }
 

@@ -6,32 +6,32 @@ using Brimeto.Vce.Persistence;
 internal class PointCoordinate : ICoordinate, System.ICloneable, IStorableObject
 {
 	private readonly Point bci;
-	public PointCoordinate(Point d) => bci = d;
+	public PointCoordinate(Point point) => bci = point;
 	public CoordComponentType[] CoordComponentTypes
 	{
 		get
 		{
-			List<CoordComponentType> d = new List<CoordComponentType>();
+			List<CoordComponentType> componentTypes = new List<CoordComponentType>();
 			if (HasHorizontal)
-				d.Add(CoordComponentType.Horizontal);
+				componentTypes.Add(CoordComponentType.Horizontal);
 			if (HasElevation)
-				d.Add(CoordComponentType.Vertical);
+				componentTypes.Add(CoordComponentType.Vertical);
 			if (HasEllipsHeight)
-				d.Add(CoordComponentType.Ellipsoidal);
-			return d.ToArray();
+				componentTypes.Add(CoordComponentType.Ellipsoidal);
+			return componentTypes.ToArray();
 		}
 	}
 	public CoordComponentType CoordComponentTypesCombined
 	{
 		get
 		{
-			CoordComponentType[] d = CoordComponentTypes;
-			if (d == null || d.Length == 0)
+			CoordComponentType[] componentTypes = CoordComponentTypes;
+			if (componentTypes == null || componentTypes.Length == 0)
 				throw new System.Exception(XorCharTransform.Transform("", 62807));
-			CoordComponentType e = d[0];
-			for (int i = 1; i < d.Length; i++)
-				e |= d[i];
-			return e;
+			CoordComponentType combined = componentTypes[0];
+			for (int i = 1; i < componentTypes.Length; i++)
+				combined |= componentTypes[i];
+			return combined;
 		}
 	}
 	public CoordSystem CoordSystem => CoordSystem.Target;
@@ -70,51 +70,51 @@ internal class PointCoordinate : ICoordinate, System.ICloneable, IStorableObject
 	public Point3D Position => new Point3D(bci.Position.X, bci.Position.Y, bci.Position.Z);
 	public Component GetComponent(CoordComponentType cType)
 	{
-		CoordComponentType e = cType;
-		Component d = null;
-		switch (e)
+		CoordComponentType componentType = cType;
+		Component component = null;
+		switch (componentType)
 		{
 			case CoordComponentType.Horizontal:
 				var aa = bci.Position;
-				d = new HorizontalComponent(aa.Y, aa.X, CoordQuality.Errorneous, CoordSystem.Target, default(EnabledStatus));
+				component = new HorizontalComponent(aa.Y, aa.X, CoordQuality.Errorneous, CoordSystem.Target, default(EnabledStatus));
 				break;
 			case CoordComponentType.Vertical:
 				var ab = bci.Position;
-				d = new ElevationComponent(ab.Z, CoordQuality.Errorneous, CoordSystem.Target, default(EnabledStatus));
+				component = new ElevationComponent(ab.Z, CoordQuality.Errorneous, CoordSystem.Target, default(EnabledStatus));
 				break;
 			case CoordComponentType.Ellipsoidal:
 				var ac = bci.Position;
-				d = new EllipsHeightComponent(ac.Z, CoordQuality.Errorneous, CoordSystem.Target, default(EnabledStatus));
+				component = new EllipsHeightComponent(ac.Z, CoordQuality.Errorneous, CoordSystem.Target, default(EnabledStatus));
 				break;
 		}
-		return d;
+		return component;
 	}
 	public double[] GetPosition(params CoordComponentType[] cTypes)
 	{
-		List<double> d = new List<System.Double>();
+		List<double> values = new List<System.Double>();
 		foreach (CoordComponentType cType in cTypes)
 		{
 			switch (cType)
 			{
 				case CoordComponentType.Horizontal:
-					d.Add(bci.Position.Y);
-					d.Add(bci.Position.X);
+					values.Add(bci.Position.Y);
+					values.Add(bci.Position.X);
 					break;
 				case CoordComponentType.Vertical:
-					d.Add(bci.Position.Z);
+					values.Add(bci.Position.Z);
 					break;
 				case CoordComponentType.Ellipsoidal:
-					d.Add(bci.Position.Z);
+					values.Add(bci.Position.Z);
 					break;
 			}
 		}
-		return d.ToArray();
+		return values.ToArray();
 	}
 	public bool HasComponent(CoordComponentType cType)
 	{
-		foreach (CoordComponentType e in CoordComponentTypes)
+		foreach (CoordComponentType componentType in CoordComponentTypes)
 		{
-			if (e == cType)
+			if (componentType == cType)
 				return true;
 		}
 		return false;

@@ -6,36 +6,36 @@ using Brimeto.Vce.Data.DC;
 [SupportedVersion("69", FileVersion.SCVer4)]
 internal class PointRecord : AttributeRecordBase, ICurrentRecord, IItemHandler, ICoordinateRecord, IFeatureCodeProviderRecord
 {
-	public PointRecord(Point d, string e, FileWriter t) : base(t, "[BaseFileVersion]", "[ReferenceVersion]", 86, "[InstrumentModelName]")
-	{featureCode.Value = e;
-		SetFromPoint(d);
+	public PointRecord(Point point, string code, FileWriter fileWriter) : base(fileWriter, "[BaseFileVersion]", "[ReferenceVersion]", 86, "[InstrumentModelName]")
+	{featureCode.Value = code;
+		SetFromPoint(point);
 	}
 
-	public PointRecord(Point d, ICoordinate e, string t, FileWriter v) : base(v, "[BaseFileVersion]", "[ReferenceVersion]", 86, "[InstrumentModelName]")
-	{featureCode.Value = t;
-		SetValues(v.GetExportPointID(d), ToPointData(e));
+	public PointRecord(Point point, ICoordinate coordinate, string code, FileWriter fileWriter) : base(fileWriter, "[BaseFileVersion]", "[ReferenceVersion]", 86, "[InstrumentModelName]")
+	{featureCode.Value = code;
+		SetValues(fileWriter.GetExportPointID(point), ToPointData(coordinate));
 	}
 
-	public PointRecord(ByteBuffer d, FileReader e) : base("[BaseFileVersion]", "[ReferenceVersion]", 86, "[InstrumentModelName]")
-	{ReadFields(d, e);
-		axisKind = e.FileContainer.AngularDisplay;
+	public PointRecord(ByteBuffer buffer, FileReader reader) : base("[BaseFileVersion]", "[ReferenceVersion]", 86, "[InstrumentModelName]")
+	{ReadFields(buffer, reader);
+		axisKind = reader.FileContainer.AngularDisplay;
 	}
 
-	public override bool Accepts(ObservationFileReader d, ObservationList e, int t)
+	public override bool Accepts(ObservationFileReader reader, ObservationList observations, int index)
 	{
-		if (!base.Accepts(d, e, t))
+		if (!base.Accepts(reader, observations, index))
 		{
 			return false;
 		}
-		if (t < e.Count - 1 && e[t + 1] is PointFeatureRecord)
+		if (index < observations.Count - 1 && observations[index + 1] is PointFeatureRecord)
 		{
-			featureCode.Value = ((PointFeatureRecord)e[t + 1]).FeatureCode;
+			featureCode.Value = ((PointFeatureRecord)observations[index + 1]).FeatureCode;
 		}return true;
 	}
 
-	public void Handle(DcImporter d, int e)
+	public void Handle(DcImporter importer, int index)
 	{
-		d.ImportRecord(this);
+		importer.ImportRecord(this);
 	}
 
 	string ICoordinateRecord.CoordName { get { return PointId; } }
@@ -132,32 +132,32 @@ internal class PointRecord : AttributeRecordBase, ICurrentRecord, IItemHandler, 
 		}
 	}
 
-	private void SetFromPoint(Point d)
+	private void SetFromPoint(Point point)
 	{
-		PointRecord.PointData e = GetPointData(d);
-		SetValues(writer.GetExportPointID(d), e);
+		PointRecord.PointData pointData = GetPointData(point);
+		SetValues(writer.GetExportPointID(point), pointData);
 	}
 
-	private void SetValues(string d, PointRecord.PointData e)
+	private void SetValues(string exportPointId, PointRecord.PointData pointData)
 	{
-		FeatureCodeKind value;
-		AdjustmentStep value2;
-		pointId.Value = d;
-		firstOrdinate.Value = e.FirstOrdinate;
-		secondOrdinate.Value = e.SecondOrdinate;
-		elevation.Value = e.ThirdOrdinate;
-		ObservationBatch.MergeQuality(e.HorizontalQuality, e.VerticalQuality, out value, out value2);
-		featureCodeKind.Value = value;
-		adjustmentStep.Value = value2;
+		FeatureCodeKind kind;
+		AdjustmentStep step;
+		pointId.Value = exportPointId;
+		firstOrdinate.Value = pointData.FirstOrdinate;
+		secondOrdinate.Value = pointData.SecondOrdinate;
+		elevation.Value = pointData.ThirdOrdinate;
+		ObservationBatch.MergeQuality(pointData.HorizontalQuality, pointData.VerticalQuality, out kind, out step);
+		featureCodeKind.Value = kind;
+		adjustmentStep.Value = step;
 	}
 
-	private PointRecord.PointData GetPointData(Point d)
+	private PointRecord.PointData GetPointData(Point point)
 	{
-		ICoordinate position = d.GetPosition(CoordType.GridNEE);
+		ICoordinate position = point.GetPosition(CoordType.GridNEE);
 		return ToPointData(position);
 	}
 
-	private PointRecord.PointData ToPointData(ICoordinate d)
+	private PointRecord.PointData ToPointData(ICoordinate coordinate)
 	{
 		PointRecord.PointData result = default(PointRecord.PointData);
 		result.FirstOrdinate = double.NaN;
@@ -165,18 +165,18 @@ internal class PointRecord : AttributeRecordBase, ICurrentRecord, IItemHandler, 
 		result.ThirdOrdinate = double.NaN;
 		result.HorizontalQuality = CoordQuality.Unknown;
 		result.VerticalQuality = CoordQuality.Unknown;
-		if (d != null)
+		if (coordinate != null)
 		{
-			if (d.HasComponent(CoordComponentType.GridNE))
+			if (coordinate.HasComponent(CoordComponentType.GridNE))
 			{
-				Component component = d.GetComponent(CoordComponentType.GridNE);
+				Component component = coordinate.GetComponent(CoordComponentType.GridNE);
 				result.SecondOrdinate = component[1];
 				result.FirstOrdinate = component[0];
 				result.HorizontalQuality = component.CoordQuality;
 			}
-			if (d.HasComponent(CoordComponentType.Elevation))
+			if (coordinate.HasComponent(CoordComponentType.Elevation))
 			{
-				Component component = d.GetComponent(CoordComponentType.Elevation);
+				Component component = coordinate.GetComponent(CoordComponentType.Elevation);
 				result.ThirdOrdinate = component[0];
 				result.VerticalQuality = component.CoordQuality;
 			}

@@ -299,9 +299,9 @@ internal class ExtendedTerrObservation : TerrObservationRecord5
             correction = (TerrAbsoluteRecord)absolute;
 
         int count = 0;
-        int num2 = 0;
+        int secondaryCount = 0;
         int i = rownum - 1;
-        while (primaryCountField.AsIntOrMinusOne != count || secondaryCountField.AsIntOrMinusOne != num2)
+        while (primaryCountField.AsIntOrMinusOne != count || secondaryCountField.AsIntOrMinusOne != secondaryCount)
         {
             if (logger[i] is IInstrumentLocation)
                 return true;
@@ -320,7 +320,7 @@ internal class ExtendedTerrObservation : TerrObservationRecord5
                         count++;
                 }
                 if (recordFromType.IsEnabled(GeometryKind.EastShift))
-                    num2++;
+                    secondaryCount++;
             }
 
             i--;

@@ -35,8 +35,8 @@ internal class ProjectionRecord : CoordinateSystemRecord
 		OffEquator = 2
 	}
 
-	public ProjectionRecord(FileWriter d)
-		: base(d, "EasySurveyProjection", "GridFileDescription", 217, "CoordinateSystemDefinition")
+	public ProjectionRecord(FileWriter fileWriter)
+		: base(fileWriter, "EasySurveyProjection", "GridFileDescription", 217, "CoordinateSystemDefinition")
 	{
 		InitializeFields();
 	}
@@ -111,33 +111,33 @@ internal class ProjectionRecord : CoordinateSystemRecord
 		}
 	}
 
-	public ProjectionRecord(ByteBuffer d, FileReader e)
+	public ProjectionRecord(ByteBuffer buffer, FileReader reader)
 	{
 		recordType = 217;
 		description = "CoordinateSystemDefinition";
-		ReadFields(d, e);
+		ReadFields(buffer, reader);
 	}
 
-	public override void Process(CoordinateSystemImporter d, int e)
+	public override void Process(CoordinateSystemImporter importer, int index)
 	{
 		if (base.ProjectionMethod == ProjectionMethodKind.None)
 		{
 			return;
 		}
-		Projection projection = BuildProjection(d, d.Reader.FileContainer.TargetFileVersion);
-		ProjectionSettingsRecord settings = (ProjectionSettingsRecord)d.ProjectDatabase.FindPrevious(typeof(ProjectionSettingsRecord), e);
+		Projection projection = BuildProjection(importer, importer.Reader.FileContainer.TargetFileVersion);
+		ProjectionSettingsRecord settings = (ProjectionSettingsRecord)importer.ProjectDatabase.FindPrevious(typeof(ProjectionSettingsRecord), index);
 		if (projection != null && settings != null)
 		{
 			projection.SouthAzimuthSystem = settings.UsesSouthAzimuth;
 			projection.IncreaseNorth = settings.NorthIncreases;
 			projection.IncreaseEast = settings.EastIncreases;
 		}
-		d.CoordinateDefinition.Projection = projection;
+		importer.CoordinateDefinition.Projection = projection;
 	}
 
-	protected override Projection BuildProjection(CoordinateSystemImporter d, FileVersion e)
+	protected override Projection BuildProjection(CoordinateSystemImporter importer, FileVersion version)
 	{
-		Projection projection = base.BuildProjection(d, e);
+		Projection projection = base.BuildProjection(importer, version);
 		PrjObliqueMercator obliqueMercator = projection as PrjObliqueMercator;
 		if (obliqueMercator != null)
 		{
@@ -230,15 +230,15 @@ internal class ProjectionRecord : CoordinateSystemRecord
 		}
 	}
 
-	protected override ProjectionMethodKind GetProjectionMethodKind(ProjectionID d)
+	protected override ProjectionMethodKind GetProjectionMethodKind(ProjectionID projectionId)
 	{
 		string message = "";
-		ProjectionMethodKind method = base.GetProjectionMethodKind(d);
+		ProjectionMethodKind method = base.GetProjectionMethodKind(projectionId);
 		if (method != ProjectionMethodKind.None)
 		{
 			return method;
 		}
-		switch (d)
+		switch (projectionId)
 		{
 		case ProjectionID.HotineObliqueMercator:
 			azimuthSourceField.Value = AzimuthSource.Standard;

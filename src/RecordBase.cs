@@ -45,10 +45,10 @@ internal abstract class RecordBase
             FieldInfo fi = mis[i] as FieldInfo;
             if (fi != null)
             {
-                Type t = fi.FieldType;
+                Type fieldType = fi.FieldType;
                 try
                 {
-                    if (t == typeof(Field))
+                    if (fieldType == typeof(Field))
                     {
                         Field s = (Field)fi.GetValue(this);
                         s.Parse(reader, caller);

@@ -6,9 +6,9 @@ internal class SideConverter
 	// Both enumerations share the same values from 0 to 9; anything else maps to the default side.
 	private const int LastSideValue = 9;
 
-	public static Side ToGeometrySide(VCLSide d)
+	public static Side ToGeometrySide(VCLSide side)
 	{
-		int value = (int)d;
+		int value = (int)side;
 		// Values outside 0 to 9 fall back to the default side rather than casting blindly.
 		if (value < 0 || value > LastSideValue)
 		{
@@ -20,9 +20,9 @@ internal class SideConverter
 	/// <summary>
 	/// Mirrors the forward conversion, so in-range values round-trip unchanged.
 	/// </summary>
-	public static VCLSide ToFrameworkSide(Side d)
+	public static VCLSide ToFrameworkSide(Side side)
 	{
-		int value = (int)d;
+		int value = (int)side;
 		if (value < 0 || value > LastSideValue)
 		{
 			return default(VCLSide);

@@ -21,11 +21,11 @@ internal class TerrObservationRecord6 : RecordBase, IItemHandler
 
   bool _isThisAValidFile = true;
 
-  public TerrObservationRecord6(ByteBuffer d, Brimeto.Vce.Data.DC.FileReader reader)
+  public TerrObservationRecord6(ByteBuffer buffer, Brimeto.Vce.Data.DC.FileReader reader)
   {
     recordType = 118;
     description = "";
-    ReadFields(d, reader);
+    ReadFields(buffer, reader);
   }
 
   public override bool Accepts(ObservationFileReader node, ObservationList tag, int token)
