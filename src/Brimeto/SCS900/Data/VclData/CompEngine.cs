@@ -194,17 +194,17 @@ namespace Brimeto.SCS900.Data.VclData
 
         internal IList GetSnapInsForPoint(uint serNr)
         {
-            ArrayList list = new ArrayList();
+            ArrayList snapIns = new ArrayList();
 			Point pt = (Point)Project.Concordance.Lookup(serNr);
 			if (null == pt)
 			{
-				return list;
+				return snapIns;
 			}
             foreach (ISnapIn coordEntity in CoordEntityBase.GetCoordEntities(this.Project, pt))
             {
-                list.Add(coordEntity);
+                snapIns.Add(coordEntity);
             }
-            return list;
+            return snapIns;
         }
 
 		public void ComputeProject()

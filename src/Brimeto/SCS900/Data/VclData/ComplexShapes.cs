@@ -20,14 +20,14 @@ namespace Brimeto.SCS900.Data.VclData
     {
         JunctionBox jnnBox;
 
-        public JunctionBoxNode(VclDocument d, double x, double y, double z, string pointCode, string uniqueId, Brimeto.Vce.Utility.UtilityNode utilityNode)
-            : base(d, x, y, z, pointCode, uniqueId, utilityNode)
+        public JunctionBoxNode(VclDocument document, double x, double y, double z, string pointCode, string uniqueId, Brimeto.Vce.Utility.UtilityNode utilityNode)
+            : base(document, x, y, z, pointCode, uniqueId, utilityNode)
         {
             // The box dimensions come from the project's site-improvement material collection,
             // keyed by the node's material properties. The cast throws if that material is not a
             // JunctionBox.
-            SiteImprovementMaterialCollection siteImprovementMaterialCollection2 = TakeoffSettings.ProvideSiteImprovementMaterialCollection(utilityNode.MyProject()); ;
-            jnnBox = (JunctionBox)siteImprovementMaterialCollection2.Lookup(utilityNode.MaterialProperties);
+            SiteImprovementMaterialCollection materialCollection = TakeoffSettings.ProvideSiteImprovementMaterialCollection(utilityNode.MyProject()); ;
+            jnnBox = (JunctionBox)materialCollection.Lookup(utilityNode.MaterialProperties);
         }
 
 
@@ -75,8 +75,8 @@ namespace Brimeto.SCS900.Data.VclData
             return !hideElement;
         }
 
-        public HiddenPoint(VclDocument d, NLLocation loc, string pointCode, double rotation, bool isVisible)
-            : base(d, loc, pointCode, rotation)
+        public HiddenPoint(VclDocument document, NLLocation loc, string pointCode, double rotation, bool isVisible)
+            : base(document, loc, pointCode, rotation)
         {
             hideElement = isVisible;
         }
@@ -107,10 +107,10 @@ namespace Brimeto.SCS900.Data.VclData
             get { return _myEnd; }
         }
 
-        public SegmentBase(ShapePoint b, ShapePoint e)
+        public SegmentBase(ShapePoint startPoint, ShapePoint endPoint)
         {
-            _myBegin = b;
-            _myEnd = e;
+            _myBegin = startPoint;
+            _myEnd = endPoint;
         }
 
         public virtual SegmentType Type
@@ -161,8 +161,8 @@ namespace Brimeto.SCS900.Data.VclData
 
     internal class LineSegment : SegmentBase, IGCLineSegment
     {
-        public LineSegment(ShapePoint b, ShapePoint e)
-            : base(b, e)
+        public LineSegment(ShapePoint startPoint, ShapePoint endPoint)
+            : base(startPoint, endPoint)
         {
         }
 
@@ -200,8 +200,8 @@ namespace Brimeto.SCS900.Data.VclData
             get { return SegmentType.NLCircularArc; }
         }
 
-        public ArcSegment(ShapePoint b, NLLocation radiusPoint, ShapePoint e, bool left)
-            : base(b, e)
+        public ArcSegment(ShapePoint startPoint, NLLocation radiusPoint, ShapePoint endPoint, bool left)
+            : base(startPoint, endPoint)
         {
             radiusLocation = radiusPoint;
             this.left = left;
@@ -490,12 +490,12 @@ namespace Brimeto.SCS900.Data.VclData
         /// <summary>
         /// Wraps a single polyseg so both constructors share one path.
         /// </summary>
-        public Polyline(VclDocument d, IVCLPolyseg seg) : this(d, new IVCLPolyseg[] { seg })
+        public Polyline(VclDocument document, IVCLPolyseg seg) : this(document, new IVCLPolyseg[] { seg })
         {
         }
 
-        public Polyline(VclDocument d, IVCLPolyseg[] segs)
-            : base(d)
+        public Polyline(VclDocument document, IVCLPolyseg[] segs)
+            : base(document)
         {
             segments = new List<SegmentBase>();
             boundary = null;

@@ -101,12 +101,12 @@ namespace Brimeto.SCS900.Data.VclData
             GPSVectorMean result = new GPSVectorMean(from, to, obsFromTo, obsToFrom);
             if (count > 1)
             {
-                Vector v;
+                Vector meanVector;
                 SymmetricMatrix m;
                 bool isArc;
-                if (mean.CalculateMean(out v, out m, out isArc))
+                if (mean.CalculateMean(out meanVector, out m, out isArc))
                 {
-                    result.XYZ = v;
+                    result.XYZ = meanVector;
                     result.Covariance = m;
                 }
                 else

@@ -750,15 +750,15 @@ namespace Brimeto.SCS900.Data.VclData
         /// <summary>
         /// Sets the initial grid coordinates of the resected station.
         /// </summary>
-        /// <param name="d">The strategy to adopt in computing the values.</param>
-        private void InitializeResectionPointFromStations(ResectionMode d)
+        /// <param name="mode">The strategy to adopt in computing the values.</param>
+        private void InitializeResectionPointFromStations(ResectionMode mode)
         {
             const double singularityThreshold = 0.00017453292519943296;
             const double oneDegree = 0.017453292519943295;
 
             #region angles resection
 
-            if (d == ResectionMode.SortedAzimuths)
+            if (mode == ResectionMode.SortedAzimuths)
             {
                 IList<Station2> sortedStations = stationsWithForwardAzimuthsAndObservedPoints;
                 if (sortedStations.Count < 3) return;
@@ -917,7 +917,7 @@ namespace Brimeto.SCS900.Data.VclData
 
             #region distances resection
 
-            else if (d == ResectionMode.Distances)
+            else if (mode == ResectionMode.Distances)
             {
                 IList<Station2> stationsWithDistances = stationsWithDistancesAndObservedPoints;
                 if (stationsWithDistances.Count < 3) return;
@@ -996,7 +996,7 @@ namespace Brimeto.SCS900.Data.VclData
 
             #region angles and distances resection
 
-            else if (d == ResectionMode.AngleAndDistance)
+            else if (mode == ResectionMode.AngleAndDistance)
             {
                 IList<Station2> stationsWithAnglesAndDistances = stationsWithForwardAzimuthsAndDistances;
                 if (stationsWithAnglesAndDistances.Count < 2) return;
@@ -1038,7 +1038,7 @@ namespace Brimeto.SCS900.Data.VclData
 
             #region mixed resection
 
-            else if (d == ResectionMode.Mixed)
+            else if (mode == ResectionMode.Mixed)
             {
                 IList<Station2> mixedStations = stationsForMixedResection;
                 if (mixedStations.Count < 2) return;

@@ -102,10 +102,10 @@ namespace Brimeto.SCS900.Data.VclData
 
 		public IGCPoint EndPoint => endPoint;
 
-		public void SetPoints(IGCPoint d, IGCPoint e)
+		public void SetPoints(IGCPoint start, IGCPoint end)
 		{
-			startPoint = d;
-			endPoint = e;
+			startPoint = start;
+			endPoint = end;
 		}
 
 		public Guid ProjectGuid => runAdapter.ProjectGuid;
@@ -153,9 +153,9 @@ namespace Brimeto.SCS900.Data.VclData
 			}
 		}
 
-		public IEnumerable<IGCInspectionDesignCriterion> InspectionCollection => (from d in designCriteria
-		orderby d.Order
-		select d).ToList();
+		public IEnumerable<IGCInspectionDesignCriterion> InspectionCollection => (from criterion in designCriteria
+		orderby criterion.Order
+		select criterion).ToList();
 
 		public uint MaterialProperties => utilityLine.MaterialProperties;
 
@@ -326,11 +326,11 @@ namespace Brimeto.SCS900.Data.VclData
 			runAdapter = netUtilities;
 		}
 
-		internal bool IsSameUtilityLine(object d)
+		internal bool IsSameUtilityLine(object line)
 		{
 			// Reference equality, so only the exact UtilityLine instance matches, not an equal
 			// copy.
-			return utilityLine == d;
+			return utilityLine == line;
 		}
 
 		public bool ContainsObject(IGCShapeObject shapeObj)

@@ -23,12 +23,12 @@ namespace Brimeto.SCS900.Data.VclData
 		}
 
 		
-		public double GetStation (NLLocation s) {
-			Point3D ap = new Point3D (s.x, s.y, s.z);
-			double v = utilityRun.Station (ap, true);
-			if (double.IsNaN (v))
+		public double GetStation (NLLocation location) {
+			Point3D ap = new Point3D (location.x, location.y, location.z);
+			double station = utilityRun.Station (ap, true);
+			if (double.IsNaN (station))
 				return -9.99e+27;
-			return v;
+			return station;
 		}
 		
 		public Guid ProjectGuid {
@@ -56,9 +56,9 @@ namespace Brimeto.SCS900.Data.VclData
 		}
 
 		
-		public UtilityRunAdapter (VclDocument d, UtilityRun s) {
-			document = d;
-			utilityRun = s;
+		public UtilityRunAdapter (VclDocument ownerDocument, UtilityRun run) {
+			document = ownerDocument;
+			utilityRun = run;
 			links = new List<UtilityLinePolyline> ();
 		}
 
@@ -96,17 +96,17 @@ namespace Brimeto.SCS900.Data.VclData
 				List<IVCLPolyseg> polys = new List<IVCLPolyseg> ();
 				List<UtilityLinePolyline> arcs = new List<UtilityLinePolyline> ();
 				IGCSegment segment = null;
-				int num = 0;
+				int lineIndex = 0;
 				UtilityLine line = null;
 				int arrayIndex;
-				while (num < utilityRun.Count) {
-					line = utilityRun.At (num) as UtilityLine;
+				while (lineIndex < utilityRun.Count) {
+					line = utilityRun.At (lineIndex) as UtilityLine;
 					if (line != null) {
 						ApplicationLoggerHolder.Logger.Log (LoggingLevels.Debug, XorCharTransform.Transform ("", 63238) + line.Name + XorCharTransform.Transform ("", 62068));
 						bool lineContainsObjects = false;
-						using (List<UtilityLinePolyline>.Enumerator enumerator = links.GetEnumerator ()) {
-							while (enumerator.MoveNext ()) {
-								UtilityLinePolyline vclArc = enumerator.Current;
+						using (List<UtilityLinePolyline>.Enumerator linkEnumerator = links.GetEnumerator ()) {
+							while (linkEnumerator.MoveNext ()) {
+								UtilityLinePolyline vclArc = linkEnumerator.Current;
 								if (vclArc.IsSameUtilityLine (line)) {
 									lineContainsObjects = true;
 									UtilityNode startNode = vclArc.UtilityLine.StartNode;
@@ -130,15 +130,15 @@ namespace Brimeto.SCS900.Data.VclData
 							ApplicationLoggerHolder.Logger.Log (LoggingLevels.Warning, XorCharTransform.Transform ("", 59460) + line.Name + XorCharTransform.Transform ("", 60032));
 						}
 					} else {
-						ApplicationLoggerHolder.Logger.Log (LoggingLevels.Warning, XorCharTransform.Transform ("", 62942) + num);
+						ApplicationLoggerHolder.Logger.Log (LoggingLevels.Warning, XorCharTransform.Transform ("", 62942) + lineIndex);
 					}
-					int num3 = num;
-					num = num3 + 1;
+					int currentIndex = lineIndex;
+					lineIndex = currentIndex + 1;
 				}
 				utilityRunVCL = new AlignmentPolyline (document, polys.ToArray (), this, arcs);
-				using (List<IGCSegment>.Enumerator enumerator2 = segList.GetEnumerator ()) {
-					while (enumerator2.MoveNext ()) {
-						IGCSegment seg = enumerator2.Current;
+				using (List<IGCSegment>.Enumerator segmentEnumerator = segList.GetEnumerator ()) {
+					while (segmentEnumerator.MoveNext ()) {
+						IGCSegment seg = segmentEnumerator.Current;
 						utilityRunVCL.AddSegment (seg);
 					}
 				}
@@ -150,9 +150,9 @@ namespace Brimeto.SCS900.Data.VclData
 
 		
 		public bool ContainsObject (IGCShapeObject shapeObj) {
-			using (List<UtilityLinePolyline>.Enumerator enumerator = links.GetEnumerator()) {
-				while (enumerator.MoveNext ()) {
-					UtilityLinePolyline current = enumerator.Current;
+			using (List<UtilityLinePolyline>.Enumerator linkEnumerator = links.GetEnumerator()) {
+				while (linkEnumerator.MoveNext ()) {
+					UtilityLinePolyline current = linkEnumerator.Current;
 					if (current == shapeObj) {
 						return true;
 					}

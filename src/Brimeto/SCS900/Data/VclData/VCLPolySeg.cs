@@ -79,17 +79,17 @@ namespace Brimeto.SCS900.Data.VclData
 			return result;
 		}
 
-		public bool FindPointFromStation(double dSegmentStation, out IVCLSegment vclSegment, out double t, out IVCLPoint3D vclPointOnCL, out IVCLVector3D v)
+		public bool FindPointFromStation(double dSegmentStation, out IVCLSegment vclSegment, out double t, out IVCLPoint3D vclPointOnCL, out IVCLVector3D vclTangent)
 		{
 			vclSegment = null;
 			vclPointOnCL = null;
-			v = null;
+			vclTangent = null;
 			t = 0.0;
 			// The wrappers are built whatever the result.
-			bool result = polySeg.FindPointFromStation(dSegmentStation, out Segment segment, out t, out Point3D point3D, out Vector3D vector3D);
+			bool result = polySeg.FindPointFromStation(dSegmentStation, out Segment segment, out t, out Point3D pointOnCL, out Vector3D tangent);
 			vclSegment = new VCLSegment(segment);
-			vclPointOnCL = new VCLPoint3D(point3D);
-			v = new VCLVector3D(vector3D);
+			vclPointOnCL = new VCLPoint3D(pointOnCL);
+			vclTangent = new VCLVector3D(tangent);
 			return result;
 		}
 

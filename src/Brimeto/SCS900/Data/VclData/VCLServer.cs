@@ -221,13 +221,13 @@ namespace Brimeto.SCS900.Data.VclData
                 return false;
             }
 
-            FieldInfo fieldInfo2 = prism.GetType().GetField("myIsTriangulationPrism", BindingFlags.NonPublic | BindingFlags.Instance);
-            if (fieldInfo2 == null)
+            FieldInfo triangulationFlagField = prism.GetType().GetField("myIsTriangulationPrism", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (triangulationFlagField == null)
             {
                 return false;
             }
 
-            fieldInfo2.SetValue(prism, true);
+            triangulationFlagField.SetValue(prism, true);
             prismLibrary.Add(7, prism);
 
             return true;

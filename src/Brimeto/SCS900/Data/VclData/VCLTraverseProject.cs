@@ -287,14 +287,14 @@ namespace Brimeto.SCS900.Data.VclData
 				hVert.verticalAdjustment	=	sdata.AdjustmentShift.Z;
 				hVert.adjustedVertical		=	sdata.PositionAfterAdjustment.Z;
 
-				StationReport s = new StationReport();
+				StationReport stationReport = new StationReport();
 
-				s.m_HAdjustment		=	h;
-				s.m_ReducedHDReport =	hH;
-				s.m_ReducedVDReport =	hV;
-				s.m_VAdjustment		=	hVert;
+				stationReport.m_HAdjustment		=	h;
+				stationReport.m_ReducedHDReport =	hH;
+				stationReport.m_ReducedVDReport =	hV;
+				stationReport.m_VAdjustment		=	hVert;
 
-				sreport.Add(s);
+				sreport.Add(stationReport);
 			}
 
 			report = new TraverseReport(header, tBeforeAdjustment, tAfterAngularAdjustment,
@@ -394,35 +394,35 @@ namespace Brimeto.SCS900.Data.VclData
 			return -1;
 		}
 
-		private void AssignConnectedReciprocals(ref int depth, List<uint> list1, uint pointId, out Dictionary<uint, int> dictionary)
+		private void AssignConnectedReciprocals(ref int depth, List<uint> visitedStations, uint pointId, out Dictionary<uint, int> connections)
 		{
-			dictionary = new Dictionary<uint, int>();
+			connections = new Dictionary<uint, int>();
 			if (!m_ConnectedReciprocals.ContainsKey(pointId))
 				return;
-			List<uint> list2 = new List<uint>(list1);
-			list2.Add(pointId);
+			List<uint> nextVisitedStations = new List<uint>(visitedStations);
+			nextVisitedStations.Add(pointId);
 			Dictionary<uint, int> subConnections;
 			foreach (Tuple<uint, bool> tuple in m_ConnectedReciprocals[pointId])
 			{
-				if (list1.Contains(tuple.Item1))
+				if (visitedStations.Contains(tuple.Item1))
 					continue;
 
 				if (depth == int.MinValue)
 				{
 					int startDepth = c_AngularReferencingDepth;
-					AssignConnectedReciprocals(ref startDepth, list2, tuple.Item1, out subConnections);
+					AssignConnectedReciprocals(ref startDepth, nextVisitedStations, tuple.Item1, out subConnections);
 				}
 				else
 				{
 					if (--depth <= 0)
 						break;
-					AssignConnectedReciprocals(ref depth, list2, tuple.Item1, out subConnections);
+					AssignConnectedReciprocals(ref depth, nextVisitedStations, tuple.Item1, out subConnections);
 				}
 
 				int maxDepth = 0;
 				foreach (KeyValuePair<uint, int> subConnection in subConnections)
 					maxDepth = Math.Max(maxDepth, Math.Abs(subConnection.Value));
-				dictionary.Add(tuple.Item1, tuple.Item2 ? -maxDepth - 1 : maxDepth + 1);
+				connections.Add(tuple.Item1, tuple.Item2 ? -maxDepth - 1 : maxDepth + 1);
 			}
 		}
 
@@ -522,21 +522,21 @@ namespace Brimeto.SCS900.Data.VclData
 						source.Add(point);
 				}
 			}
-			List<Point> point3dList2 = new List<Point>();
+			List<Point> candidatePoints = new List<Point>();
 			foreach (Point point in source)
 			{
-				point3dList2.Add(point);
+				candidatePoints.Add(point);
 				if (point.Equals(backsightPoint))
 					otherPoint = point;
 			}
 			if (otherPoint != null)
 				return;
-			if (point3dList2.Count == 0)
+			if (candidatePoints.Count == 0)
 				return;
 			if (isLastStation)
-				otherPoint = point3dList2[point3dList2.Count - 1];
+				otherPoint = candidatePoints[candidatePoints.Count - 1];
 			else
-				otherPoint = point3dList2[0];
+				otherPoint = candidatePoints[0];
 		}
 
 		private IRawDataAccess FilteredRawData
@@ -550,21 +550,21 @@ namespace Brimeto.SCS900.Data.VclData
 
 		private List<Tuple<RDTotalStation, bool, bool>> GetPreviousStationAndBackSightStatuses(RDTotalStation totalStation)
 		{
-			List<Tuple<RDTotalStation, bool, bool>> list = new List<Tuple<RDTotalStation, bool, bool>>();
+			List<Tuple<RDTotalStation, bool, bool>> previousStations = new List<Tuple<RDTotalStation, bool, bool>>();
 			foreach (Tuple<Point, bool, bool> tuple in GetPreviousStationPointAndBackSightStatuses(totalStation))
 			{
 				foreach (RDTotalStation rdTotalStation in FilteredRawData.GetRawData(tuple.Item1.SerialNumber).OfType<RDTotalStation>())
-					list.Add(new Tuple<RDTotalStation, bool, bool>(rdTotalStation, tuple.Item2, tuple.Item3));
+					previousStations.Add(new Tuple<RDTotalStation, bool, bool>(rdTotalStation, tuple.Item2, tuple.Item3));
 			}
-			return list;
+			return previousStations;
 		}
 
 		private List<Tuple<Point, bool, bool>> GetPreviousStationPointAndBackSightStatuses(RDTotalStation totalStation)
 		{
-			Dictionary<uint, Tuple<Point, bool, bool>> dictionary = new Dictionary<uint, Tuple<Point, bool, bool>>();
+			Dictionary<uint, Tuple<Point, bool, bool>> pointStatuses = new Dictionary<uint, Tuple<Point, bool, bool>>();
 			Point stationPoint = FindOtherPointFromPrevious(totalStation);
 			if (stationPoint == null)
-				return new List<Tuple<Point, bool, bool>>(dictionary.Values);
+				return new List<Tuple<Point, bool, bool>>(pointStatuses.Values);
 
 			List<string> source = new List<string>();
 			source.Add(stationPoint.PointID);
@@ -579,25 +579,25 @@ namespace Brimeto.SCS900.Data.VclData
 					{
 						if (!source.Contains(isObservedBy.PointID))
 						{
-							if (dictionary.ContainsKey(isObservedBy.SerialNumber))
+							if (pointStatuses.ContainsKey(isObservedBy.SerialNumber))
 							{
-								Tuple<Point, bool, bool> tuple = dictionary[isObservedBy.SerialNumber];
+								Tuple<Point, bool, bool> tuple = pointStatuses[isObservedBy.SerialNumber];
 								if (tuple.Item3)
 									continue;
 								if (!isMeasured)
 									continue;
-								dictionary[isObservedBy.SerialNumber] = new Tuple<Point, bool, bool>(isObservedBy, observation.IsBackSight, isMeasured);
+								pointStatuses[isObservedBy.SerialNumber] = new Tuple<Point, bool, bool>(isObservedBy, observation.IsBackSight, isMeasured);
 								source.Add(isObservedBy.PointID);
 								continue;
 							}
-							dictionary.Add(isObservedBy.SerialNumber, new Tuple<Point, bool, bool>(isObservedBy, observation.IsBackSight, isMeasured));
+							pointStatuses.Add(isObservedBy.SerialNumber, new Tuple<Point, bool, bool>(isObservedBy, observation.IsBackSight, isMeasured));
 							if (isMeasured)
 								source.Add(isObservedBy.PointID);
 						}
 					}
 				}
 			}
-			return new List<Tuple<Point, bool, bool>>(dictionary.Values);
+			return new List<Tuple<Point, bool, bool>>(pointStatuses.Values);
 		}
 
 		private Point FindOtherPointFromPrevious(RDTotalStation rdTotalStation)
