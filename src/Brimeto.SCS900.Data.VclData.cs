@@ -8,9 +8,9 @@ internal class TerrObservationRecord3 : RecordBase, ICurrentRecord, IBounds
 {
 	private PointsRecord2 pointsRecord;
 
-	protected Field PrimaryField = new Field(Field.FieldKind.double64, 4, 16);
+	protected Field PrimaryField = new Field(Field.FieldKind.Pressure, 4, 16);
 
-	protected Field SecondaryField = new Field(Field.FieldKind.double64Angle, 20, 16);
+	protected Field SecondaryField = new Field(Field.FieldKind.Temperature, 20, 16);
 
 	protected TerrObservationRecord3()
 	{
@@ -71,8 +71,8 @@ internal class TerrObservationRecord3 : RecordBase, ICurrentRecord, IBounds
 [SupportedVersion("D2", Brimeto.Vce.Data.DC.FileVersion.SCVer750)]
 internal class ExtendedTerrObservationRecord : TerrObservationRecord3
 {
-	protected Field ExtendedFirstField = new Field(Field.FieldKind.double48, 36, 16);
-	protected Field ExtendedSecondField = new Field(Field.FieldKind.double48, 52, 16);
+	protected Field ExtendedFirstField = new Field(Field.FieldKind.Real, 36, 16);
+	protected Field ExtendedSecondField = new Field(Field.FieldKind.Real, 52, 16);
 
 	public ExtendedTerrObservationRecord(ByteBuffer buffer, FileReader fileReader)
 	{

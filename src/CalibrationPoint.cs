@@ -6,12 +6,12 @@ using Brimeto.Vce.Data.DC;
 [ImportTypeAttribute(Brimeto.Vce.Data.DC.ImportType.Points)]
 internal class CalibrationPoint : AttributeRecordBase, IItemProcessor
 {
-    protected Field GpsId = new Field(Field.FieldKind.Label, 4, 16);
-    protected Field GridId = new Field(Field.FieldKind.Label, 20, 16);
+    protected Field GpsId = new Field(Field.FieldKind.Text, 4, 16);
+    protected Field GridId = new Field(Field.FieldKind.Text, 20, 16);
     protected Field UseCode = new Field(Field.FieldKind.Unsigned, 36, 1);
-    protected Field Easting = new Field(Field.FieldKind.ScaledLength, 37, 16);
-    protected Field Northing = new Field(Field.FieldKind.ScaledLength, 53, 16);
-    protected Field Height = new Field(Field.FieldKind.ScaledLength, 69, 16);
+    protected Field Easting = new Field(Field.FieldKind.Length, 37, 16);
+    protected Field Northing = new Field(Field.FieldKind.Length, 53, 16);
+    protected Field Height = new Field(Field.FieldKind.Length, 69, 16);
 
     private int vaNumDetails = -1;
 

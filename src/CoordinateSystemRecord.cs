@@ -23,7 +23,7 @@ internal class CoordinateSystemRecord : AttributeRecordBase,
     /// <para>Type of projection</para>
     /// <para>Byte 4, 1 byte</para>
     /// </summary>
-    protected Field ProjectionMethodParameter = new Field(Field.FieldKind.Byte, 4, 1);
+    protected Field ProjectionMethodParameter = new Field(Field.FieldKind.Character, 4, 1);
 
     /// <summary>
     /// <para>Central latitude of the coordinate system</para>
@@ -41,31 +41,31 @@ internal class CoordinateSystemRecord : AttributeRecordBase,
     /// <para>Central height above the ellipsoid</para>
     /// <para>Bytes 37 - 52</para>
     /// </summary>
-    protected Field CentralHeightAboveEllipsoidParameter = new Field(Field.FieldKind.Distance, 37, 16);
+    protected Field CentralHeightAboveEllipsoidParameter = new Field(Field.FieldKind.Length, 37, 16);
 
     /// <summary>
     /// <para>False northing of the coordinate system</para>
     /// <para>Bytes 53 - 68</para>
     /// </summary>
-    protected Field FalseNorthingParameter = new Field(Field.FieldKind.Distance, 53, 16);
+    protected Field FalseNorthingParameter = new Field(Field.FieldKind.Length, 53, 16);
 
     /// <summary>
     /// <para>False easting of the coordinate system</para>
     /// <para>Bytes 69 - 84</para>
     /// </summary>
-    protected Field FalseEastingParameter = new Field(Field.FieldKind.Distance, 69, 16);
+    protected Field FalseEastingParameter = new Field(Field.FieldKind.Length, 69, 16);
 
     /// <summary>
     /// <para>Central height above the geoid</para>
     /// <para>Bytes 85 - 100</para>
     /// </summary>
-    protected Field CentralHeightAboveGeoidParameter = new Field(Field.FieldKind.Distance, 85, 16);
+    protected Field CentralHeightAboveGeoidParameter = new Field(Field.FieldKind.Length, 85, 16);
 
     /// <summary>
     /// <para>Projection scale factor of the coordinate system</para>
     /// <para>Bytes 101 - 116</para>
     /// </summary>
-    protected Field ScaleFactorParameter = new Field(Field.FieldKind.Scale, 101, 16);
+    protected Field ScaleFactorParameter = new Field(Field.FieldKind.Real, 101, 16);
 
     /// <summary>
     /// <para>Rotation about the origin, first parallel, azimuth or Ferro constant, depending on the projection.</para>

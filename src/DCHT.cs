@@ -17,19 +17,19 @@ internal class SiteCalibrationRecord : AttributeRecordBase, IItemProcessor
                                     20,
                                     16);
     private Field m_pM = new
-        Field(Field.FieldKind.Distance,
+        Field(Field.FieldKind.Length,
                                     36,
                                     16);
     private Field m_pN = new
-        Field(Field.FieldKind.ScaleFactor,
+        Field(Field.FieldKind.Real,
                                     52,
                                     16);
     private Field m_pO =
-        new Field(Field.FieldKind.Distance,
+        new Field(Field.FieldKind.Length,
                                     68,
                                     16);
     private Field m_pP =
-        new Field(Field.FieldKind.Distance,
+        new Field(Field.FieldKind.Length,
                                     84,
                                     16);
 

@@ -143,11 +143,11 @@ internal class DatumRecord : AttributeRecordBase, IItemProcessor
 		importer.CoordinateDefinition.Datum = datum;
 	}
 
-	private Field datumKind = new Field(FieldKind.Digit, 4, 1);
+	private Field datumKind = new Field(FieldKind.Character, 4, 1);
 
-	private Field ellipsoidSemiMajorAxis = new Field(FieldKind.Distance, 5, 16);
+	private Field ellipsoidSemiMajorAxis = new Field(FieldKind.Length, 5, 16);
 
-	private Field ellipsoidInverseFlattening = new Field(FieldKind.Scalar, 21, 16);
+	private Field ellipsoidInverseFlattening = new Field(FieldKind.Real, 21, 16);
 
 	private Field rotationX = new Field(FieldKind.Angle, 37, 16);
 
@@ -155,13 +155,13 @@ internal class DatumRecord : AttributeRecordBase, IItemProcessor
 
 	private Field rotationZ = new Field(FieldKind.Angle, 69, 16);
 
-	private Field translationX = new Field(FieldKind.Distance, 85, 16);
+	private Field translationX = new Field(FieldKind.Length, 85, 16);
 
-	private Field translationY = new Field(FieldKind.Distance, 101, 16);
+	private Field translationY = new Field(FieldKind.Length, 101, 16);
 
-	private Field translationZ = new Field(FieldKind.Distance, 117, 16);
+	private Field translationZ = new Field(FieldKind.Length, 117, 16);
 
-	private Field scaleFactor = new Field(FieldKind.Scalar, 133, 16);
+	private Field scaleFactor = new Field(FieldKind.Real, 133, 16);
 
 	private enum DatumKind
 	{

@@ -5,11 +5,11 @@ using Brimeto.Vce.Data.DC;
 [SupportedVersion("D9", FileVersion.SCVer1070)]
 internal class ExtendedTerrObservationRecord2 : TerrObservationRecord4
 {
-	protected Field horizontalMeasure = new Field(FieldKind.Float, 101, 16);
+	protected Field horizontalMeasure = new Field(FieldKind.Length, 101, 16);
 
-	protected Field verticalMeasure = new Field(FieldKind.Double, 117, 16);
+	protected Field verticalMeasure = new Field(FieldKind.Angle, 117, 16);
 
-	protected Field slopeMeasure = new Field(FieldKind.Double, 133, 16);
+	protected Field slopeMeasure = new Field(FieldKind.Angle, 133, 16);
 
 	public ExtendedTerrObservationRecord2(ByteBuffer record, FileReader reader)
 	{

@@ -21,25 +21,17 @@ internal class Field
 
     public enum FieldKind
     {
-        Plain,
+        Character,
         Angle,
         Latitude,
         Longitude,
-        ScaledLength,
-        Label,
+        Length,
+        Text,
         Real,
         Unsigned,
         Pressure,
-        Fahrenheit,
+        Temperature,
         Integer,
-        Text = Label, String = Label, CString = Label,
-        Character = Plain, Digit = Plain, Byte = Plain,
-        Distance = ScaledLength, Float = ScaledLength, Float32 = ScaledLength, Height = ScaledLength, Elevation = ScaledLength, Length = ScaledLength,
-        Scalar = Real, Scale = Real, ScaleFactor = Real, Float48 = Real, double48 = Real,
-        Double = Angle, Float64 = Angle,
-        Short = Unsigned,
-        Northing = Latitude, Easting = Longitude,
-        double64 = Pressure, double64Angle = Fahrenheit,
     }
 
     public Field(FieldKind type, int s, int l)
@@ -90,11 +82,11 @@ internal class Field
             {
                 case Field.FieldKind.Real:
                 case Field.FieldKind.Angle:
-                case Field.FieldKind.ScaledLength:
+                case Field.FieldKind.Length:
                 case Field.FieldKind.Latitude:
                 case Field.FieldKind.Longitude:
                 case Field.FieldKind.Pressure:
-                case Field.FieldKind.Fahrenheit:
+                case Field.FieldKind.Temperature:
                     return (double)Content;
                 default:
                     throw new ValidationException(Brimeto.SCS900.Resources.Strings.LocalizedString("ar.valueAsDouble.000000"));
@@ -107,7 +99,7 @@ internal class Field
     {
         get
         {
-            if (vaType == Field.FieldKind.Label) return (string)Content;
+            if (vaType == Field.FieldKind.Text) return (string)Content;
             throw new ValidationException(Brimeto.SCS900.Resources.Strings.LocalizedString("ar.valueAsString.000000"));
         }
     }
@@ -158,7 +150,7 @@ internal class Field
         {
             switch (vaType)
             {
-                case Field.FieldKind.Plain:
+                case Field.FieldKind.Character:
                     if ((string)Content != string.Empty)
                         return System.Convert.ToInt32(((string)Content)[0]) - System.Convert.ToInt32('0');
                     break;
@@ -183,8 +175,8 @@ internal class Field
     {
         set
         {
-            // Enum values of plain fields are represented as digit chars in the file.
-            if (vaType == Field.FieldKind.Plain && value is Enum)
+            // Enum values of character fields are represented as digit chars in the file.
+            if (vaType == Field.FieldKind.Character && value is Enum)
                 Content = CharFromIntForEnum((int)value);
             else Content = value;
         }
@@ -257,7 +249,7 @@ internal class Field
         this.fileReader = _fileReader;
         valEd = valEd.Trim();
 
-        if (vaType == Field.FieldKind.Label)
+        if (vaType == Field.FieldKind.Text)
         {
             Content = valEd;
             return;
@@ -288,7 +280,7 @@ internal class Field
             return;
         }
 
-        if (vaType == Field.FieldKind.ScaledLength)
+        if (vaType == Field.FieldKind.Length)
         {
             if (valEd == string.Empty)
             {
@@ -334,7 +326,7 @@ internal class Field
             return;
         }
 
-        if (vaType == Field.FieldKind.Plain)
+        if (vaType == Field.FieldKind.Character)
         {
             valEd = valEd.Trim();
             Content = valEd;
@@ -378,7 +370,7 @@ internal class Field
             return;
         }
 
-        if (vaType == Field.FieldKind.Fahrenheit)
+        if (vaType == Field.FieldKind.Temperature)
         {
             if (valEd == string.Empty)
             {

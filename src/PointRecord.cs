@@ -194,17 +194,17 @@ internal class PointRecord : AttributeRecordBase, ICurrentRecord, IItemHandler, 
 
 	private Field pointId = new Field(FieldKind.Text, 4, 16);
 
-	private Field firstOrdinate = new Field(FieldKind.Distance, 20, 16);
+	private Field firstOrdinate = new Field(FieldKind.Length, 20, 16);
 
-	private Field secondOrdinate = new Field(FieldKind.Distance, 36, 16);
+	private Field secondOrdinate = new Field(FieldKind.Length, 36, 16);
 
-	private Field elevation = new Field(FieldKind.Distance, 52, 16);
+	private Field elevation = new Field(FieldKind.Length, 52, 16);
 
 	private Field featureCode = new Field(FieldKind.Text, 68, 16);
 
-	private Field adjustmentStep = new Field(FieldKind.Digit, 84, 1);
+	private Field adjustmentStep = new Field(FieldKind.Character, 84, 1);
 
-	private Field featureCodeKind = new Field(FieldKind.Digit, 85, 1);
+	private Field featureCodeKind = new Field(FieldKind.Character, 85, 1);
 
 	private struct PointData
 	{

@@ -76,10 +76,10 @@ internal abstract class ObservationRecordBase : FeatureCodeRecordBase
     protected Field idField = new Field(FieldKind.Text, 4, 16);
     protected Field sourceIdField = new Field(FieldKind.Text, 20, 16);
     protected Field descriptionField = new Field(FieldKind.Text, 36, 16);
-    protected Field measureField = new Field(FieldKind.Double, 52, 16);
-    protected Field extraField = new Field(FieldKind.Double, 100, 16);
-    protected Field primaryCountField = new Field(FieldKind.Short, 148, 2);
-    protected Field secondaryCountField = new Field(FieldKind.Short, 150, 2);
+    protected Field measureField = new Field(FieldKind.Angle, 52, 16);
+    protected Field extraField = new Field(FieldKind.Angle, 100, 16);
+    protected Field primaryCountField = new Field(FieldKind.Unsigned, 148, 2);
+    protected Field secondaryCountField = new Field(FieldKind.Unsigned, 150, 2);
 
     public ObservationRecordBase(ByteBuffer recordData, FileReader logger)
     {
@@ -155,11 +155,11 @@ internal abstract class ObservationRecordBase : FeatureCodeRecordBase
 internal class TerrObservationRecord5 : ObservationRecordBase, IItemHandler, IObservationInfo
 {
     protected TerrAbsoluteRecord correction;
-    protected Field slopeField = new Field(FieldKind.Double, 68, 16);
-    protected Field zenithField = new Field(FieldKind.Float, 84, 16);
-    protected Field horizontalField = new Field(FieldKind.Double, 100, 16);
-    protected Field verticalField = new Field(FieldKind.Double, 116, 16);
-    protected Field targetHeightField = new Field(FieldKind.Float, 132, 16);
+    protected Field slopeField = new Field(FieldKind.Angle, 68, 16);
+    protected Field zenithField = new Field(FieldKind.Length, 84, 16);
+    protected Field horizontalField = new Field(FieldKind.Angle, 100, 16);
+    protected Field verticalField = new Field(FieldKind.Angle, 116, 16);
+    protected Field targetHeightField = new Field(FieldKind.Length, 132, 16);
 
     public TerrObservationRecord5(ByteBuffer recordData, FileReader logger) : base(recordData, logger)
     {

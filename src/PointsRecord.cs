@@ -18,13 +18,13 @@ internal class PointsRecord : RecordBase, IItemHandler
 
     private Field countField = new Field(Field.FieldKind.Integer, 27, 4);
 
-    private Field descriptionField = new Field(Field.FieldKind.String, 31, 16);
+    private Field descriptionField = new Field(Field.FieldKind.Text, 31, 16);
 
-    private Field firstValueField = new Field(Field.FieldKind.Double, 47, 16);
+    private Field firstValueField = new Field(Field.FieldKind.Angle, 47, 16);
 
-    private Field secondValueField = new Field(Field.FieldKind.Double, 63, 16);
+    private Field secondValueField = new Field(Field.FieldKind.Angle, 63, 16);
 
-    private Field thirdValueField = new Field(Field.FieldKind.Double, 79, 16);
+    private Field thirdValueField = new Field(Field.FieldKind.Angle, 79, 16);
 
     public PointsRecord(ByteBuffer io, FileReader fileReader)
     {

@@ -6,12 +6,12 @@ using Brimeto.Vce.Data.DC.Records;
 [SupportedVersion ("10", FileVersion.SCVer1)]
 internal class PointsRecord2 : AttributeRecordBase, ICurrentRecord, IItemHandler, IItemProcessor {
 	private Field recordName = new Field (FieldKind.Text, 4, 16);
-	private Field separator = new Field (FieldKind.Digit, 20, 1);
-	private Field refractionCoefficient = new Field (FieldKind.Digit, 21, 1);
-	private Field delta = new Field (FieldKind.Digit, 22, 1);
-	private Field height = new Field (FieldKind.Digit, 23, 1);
-	private Field correctionModel = new Field (FieldKind.Digit, 24, 1);
-	private Field seaLevel = new Field (FieldKind.Digit, 25, 1);
+	private Field separator = new Field (FieldKind.Character, 20, 1);
+	private Field refractionCoefficient = new Field (FieldKind.Character, 21, 1);
+	private Field delta = new Field (FieldKind.Character, 22, 1);
+	private Field height = new Field (FieldKind.Character, 23, 1);
+	private Field correctionModel = new Field (FieldKind.Character, 24, 1);
+	private Field seaLevel = new Field (FieldKind.Character, 25, 1);
 
 	public PointsRecord2 (FileWriter w, string desc ) : base ( w , XorCharTransform.Transform ("", 57657), XorCharTransform.Transform ("", 63027), 26, XorCharTransform.Transform ("", 62977)) {
 		this.recordName.Value = desc;

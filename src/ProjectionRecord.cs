@@ -8,10 +8,10 @@ using Brimeto.Vce.Coordinates.CoordinateSystemDefinition;
 [SupportedVersion("D0", FileVersion.SCVer750, FileVersion.SCVer11)]
 internal class ProjectionRecord : CoordinateSystemRecord
 {
-	private Field originField = new Field(Field.FieldKind.Digit, 149, 1);
-	private Field azimuthSourceField = new Field(Field.FieldKind.Digit, 150, 1);
+	private Field originField = new Field(Field.FieldKind.Character, 149, 1);
+	private Field azimuthSourceField = new Field(Field.FieldKind.Character, 150, 1);
 	private Field variantField = new Field(Field.FieldKind.Unsigned, 151, 1);
-	private Field denmarkZoneField = new Field(Field.FieldKind.Digit, 152, 1);
+	private Field denmarkZoneField = new Field(Field.FieldKind.Character, 152, 1);
 	private Field northGridFileField = new Field(Field.FieldKind.Text, 153, 32);
 	private Field eastGridFileField = new Field(Field.FieldKind.Text, 185, 32);
 

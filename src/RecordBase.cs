@@ -68,9 +68,9 @@ internal abstract class RecordBase
         }
     }
 
-    protected Field typeField = new Field(Field.FieldKind.CString, 0, 2);
+    protected Field typeField = new Field(Field.FieldKind.Text, 0, 2);
 
-    protected Field codeField = new Field(Field.FieldKind.CString, 2, 2);
+    protected Field codeField = new Field(Field.FieldKind.Text, 2, 2);
 
     protected int recordType;
     protected string description;

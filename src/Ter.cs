@@ -44,16 +44,16 @@ class TerrObservationRecord8 : FeatureCodeRecordBase, IItemHandler, IObservation
 	maxRice = new Field(FieldKind.Text, 4, 16),
 	npts = new Field(FieldKind.Text, 20, 16);
 	private Field
-	to = new Field(FieldKind.Double, 36, 16),
-	alpham = new Field(FieldKind.Double, 52, 16),
-	ihtm = new Field(FieldKind.Double, 68, 16),
-	ahtm = new Field(FieldKind.Double, 84, 16);
+	to = new Field(FieldKind.Angle, 36, 16),
+	alpham = new Field(FieldKind.Angle, 52, 16),
+	ihtm = new Field(FieldKind.Angle, 68, 16),
+	ahtm = new Field(FieldKind.Angle, 84, 16);
 	private Field
-	azimuth = new Field(FieldKind.Distance, 100, 16),
-	zenith = new Field(FieldKind.Distance, 116, 16);
+	azimuth = new Field(FieldKind.Length, 100, 16),
+	zenith = new Field(FieldKind.Length, 116, 16);
 	private Field
 	direction = new Field(FieldKind.Text, 132, 16),
-	flag = new Field(FieldKind.Digit, 148, 1);
+	flag = new Field(FieldKind.Character, 148, 1);
 
 	public TerrObservationRecord8(ByteBuffer pInitChunk, Brimeto.Vce.Data.DC.FileReader pReader)
 	{

@@ -45,10 +45,10 @@ internal class TerrAbsoluteRecord : RecordBase, ICurrentRecord
         }
     }
 
-    protected Field firstRaw = new Field(Field.FieldKind.Float64, 4, 16);
+    protected Field firstRaw = new Field(Field.FieldKind.Angle, 4, 16);
 
-    protected Field secondRaw = new Field(Field.FieldKind.Float64, 20, 16);
+    protected Field secondRaw = new Field(Field.FieldKind.Angle, 20, 16);
 
-    protected Field thirdRaw = new Field(Field.FieldKind.Float32, 36, 16);
-    protected Field fourthRaw = new Field(Field.FieldKind.Float48, 52, 16);
+    protected Field thirdRaw = new Field(Field.FieldKind.Length, 36, 16);
+    protected Field fourthRaw = new Field(Field.FieldKind.Real, 52, 16);
 }

@@ -6,10 +6,10 @@ using Brimeto.Vce.Data.DC;
 [SupportedVersion("07", FileVersion.SCVer7, FileVersion.SCVer10)]
 class TerrObservationBase : RecordBase, IItemHandler
 {
-    protected Field identifierField = new Field((Field.FieldKind)5, 4, 16);
-    protected Field descriptionField = new Field((Field.FieldKind)5, 20, 16);
-    protected Field elevationField = new Field((Field.FieldKind)1, 36, 16);
-    protected Field heightField = new Field((Field.FieldKind)1, 52, 16);
+    protected Field identifierField = new Field(Field.FieldKind.Text, 4, 16);
+    protected Field descriptionField = new Field(Field.FieldKind.Text, 20, 16);
+    protected Field elevationField = new Field(Field.FieldKind.Angle, 36, 16);
+    protected Field heightField = new Field(Field.FieldKind.Angle, 52, 16);
 
     protected TerrObservationBase()
     {
@@ -56,7 +56,7 @@ class TerrObservationBase : RecordBase, IItemHandler
 [SupportedVersion("E1", FileVersion.SCVer1070, FileVersion.SCVer11)]
 class TerrAngleAveraged : TerrObservationBase
 {
-    protected Field rawAngleField = new Field((Field.FieldKind)1, 68, 16);
+    protected Field rawAngleField = new Field(Field.FieldKind.Angle, 68, 16);
 
     public TerrAngleAveraged(ByteBuffer buffer, Brimeto.Vce.Data.DC.FileReader reader)
     {
@@ -118,18 +118,18 @@ class TerrAngleAveraged : TerrObservationBase
 [SupportedVersion("62", FileVersion.SCVer2, FileVersion.SCVer7)]
 class PointCoordinateRecord : RecordBase, INumericLimits
 {
-    protected Field recordTypeField = new Field((Field.FieldKind)7, 4, 2);
-    protected Field xField = new Field((Field.FieldKind)6, 6, 16);
-    protected Field yField = new Field((Field.FieldKind)6, 22, 16);
-    protected Field zField = new Field((Field.FieldKind)6, 38, 16);
-    protected Field pointIdField = new Field((Field.FieldKind)7, 54, 4);
-    protected Field northingField = new Field((Field.FieldKind)4, 58, 16);
-    protected Field eastingField = new Field((Field.FieldKind)4, 74, 16);
-    protected Field statusField = new Field((Field.FieldKind)7, 90, 4);
-    protected Field easting2Field = new Field((Field.FieldKind)6, 94, 16);
-    protected Field qualityField = new Field((Field.FieldKind)7, 110, 4);
-    protected Field accuracyField = new Field((Field.FieldKind)6, 114, 16);
-    protected Field flagsField = new Field((Field.FieldKind)0, 115, 1);
+    protected Field recordTypeField = new Field(Field.FieldKind.Unsigned, 4, 2);
+    protected Field xField = new Field(Field.FieldKind.Real, 6, 16);
+    protected Field yField = new Field(Field.FieldKind.Real, 22, 16);
+    protected Field zField = new Field(Field.FieldKind.Real, 38, 16);
+    protected Field pointIdField = new Field(Field.FieldKind.Unsigned, 54, 4);
+    protected Field northingField = new Field(Field.FieldKind.Length, 58, 16);
+    protected Field eastingField = new Field(Field.FieldKind.Length, 74, 16);
+    protected Field statusField = new Field(Field.FieldKind.Unsigned, 90, 4);
+    protected Field easting2Field = new Field(Field.FieldKind.Real, 94, 16);
+    protected Field qualityField = new Field(Field.FieldKind.Unsigned, 110, 4);
+    protected Field accuracyField = new Field(Field.FieldKind.Real, 114, 16);
+    protected Field flagsField = new Field(Field.FieldKind.Character, 115, 1);
 
     private enum PointFlag : int
     {
@@ -221,20 +221,20 @@ class PointCoordinateRecord : RecordBase, INumericLimits
 [SupportedVersion("C6", FileVersion.SCVer750, FileVersion.SCVer11)]
 class PointExtendedRecord : RecordBase, INumericLimits
 {
-    protected Field sourceIdField = new Field((Field.FieldKind)7, 4, 2);
-    protected Field flagField = new Field((Field.FieldKind)0, 6, 1);
-    protected Field latitudeField = new Field((Field.FieldKind)6, 7, 16);
-    protected Field longitudeField = new Field((Field.FieldKind)6, 23, 16);
-    protected Field heightValueField = new Field((Field.FieldKind)6, 39, 16);
-    protected Field sigmaField = new Field((Field.FieldKind)6, 55, 16);
-    protected Field qualityValueField = new Field((Field.FieldKind)7, 71, 4);
-    protected Field offsetField = new Field((Field.FieldKind)4, 75, 16);
-    protected Field deviationField = new Field((Field.FieldKind)4, 91, 16);
-    protected Field statusValueField = new Field((Field.FieldKind)7, 107, 4);
-    protected Field toleranceField = new Field((Field.FieldKind)6, 111, 16);
-    protected Field modeField = new Field((Field.FieldKind)7, 127, 4);
-    protected Field scaleValueField = new Field((Field.FieldKind)6, 131, 16);
-    protected Field markerField = new Field((Field.FieldKind)0, 147, 1);
+    protected Field sourceIdField = new Field(Field.FieldKind.Unsigned, 4, 2);
+    protected Field flagField = new Field(Field.FieldKind.Character, 6, 1);
+    protected Field latitudeField = new Field(Field.FieldKind.Real, 7, 16);
+    protected Field longitudeField = new Field(Field.FieldKind.Real, 23, 16);
+    protected Field heightValueField = new Field(Field.FieldKind.Real, 39, 16);
+    protected Field sigmaField = new Field(Field.FieldKind.Real, 55, 16);
+    protected Field qualityValueField = new Field(Field.FieldKind.Unsigned, 71, 4);
+    protected Field offsetField = new Field(Field.FieldKind.Length, 75, 16);
+    protected Field deviationField = new Field(Field.FieldKind.Length, 91, 16);
+    protected Field statusValueField = new Field(Field.FieldKind.Unsigned, 107, 4);
+    protected Field toleranceField = new Field(Field.FieldKind.Real, 111, 16);
+    protected Field modeField = new Field(Field.FieldKind.Unsigned, 127, 4);
+    protected Field scaleValueField = new Field(Field.FieldKind.Real, 131, 16);
+    protected Field markerField = new Field(Field.FieldKind.Character, 147, 1);
 
     private enum PointMarker : int
     {
@@ -332,14 +332,14 @@ class PointExtendedRecord : RecordBase, INumericLimits
 class RtkCovarianceRecord : RecordBase
 {
     protected SymmetricMatrix covarianceMatrix;
-    protected Field recordIdField = new Field((Field.FieldKind)7, 4, 2);
-    protected Field distanceField = new Field((Field.FieldKind)6, 6, 16);
-    protected Field varianceXxField = new Field((Field.FieldKind)6, 22, 16);
-    protected Field covarianceXyField = new Field((Field.FieldKind)6, 38, 16);
-    protected Field covarianceXzField = new Field((Field.FieldKind)6, 54, 16);
-    protected Field varianceYyField = new Field((Field.FieldKind)6, 70, 16);
-    protected Field covarianceYzField = new Field((Field.FieldKind)6, 86, 16);
-    protected Field varianceZzField = new Field((Field.FieldKind)6, 102, 16);
+    protected Field recordIdField = new Field(Field.FieldKind.Unsigned, 4, 2);
+    protected Field distanceField = new Field(Field.FieldKind.Real, 6, 16);
+    protected Field varianceXxField = new Field(Field.FieldKind.Real, 22, 16);
+    protected Field covarianceXyField = new Field(Field.FieldKind.Real, 38, 16);
+    protected Field covarianceXzField = new Field(Field.FieldKind.Real, 54, 16);
+    protected Field varianceYyField = new Field(Field.FieldKind.Real, 70, 16);
+    protected Field covarianceYzField = new Field(Field.FieldKind.Real, 86, 16);
+    protected Field varianceZzField = new Field(Field.FieldKind.Real, 102, 16);
 
     public RtkCovarianceRecord(ByteBuffer buffer, Brimeto.Vce.Data.DC.FileReader reader)
     {
@@ -388,14 +388,14 @@ class RtkCovarianceRecord : RecordBase
 [SupportedVersion("60", FileVersion.SCVer7, FileVersion.SCVer11)]
 class RtkBaselineRecord : RecordBase
 {
-    protected Field dxField = new Field((Field.FieldKind)4, 4, 16);
-    protected Field dyField = new Field((Field.FieldKind)4, 20, 16);
-    protected Field dzField = new Field((Field.FieldKind)4, 36, 16);
-    protected Field sigmaXField = new Field((Field.FieldKind)6, 52, 16);
-    protected Field sigmaYField = new Field((Field.FieldKind)4, 68, 16);
-    protected Field sigmaZField = new Field((Field.FieldKind)4, 84, 16);
-    protected Field weightField = new Field((Field.FieldKind)1, 100, 16);
-    protected Field scaleField = new Field((Field.FieldKind)6, 116, 16);
+    protected Field dxField = new Field(Field.FieldKind.Length, 4, 16);
+    protected Field dyField = new Field(Field.FieldKind.Length, 20, 16);
+    protected Field dzField = new Field(Field.FieldKind.Length, 36, 16);
+    protected Field sigmaXField = new Field(Field.FieldKind.Real, 52, 16);
+    protected Field sigmaYField = new Field(Field.FieldKind.Length, 68, 16);
+    protected Field sigmaZField = new Field(Field.FieldKind.Length, 84, 16);
+    protected Field weightField = new Field(Field.FieldKind.Angle, 100, 16);
+    protected Field scaleField = new Field(Field.FieldKind.Real, 116, 16);
 
     public RtkBaselineRecord(ByteBuffer buffer, Brimeto.Vce.Data.DC.FileReader reader)
     {

@@ -36,9 +36,9 @@ internal class TerrObservationRecord : RecordBase
         }
     }
 
-    private Field _hzAngle = new Field(Field.FieldKind.Float32, 4, 16);
+    private Field _hzAngle = new Field(Field.FieldKind.Length, 4, 16);
 
-    private Field _slopeDist = new Field(Field.FieldKind.Float48, 20, 16);
+    private Field _slopeDist = new Field(Field.FieldKind.Real, 20, 16);
 
-    private Field _vertAngle = new Field(Field.FieldKind.Float32, 36, 16);
+    private Field _vertAngle = new Field(Field.FieldKind.Length, 36, 16);
 }

@@ -5,8 +5,8 @@ using Brimeto.Vce.Data.DC.Records;
 [SupportedVersion("04")]
 internal class TerrObservationRecord2 : RecordBase, ICurrentRecord
 {
-    protected Field firstValueField = new Field(Field.FieldKind.Distance, 4, 16);
-    protected Field secondValueField = new Field(Field.FieldKind.Distance, 20, 16);
+    protected Field firstValueField = new Field(Field.FieldKind.Length, 4, 16);
+    protected Field secondValueField = new Field(Field.FieldKind.Length, 20, 16);
 
     public TerrObservationRecord2(ByteBuffer reader, FileReader sReader)
     {

@@ -14,19 +14,19 @@ internal class TerrObservationRecord4 : FeatureCodeRecordBase, IItemHandler, IOb
 
 	protected TerrAbsoluteRecord extraObservation;
 
-	protected Field recordId = new Field(FieldKind.String, 4, 16);
+	protected Field recordId = new Field(FieldKind.Text, 4, 16);
 
-	protected Field recordLabel = new Field(FieldKind.String, 20, 16);
+	protected Field recordLabel = new Field(FieldKind.Text, 20, 16);
 
-	protected Field hzValue = new Field(FieldKind.Float, 36, 16);
+	protected Field hzValue = new Field(FieldKind.Length, 36, 16);
 
-	protected Field angleValue = new Field(FieldKind.Double, 52, 16);
+	protected Field angleValue = new Field(FieldKind.Angle, 52, 16);
 
-	protected Field slopeValue = new Field(FieldKind.Double, 68, 16);
+	protected Field slopeValue = new Field(FieldKind.Angle, 68, 16);
 
-	protected Field pointCode = new Field(FieldKind.String, 84, 16);
+	protected Field pointCode = new Field(FieldKind.Text, 84, 16);
 
-	protected Field observationKind = new Field(FieldKind.Digit, 100, 1);
+	protected Field observationKind = new Field(FieldKind.Character, 100, 1);
 
 	protected TerrObservationRecord4()
 	{

@@ -10,13 +10,13 @@ internal class TerrObservationRecord6 : RecordBase, IItemHandler
   TerrObservationRecord9 _header;
   TerrStatusRecord _target;
   Field _expectedDistance = new Field( Field.FieldKind.Angle, 4, 16 );
-  Field _observedDistance = new Field( Field.FieldKind.Distance, 20, 16 );
+  Field _observedDistance = new Field( Field.FieldKind.Length, 20, 16 );
   Field _vertAngle        = new Field( Field.FieldKind.Real, 36, 16 );
-  Field _horAngle         = new Field( Field.FieldKind.Distance, 52, 16 );
-  Field _horOffset        = new Field( Field.FieldKind.Distance, 68, 16 );
-  Field _vertOffset       = new Field( Field.FieldKind.Distance, 84, 16 );
-  Field _slopeDistance    = new Field( Field.FieldKind.Distance, 100, 16 );
-  Field _temperature      = new Field( Field.FieldKind.Digit, 116, 1 );
+  Field _horAngle         = new Field( Field.FieldKind.Length, 52, 16 );
+  Field _horOffset        = new Field( Field.FieldKind.Length, 68, 16 );
+  Field _vertOffset       = new Field( Field.FieldKind.Length, 84, 16 );
+  Field _slopeDistance    = new Field( Field.FieldKind.Length, 100, 16 );
+  Field _temperature      = new Field( Field.FieldKind.Character, 116, 1 );
   IList _descriptors = new ArrayList();
 
   bool _isThisAValidFile = true;

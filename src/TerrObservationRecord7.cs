@@ -11,12 +11,12 @@ internal class TerrObservationRecord7 : RecordBase, ICurrentRecord,
     private readonly AxisKind m_basis;
     private IBounds m_header;
     private IInstrumentSpec m_footer;
-    private Field m_layerName = new Field(FieldKind.String, 4, 16);
-    private Field m_coordX = new Field(FieldKind.Double, 20, 16);
-    private Field m_coordY = new Field(FieldKind.Double, 36, 16);
-    private Field m_coordZ = new Field(FieldKind.Double, 52, 16);
-    private Field m_accuracy = new Field(FieldKind.Double, 68, 16);
-    private Field m_code = new Field(FieldKind.String, 84, 16);
+    private Field m_layerName = new Field(FieldKind.Text, 4, 16);
+    private Field m_coordX = new Field(FieldKind.Angle, 20, 16);
+    private Field m_coordY = new Field(FieldKind.Angle, 36, 16);
+    private Field m_coordZ = new Field(FieldKind.Angle, 52, 16);
+    private Field m_accuracy = new Field(FieldKind.Angle, 68, 16);
+    private Field m_code = new Field(FieldKind.Text, 84, 16);
 
     public TerrObservationRecord7(ByteBuffer buffer, FileReader fileReader)
     {

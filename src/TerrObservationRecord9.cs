@@ -8,19 +8,19 @@ internal class TerrObservationRecord9 : RecordBase, IItemHandler
 {
 	private TerrObservationRecord6 previousRecord;
 
-	private Field siteIdField = new Field((Field.FieldKind)5, 4, 16);
+	private Field siteIdField = new Field(Field.FieldKind.Text, 4, 16);
 
-	private Field operatorField = new Field((Field.FieldKind)5, 20, 16);
+	private Field operatorField = new Field(Field.FieldKind.Text, 20, 16);
 
-	private Field instrumentField = new Field((Field.FieldKind)5, 36, 16);
+	private Field instrumentField = new Field(Field.FieldKind.Text, 36, 16);
 
-	private Field temperatureField = new Field((Field.FieldKind)1, 52, 16);
+	private Field temperatureField = new Field(Field.FieldKind.Angle, 52, 16);
 
-	private Field projectField = new Field((Field.FieldKind)5, 68, 16);
+	private Field projectField = new Field(Field.FieldKind.Text, 68, 16);
 
-	private Field surveyorField = new Field((Field.FieldKind)5, 84, 16);
+	private Field surveyorField = new Field(Field.FieldKind.Text, 84, 16);
 
-	private Field pressureField = new Field((Field.FieldKind)1, 100, 16);
+	private Field pressureField = new Field(Field.FieldKind.Angle, 100, 16);
 
 	private IList children = new ArrayList();
 

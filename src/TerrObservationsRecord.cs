@@ -5,7 +5,7 @@ using Brimeto.Vce.Data.DC;
 [SupportedVersion("C1", FileVersion.SCVer750)]
 internal class TerrObservationsRecord : RecordBase
 {
-    private Field identifierField = new Field(Field.FieldKind.String, 4, 16);
+    private Field identifierField = new Field(Field.FieldKind.Text, 4, 16);
 
     public TerrObservationsRecord(ByteBuffer io, FileReader fileReader)
     {

@@ -113,10 +113,10 @@ internal class TerrObservationRecord10 : RecordBase, ICurrentRecord, IItemHandle
 	}
 	protected Field serialField = new Field(Field.FieldKind.Text, 4, 16);
 	protected Field codeField4 = new Field(Field.FieldKind.Integer, 20, 6);
-	protected Field mountField = new Field(Field.FieldKind.Digit, 26, 1);
-	protected Field heightOffsetField = new Field(Field.FieldKind.Height, 27, 16);
-	protected Field targetHeightField = new Field(Field.FieldKind.Distance, 43, 16);
-	protected Field reflectorHeightField = new Field(Field.FieldKind.Distance, 59, 16);
+	protected Field mountField = new Field(Field.FieldKind.Character, 26, 1);
+	protected Field heightOffsetField = new Field(Field.FieldKind.Length, 27, 16);
+	protected Field targetHeightField = new Field(Field.FieldKind.Length, 43, 16);
+	protected Field reflectorHeightField = new Field(Field.FieldKind.Length, 59, 16);
 }
 
 [SupportedVersion("E4", FileVersion.SCVer1070)]
@@ -225,12 +225,12 @@ internal class TerrObservationRecord1070 : RecordBase, ICurrentRecord, IItemHand
     protected Field serialField = new Field(Field.FieldKind.Text, 4, 16);
     protected Field codeField5 = new Field(Field.FieldKind.Text, 20, 10);
     protected Field remarksField = new Field(Field.FieldKind.Text, 30, 16);
-    protected Field mountField = new Field(Field.FieldKind.Digit, 46, 1);
-    protected Field instrumentHeightField = new Field(Field.FieldKind.Height, 47, 16);
-    protected Field targetHeightField = new Field(Field.FieldKind.Distance, 63, 16);
-    protected Field reflectorHeightField = new Field(Field.FieldKind.Distance, 79, 16);
-    protected Field startHeightField = new Field(Field.FieldKind.Double, 95, 16);
-    protected Field endHeightField = new Field(Field.FieldKind.Double, 111, 16);
+    protected Field mountField = new Field(Field.FieldKind.Character, 46, 1);
+    protected Field instrumentHeightField = new Field(Field.FieldKind.Length, 47, 16);
+    protected Field targetHeightField = new Field(Field.FieldKind.Length, 63, 16);
+    protected Field reflectorHeightField = new Field(Field.FieldKind.Length, 79, 16);
+    protected Field startHeightField = new Field(Field.FieldKind.Angle, 95, 16);
+    protected Field endHeightField = new Field(Field.FieldKind.Angle, 111, 16);
 }
 
 [SupportedVersion("87", FileVersion.SCVer7)]
@@ -360,8 +360,8 @@ internal class ProjectionSettingsRecord : AttributeRecordBase, IItemProcessor
             return increaseDirectionField.FirstDigit == 1 || increaseDirectionField.FirstDigit == 3;
 		}
 	}
-	protected Field southAzimuthField = new Field(Field.FieldKind.Digit, 4, 1);
-	protected Field increaseDirectionField = new Field(Field.FieldKind.Digit, 5, 1);
+	protected Field southAzimuthField = new Field(Field.FieldKind.Character, 4, 1);
+	protected Field increaseDirectionField = new Field(Field.FieldKind.Character, 5, 1);
 }
 
 [SupportedVersion("D4", FileVersion.SCVer750, FileVersion.SCVer770)]
@@ -408,7 +408,7 @@ internal class ProjectionHeightRecord : ProjectionSettingsRecord, IItemProcessor
 
     public double ProjectionHeight { get { return heightValueField.AsDouble; } }
 
-	protected Field heightValueField = new Field(Field.FieldKind.Height, 6, 16);
+	protected Field heightValueField = new Field(Field.FieldKind.Length, 6, 16);
 }
 
 [ImportType(ImportType.Points)]

@@ -5,11 +5,11 @@ using Brimeto.Vce.Data.RawData;
 [SupportedVersion("C3", FileVersion.SCVer750)]
 internal class TerrStatusRecord : RecordBase
 {
-	private Field versionField = new Field((Field.FieldKind)0, 4, 1);
+	private Field versionField = new Field(Field.FieldKind.Character, 4, 1);
 
-	private Field flags2Field = new Field((Field.FieldKind)0, 5, 1);
+	private Field flags2Field = new Field(Field.FieldKind.Character, 5, 1);
 
-	private Field statusField = new Field((Field.FieldKind)0, 6, 1);
+	private Field statusField = new Field(Field.FieldKind.Character, 6, 1);
 
 	public TerrStatusRecord(ByteBuffer buffer, FileReader reader)
 	{

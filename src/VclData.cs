@@ -13,7 +13,7 @@ class TerrObservationsRecord2 : RecordBase, IItemHandler, IInstrumentLocation
 	private IBounds m_observations;
 	private IInstrumentSpec m_header;
 	private Field m_iCode = new Field(FieldKind.Text, 4, 16);
-	private Field m_ldLatitude = new Field(FieldKind.Elevation, 20, 16);
+	private Field m_ldLatitude = new Field(FieldKind.Length, 20, 16);
 	private Field m_ldLongitude = new Field(FieldKind.Real, 36, 16);
 	private Field m_cbIndicator = new Field(FieldKind.Character, 52, 1);
 
@@ -56,9 +56,9 @@ class TerrObservationsRecord2 : RecordBase, IItemHandler, IInstrumentLocation
 class PointRecord2 : AttributeRecordBase, ICurrentRecord, IItemHandler, ICoordinateRecord, IFeatureCodeProviderRecord
 {
 	private Field m_iPointId = new Field(FieldKind.Text, 4, 16);
-	private Field m_ldEasting = new Field(FieldKind.Easting, 20, 16);
-	private Field m_ldNorthing = new Field(FieldKind.Northing, 36, 16);
-	private Field m_ldHeight = new Field(FieldKind.Elevation, 52, 16);
+	private Field m_ldEasting = new Field(FieldKind.Longitude, 20, 16);
+	private Field m_ldNorthing = new Field(FieldKind.Latitude, 36, 16);
+	private Field m_ldHeight = new Field(FieldKind.Length, 52, 16);
 	private Field m_baFeatureCode = new Field(FieldKind.Text, 68, 16);
 	private Field m_cbAdjustmentStep = new Field(FieldKind.Character, 84, 1);
 	private Field m_cbSolutionType = new Field(FieldKind.Character, 85, 1);
