@@ -314,13 +314,13 @@ internal class ProjectUnitsRecord : AttributeRecordBase
         switch (type)
         {
             case Brimeto.Vce.Interfaces.Units.PressureType.Pascals:
-                return UnitKind.Pascals;
+                return UnitKind.Millibars;
             case Brimeto.Vce.Interfaces.Units.PressureType.SI_MilliBar:
-                return UnitKind.MilliBar;
+                return UnitKind.Millibars;
             case Brimeto.Vce.Interfaces.Units.PressureType.Inches_Mercury:
                 return UnitKind.InchesMercury;
             default:
-                return UnitKind.MilliBar;
+                return UnitKind.Millibars;
         }
     }
 

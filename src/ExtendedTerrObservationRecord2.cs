@@ -55,11 +55,11 @@ internal class ExtendedTerrObservationRecord2 : TerrObservationRecord4
 		}
 		switch (domain)
 		{
-		case GeometryKind.SideshotData:
+		case GeometryKind.HzStdDev:
 			return !double.IsNaN(slopeMeasure.AsDouble);
-		case GeometryKind.HzCollimation:
+		case GeometryKind.VtStdDev:
 			return !double.IsNaN(verticalMeasure.AsDouble);
-		case GeometryKind.VtFace2:
+		case GeometryKind.DistStdDev:
 			return !double.IsNaN(horizontalMeasure.AsDouble);
 		default:
 			return false;
@@ -74,11 +74,11 @@ internal class ExtendedTerrObservationRecord2 : TerrObservationRecord4
 		}
 		switch (domain)
 		{
-		case GeometryKind.SideshotData:
+		case GeometryKind.HzStdDev:
 			return slopeMeasure.AsDouble;
-		case GeometryKind.HzCollimation:
+		case GeometryKind.VtStdDev:
 			return verticalMeasure.AsDouble;
-		case GeometryKind.VtFace2:
+		case GeometryKind.DistStdDev:
 			return horizontalMeasure.AsDouble;
 		default:
 			throw new ApplicationException(XorCharTransform.Transform("", 62968));

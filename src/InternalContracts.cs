@@ -109,21 +109,14 @@ internal interface ICoordinateRecord : Brimeto.Vce.Data.DC.Records.ICurrentRecor
 internal enum GeometryKind
 {
     Unknown = 0,
-    Horizontal = 1,
-    Vertical = 2,
-    Slant = 3,
-    Diagonal = 4,
-    Arc = 5,
-    Chord = 6,
-    Radial = 7,
+    HzCircleReading = 1,
+    VtCircleReading = 2,
+    EdmDistance = 3,
+    HzStdDev = 4,
+    VtStdDev = 5,
+    DistStdDev = 6,
+    DistPpm = 7,
     Spiral = 8,
-    HzCircleReading = Horizontal, Hz = Horizontal, ConnectionLine = Horizontal, Azimuth = Horizontal,
-    VtCircleReading = Vertical, Vt = Vertical, NorthShift = Vertical, Zenith = Vertical,
-    EdmDistance = Slant, Slope = Slant, EastShift = Slant, Heading = Slant,
-    HzStdDev = Diagonal, SideshotData = Diagonal, Dip = Diagonal, Tilt = Diagonal,
-    VtStdDev = Arc, HzCollimation = Arc, DipRadius = Arc, TargetDistance = Arc,
-    DistStdDev = Chord, VtFace2 = Chord, DipScale = Chord, HorizontalTargetDistance = Chord,
-    DistPpm = Radial, VtMean = Radial, DirectionOfSlope = Radial, VerticalTargetDistance = Radial,
 }
 
 internal interface IObservationInfo
@@ -205,32 +198,22 @@ internal interface IQualifiedObservation
 
 internal enum AxisKind
 {
-    Option1 = 1,
-    Option2 = 2,
+    Default = 1,
+    XYAsNorthEast = 2,
     Option3 = 3,
-    Default = Option1,
-    Reversed = Option2,
-    XYAsNorthEast = Option2,
 }
 
 internal enum ScaleKind
 {
-    Option1 = 1,
-    Option2 = 2,
-    Celsius = Option1,
-    Fahrenheit = Option2,
+    Celsius = 1,
+    Fahrenheit = 2,
 }
 
 internal enum UnitKind
 {
-    Option1 = 1,
-    Option2 = 2,
-    Option3 = 3,
-    Millibars = Option1,
-    MilliBar = Option1,
-    Pascals = Option1,
-    InchesMercury = Option2,
-    MillimetresMercury = Option3,
+    Millibars = 1,
+    InchesMercury = 2,
+    MillimetresMercury = 3,
 }
 
 internal interface IInstrumentLocation

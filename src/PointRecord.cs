@@ -60,7 +60,7 @@ internal class PointRecord : AttributeRecordBase, ICurrentRecord, IItemHandler, 
 	{
 		get
 		{
-			if (axisKind == AxisKind.Reversed)
+			if (axisKind == AxisKind.XYAsNorthEast)
 			{
 				return secondOrdinate.AsDouble;
 			}
@@ -72,7 +72,7 @@ internal class PointRecord : AttributeRecordBase, ICurrentRecord, IItemHandler, 
 	{
 		get
 		{
-			if (axisKind == AxisKind.Reversed)
+			if (axisKind == AxisKind.XYAsNorthEast)
 			{
 				return firstOrdinate.AsDouble;
 			}

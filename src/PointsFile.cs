@@ -224,19 +224,19 @@ internal class TerrObservationRecord5 : ObservationRecordBase, IItemHandler, IOb
     {
         switch (type)
         {
-            case GeometryKind.ConnectionLine:
+            case GeometryKind.HzCircleReading:
                 return !Double.IsNaN(measureField.AsDouble);
-            case GeometryKind.NorthShift:
+            case GeometryKind.VtCircleReading:
                 return !Double.IsNaN(slopeField.AsDouble);
-            case GeometryKind.EastShift:
+            case GeometryKind.EdmDistance:
                 return !Double.IsNaN(zenithField.AsDouble);
-            case GeometryKind.Dip:
+            case GeometryKind.HzStdDev:
                 return !Double.IsNaN(verticalField.AsDouble);
-            case GeometryKind.DipRadius:
+            case GeometryKind.VtStdDev:
                 return !Double.IsNaN(horizontalField.AsDouble);
-            case GeometryKind.DipScale:
+            case GeometryKind.DistStdDev:
                 return !Double.IsNaN(targetHeightField.AsDouble);
-            case GeometryKind.DirectionOfSlope:
+            case GeometryKind.DistPpm:
                 return correction != null && !Double.IsNaN(correction.FourthAbsolute);
             default:
                 return false;
@@ -247,19 +247,19 @@ internal class TerrObservationRecord5 : ObservationRecordBase, IItemHandler, IOb
     {
         switch (type)
         {
-            case GeometryKind.ConnectionLine:
+            case GeometryKind.HzCircleReading:
                 return measureField.AsDouble;
-            case GeometryKind.NorthShift:
+            case GeometryKind.VtCircleReading:
                 return slopeField.AsDouble;
-            case GeometryKind.EastShift:
+            case GeometryKind.EdmDistance:
                 return zenithField.AsDouble;
-            case GeometryKind.Dip:
+            case GeometryKind.HzStdDev:
                 return verticalField.AsDouble;
-            case GeometryKind.DipRadius:
+            case GeometryKind.VtStdDev:
                 return horizontalField.AsDouble;
-            case GeometryKind.DipScale:
+            case GeometryKind.DistStdDev:
                 return targetHeightField.AsDouble;
-            case GeometryKind.DirectionOfSlope:
+            case GeometryKind.DistPpm:
                 if (correction == null) return double.NaN;
                 return correction.FourthAbsolute;
             default:
@@ -314,12 +314,12 @@ internal class ExtendedTerrObservation : TerrObservationRecord5
             {
                 recordFromType.IsSelected = true;
                 this.matchedRecords.Add(recordFromType);
-                if (recordFromType.IsEnabled(GeometryKind.ConnectionLine))
+                if (recordFromType.IsEnabled(GeometryKind.HzCircleReading))
                 {
                     if (recordFromType.FaceType == ObservationType.Face1)
                         count++;
                 }
-                if (recordFromType.IsEnabled(GeometryKind.EastShift))
+                if (recordFromType.IsEnabled(GeometryKind.EdmDistance))
                     secondaryCount++;
             }
 

@@ -169,25 +169,25 @@ class TerrObservationRecord8 : FeatureCodeRecordBase, IItemHandler, IObservation
 	{
 		switch (x)
 		{
-			case GeometryKind.Azimuth:
+			case GeometryKind.HzCircleReading:
 				return !double.IsNaN(this.to.AsDouble);
-			case GeometryKind.Zenith:
+			case GeometryKind.VtCircleReading:
 				return !double.IsNaN(this.ihtm.AsDouble);
-			case GeometryKind.Heading:
+			case GeometryKind.EdmDistance:
 				return !double.IsNaN(this.azimuth.AsDouble);
-			case GeometryKind.Tilt:
+			case GeometryKind.HzStdDev:
 				if (this.MatchData == null)
 					return false;
 				return !double.IsNaN(this.MatchData.FirstAbsolute);
-			case GeometryKind.TargetDistance:
+			case GeometryKind.VtStdDev:
 				if (this.MatchData == null)
 					return false;
 				return !double.IsNaN(this.MatchData.SecondAbsolute);
-			case GeometryKind.HorizontalTargetDistance:
+			case GeometryKind.DistStdDev:
 				if (this.MatchData == null)
 					return false;
 				return !double.IsNaN(this.MatchData.ThirdAbsolute);
-			case GeometryKind.VerticalTargetDistance:
+			case GeometryKind.DistPpm:
 				if (this.MatchData == null)
 					return false;
 				return !double.IsNaN(this.MatchData.FourthAbsolute);
@@ -200,7 +200,7 @@ class TerrObservationRecord8 : FeatureCodeRecordBase, IItemHandler, IObservation
 	{
 		switch (x)
 		{
-			case GeometryKind.Azimuth:
+			case GeometryKind.HzCircleReading:
 			{
 				double face2 = this.alpham.AsDouble;
 				if (face2 > Math.PI)
@@ -211,23 +211,23 @@ class TerrObservationRecord8 : FeatureCodeRecordBase, IItemHandler, IObservation
 					face2 = this.alpham.AsDouble - Math.PI;
 				return Brimeto.Geodetic.Math.Angle.AngleMeanValue(new double[] { this.to.AsDouble, face2 });
 			}
-			case GeometryKind.Zenith:
+			case GeometryKind.VtCircleReading:
 				return Brimeto.Geodetic.Math.Angle.AngleMeanValue(new double[] { this.ihtm.AsDouble, 2 * Math.PI - this.ahtm.AsDouble });
-			case GeometryKind.Heading:
+			case GeometryKind.EdmDistance:
 				return (this.azimuth.AsDouble + this.zenith.AsDouble) / 2d;
-			case GeometryKind.Tilt:
+			case GeometryKind.HzStdDev:
 				if (this.MatchData == null)
 					return double.NaN;
 				return this.MatchData.FirstAbsolute;
-			case GeometryKind.TargetDistance:
+			case GeometryKind.VtStdDev:
 				if (this.MatchData == null)
 					return double.NaN;
 				return this.MatchData.SecondAbsolute;
-			case GeometryKind.HorizontalTargetDistance:
+			case GeometryKind.DistStdDev:
 				if (this.MatchData == null)
 					return double.NaN;
 				return this.MatchData.ThirdAbsolute;
-			case GeometryKind.VerticalTargetDistance:
+			case GeometryKind.DistPpm:
 				if (this.MatchData == null)
 					return double.NaN;
 				return this.MatchData.FourthAbsolute;

@@ -143,31 +143,31 @@ internal class TerrObservationRecord4 : FeatureCodeRecordBase, IItemHandler, IOb
 	{
 		switch (domain)
 		{
-		case GeometryKind.Hz:
+		case GeometryKind.HzCircleReading:
 			return !double.IsNaN(slopeValue.AsDouble);
-		case GeometryKind.Vt:
+		case GeometryKind.VtCircleReading:
 			return !double.IsNaN(angleValue.AsDouble);
-		case GeometryKind.Slope:
+		case GeometryKind.EdmDistance:
 			return !double.IsNaN(hzValue.AsDouble);
-		case GeometryKind.SideshotData:
+		case GeometryKind.HzStdDev:
 			if (extraObservation == null)
 			{
 				return false;
 			}
 			return !double.IsNaN(extraObservation.FirstAbsolute);
-		case GeometryKind.HzCollimation:
+		case GeometryKind.VtStdDev:
 			if (extraObservation == null)
 			{
 				return false;
 			}
 			return !double.IsNaN(extraObservation.SecondAbsolute);
-		case GeometryKind.VtFace2:
+		case GeometryKind.DistStdDev:
 			if (extraObservation == null)
 			{
 				return false;
 			}
 			return !double.IsNaN(extraObservation.ThirdAbsolute);
-		case GeometryKind.VtMean:
+		case GeometryKind.DistPpm:
 			if (extraObservation == null)
 			{
 				return false;
@@ -182,31 +182,31 @@ internal class TerrObservationRecord4 : FeatureCodeRecordBase, IItemHandler, IOb
 	{
 		switch (domain)
 		{
-		case GeometryKind.Hz:
+		case GeometryKind.HzCircleReading:
 			return slopeValue.AsDouble;
-		case GeometryKind.Vt:
+		case GeometryKind.VtCircleReading:
 			return angleValue.AsDouble;
-		case GeometryKind.Slope:
+		case GeometryKind.EdmDistance:
 			return hzValue.AsDouble;
-		case GeometryKind.SideshotData:
+		case GeometryKind.HzStdDev:
 			if (extraObservation == null)
 			{
 				return double.NaN;
 			}
 			return extraObservation.FirstAbsolute;
-		case GeometryKind.HzCollimation:
+		case GeometryKind.VtStdDev:
 			if (extraObservation == null)
 			{
 				return double.NaN;
 			}
 			return extraObservation.SecondAbsolute;
-		case GeometryKind.VtFace2:
+		case GeometryKind.DistStdDev:
 			if (extraObservation == null)
 			{
 				return double.NaN;
 			}
 			return extraObservation.ThirdAbsolute;
-		case GeometryKind.VtMean:
+		case GeometryKind.DistPpm:
 			if (extraObservation == null)
 			{
 				return double.NaN;
