@@ -75,10 +75,10 @@ namespace Brimeto.SCS900.Data.VclData
             return !hideElement;
         }
 
-        public HiddenPoint(VclDocument document, NLLocation loc, string pointCode, double rotation, bool isVisible)
+        public HiddenPoint(VclDocument document, NLLocation loc, string pointCode, double rotation, bool isHidden)
             : base(document, loc, pointCode, rotation)
         {
-            hideElement = isVisible;
+            hideElement = isHidden;
         }
     }
 
