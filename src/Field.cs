@@ -34,10 +34,10 @@ internal class Field
         Integer,
     }
 
-    public Field(FieldKind type, int s, int l)
+    public Field(FieldKind type, int start, int length)
     {
-        this.start = s;
-        this.Length = l;
+        this.start = start;
+        this.Length = length;
         this.fileReader = null;
         vaType = type;
     }

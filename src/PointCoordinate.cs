@@ -5,8 +5,8 @@ using Brimeto.Vce.Persistence;
 
 internal class PointCoordinate : ICoordinate, System.ICloneable, IStorableObject
 {
-	private readonly Point bci;
-	public PointCoordinate(Point point) => bci = point;
+	private readonly Point m_point;
+	public PointCoordinate(Point point) => m_point = point;
 	public CoordComponentType[] CoordComponentTypes
 	{
 		get
@@ -39,8 +39,8 @@ internal class PointCoordinate : ICoordinate, System.ICloneable, IStorableObject
 	{
 		get
 		{
-			if (!bci.Position.Is3D)
-				return bci.Position.Is1D;
+			if (!m_point.Position.Is3D)
+				return m_point.Position.Is1D;
 			return true;
 		}
 	}
@@ -48,8 +48,8 @@ internal class PointCoordinate : ICoordinate, System.ICloneable, IStorableObject
 	{
 		get
 		{
-			if (!bci.Position.Is3D)
-				return bci.Position.Is1D;
+			if (!m_point.Position.Is3D)
+				return m_point.Position.Is1D;
 			return true;
 		}
 	}
@@ -57,34 +57,30 @@ internal class PointCoordinate : ICoordinate, System.ICloneable, IStorableObject
 	{
 		get
 		{
-			if (!bci.Position.Is3D)
-				return bci.Position.Is2D;
+			if (!m_point.Position.Is3D)
+				return m_point.Position.Is2D;
 			return true;
 		}
 	}
 	public bool HasVertical => HasElevation;
-	public bool Is1D => bci.Position.Is1D;
-	public bool Is2D => bci.Position.Is2D;
-	public bool Is3D => bci.Position.Is3D;
-	public string Name => bci.Name;
-	public Point3D Position => new Point3D(bci.Position.X, bci.Position.Y, bci.Position.Z);
+	public bool Is1D => m_point.Position.Is1D;
+	public bool Is2D => m_point.Position.Is2D;
+	public bool Is3D => m_point.Position.Is3D;
+	public string Name => m_point.Name;
+	public Point3D Position => new Point3D(m_point.Position.X, m_point.Position.Y, m_point.Position.Z);
 	public Component GetComponent(CoordComponentType cType)
 	{
-		CoordComponentType componentType = cType;
 		Component component = null;
-		switch (componentType)
+		switch (cType)
 		{
 			case CoordComponentType.Horizontal:
-				var aa = bci.Position;
-				component = new HorizontalComponent(aa.Y, aa.X, CoordQuality.Errorneous, CoordSystem.Target, default(EnabledStatus));
+				component = new HorizontalComponent(m_point.Position.Y, m_point.Position.X, CoordQuality.Errorneous, CoordSystem.Target, default(EnabledStatus));
 				break;
 			case CoordComponentType.Vertical:
-				var ab = bci.Position;
-				component = new ElevationComponent(ab.Z, CoordQuality.Errorneous, CoordSystem.Target, default(EnabledStatus));
+				component = new ElevationComponent(m_point.Position.Z, CoordQuality.Errorneous, CoordSystem.Target, default(EnabledStatus));
 				break;
 			case CoordComponentType.Ellipsoidal:
-				var ac = bci.Position;
-				component = new EllipsHeightComponent(ac.Z, CoordQuality.Errorneous, CoordSystem.Target, default(EnabledStatus));
+				component = new EllipsHeightComponent(m_point.Position.Z, CoordQuality.Errorneous, CoordSystem.Target, default(EnabledStatus));
 				break;
 		}
 		return component;
@@ -97,14 +93,14 @@ internal class PointCoordinate : ICoordinate, System.ICloneable, IStorableObject
 			switch (cType)
 			{
 				case CoordComponentType.Horizontal:
-					values.Add(bci.Position.Y);
-					values.Add(bci.Position.X);
+					values.Add(m_point.Position.Y);
+					values.Add(m_point.Position.X);
 					break;
 				case CoordComponentType.Vertical:
-					values.Add(bci.Position.Z);
+					values.Add(m_point.Position.Z);
 					break;
 				case CoordComponentType.Ellipsoidal:
-					values.Add(bci.Position.Z);
+					values.Add(m_point.Position.Z);
 					break;
 			}
 		}
@@ -127,5 +123,5 @@ internal class PointCoordinate : ICoordinate, System.ICloneable, IStorableObject
 	{
 		throw new System.NotSupportedException();
 	}
-	public object Clone() => new PointCoordinate(bci);
+	public object Clone() => new PointCoordinate(m_point);
 }

@@ -246,19 +246,19 @@ internal class SurveyCoordinate : ICoordinate, ICloneable, IStorableObject
 
 	public virtual CoordComponentType ComputeComponentTypes(SurveyCoordinate pos)
 	{
-		CoordComponentType b = 0;
-		if (pos == null) return b;
+		CoordComponentType computed = 0;
+		if (pos == null) return computed;
 
 		if (pos.HasHorizontal && SetHorizontal(pos.Easting4, pos.Northing4, pos.HorizontalQuality, pos.HorizontalStdDev))
-			b |= CoordComponentType.Horizontal;
+			computed |= CoordComponentType.Horizontal;
 		if (pos.HasElevation && !pos.ElevationEnabled && SetElevation(pos.Elevation, pos.ElevationQuality, pos.ElevationStdDev))
-			b |= CoordComponentType.Elevation;
+			computed |= CoordComponentType.Elevation;
 		if (pos.EllipsHeightKnown && !pos.EllipsHeightEnabled && SetEllipsHeight(pos.EllipsHeight, pos.EllipsHeightQuality, pos.EllipsHeightStdDev))
-			b |= CoordComponentType.EllipsHeight;
+			computed |= CoordComponentType.EllipsHeight;
 
-		if (b != 0) ResetLLHCoord();
+		if (computed != 0) ResetLLHCoord();
 
-		return b;
+		return computed;
 	}
 
 

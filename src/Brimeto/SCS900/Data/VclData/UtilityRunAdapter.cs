@@ -24,8 +24,8 @@ namespace Brimeto.SCS900.Data.VclData
 
 		
 		public double GetStation (NLLocation location) {
-			Point3D ap = new Point3D (location.x, location.y, location.z);
-			double station = utilityRun.Station (ap, true);
+			Point3D point = new Point3D (location.x, location.y, location.z);
+			double station = utilityRun.Station (point, true);
 			if (double.IsNaN (station))
 				return -9.99e+27;
 			return station;
@@ -72,16 +72,16 @@ namespace Brimeto.SCS900.Data.VclData
 		}
 
 		
-		internal void AddLink (UtilityLinePolyline bg) {
-			links.Add (bg);
+		internal void AddLink (UtilityLinePolyline line) {
+			links.Add (line);
 		}
 
 		
-		internal bool MatchesRun (object ay) {
-			return utilityRun == ay;
+		internal bool MatchesRun (object run) {
+			return utilityRun == run;
 		}
 
-		internal AlignmentPolyline BuildAlignment (Dictionary<UtilityNode, ShapePoint> acc) {
+		internal AlignmentPolyline BuildAlignment (Dictionary<UtilityNode, ShapePoint> nodePoints) {
 			IApplicationLogger log = ApplicationLoggerHolder.Logger;
 			string msg = XorCharTransform.Transform ("", 61039) + Name;
 			LoggingLevels level = LoggingLevels.Debug;
@@ -110,9 +110,9 @@ namespace Brimeto.SCS900.Data.VclData
 								if (vclArc.IsSameUtilityLine (line)) {
 									lineContainsObjects = true;
 									UtilityNode startNode = vclArc.UtilityLine.StartNode;
-									ShapePoint startPoint = acc.ContainsKey (startNode) ? acc [startNode] : null;
+									ShapePoint startPoint = nodePoints.ContainsKey (startNode) ? nodePoints [startNode] : null;
 									UtilityNode endNode = vclArc.UtilityLine.EndNode;
-									ShapePoint endPoint = acc.ContainsKey (endNode) ? acc [endNode] : null;
+									ShapePoint endPoint = nodePoints.ContainsKey (endNode) ? nodePoints [endNode] : null;
 									vclArc.SetPoints (startPoint, endPoint);
 									arcs.Add (vclArc);
 									polys.AddRange (vclArc.Polysegs);
