@@ -408,8 +408,11 @@ internal class CoordinateSystemRecord : AttributeRecordBase,
 
                 case ProjectionMethodKind.Kind18: return (ProjectionID)1;
                 case ProjectionMethodKind.Kind19: return (ProjectionID)3;
+                case ProjectionMethodKind.Kind20: return (ProjectionID)22;
+                case ProjectionMethodKind.Kind21: return (ProjectionID)23;
                 case ProjectionMethodKind.Kind22: return (ProjectionID)24;
                 case ProjectionMethodKind.Kind23: return (ProjectionID)25;
+                case ProjectionMethodKind.Kind24: return (ProjectionID)26;
 
                 default: throw new CalculationException(XorCharTransform.Transform("I.SCS900.Da.VclDa.w.ce_2", 62420));
             }

@@ -413,7 +413,7 @@ internal class ProjectUnitsRecord : AttributeRecordBase
             }
             if (m_pD.FirstDigit == (int)AngularDisplayMode.Radians)
             {
-                return 4.84813681109536e-08;
+                return 1.0;
             }
             if (m_pD.FirstDigit == (int)AngularDisplayMode.DegreesMinutesSeconds)
             {

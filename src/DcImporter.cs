@@ -614,7 +614,7 @@ internal class DcImporter : RecordProcessor
     {
         FeatureCode featureCode = new FeatureCode(record.FeatureCode);
         int index = ((IList)Reader.EntityStore).IndexOf(record) + 1;
-        for (; index < Reader.EntityStore.Count - 1; index++)
+        for (; index < Reader.EntityStore.Count; index++)
         {
             if (Reader.EntityStore[index] is IFeatureCodeProviderRecord)
             {

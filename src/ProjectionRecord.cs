@@ -179,7 +179,7 @@ internal class ProjectionRecord : CoordinateSystemRecord
 		return projection;
 	}
 
-	private bool HasVariant => variantField.AsIntOrMinusOne != 0;
+	private bool HasVariant => variantField.AsIntOrMinusOne == 2;
 
 	private bool OriginAtEquator => originField.FirstDigit == 1;
 

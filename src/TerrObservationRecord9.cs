@@ -51,7 +51,7 @@ internal class TerrObservationRecord9 : RecordBase, IItemHandler
 		if (next != null)
 		{
 			children = records.CollectPreviousMatches(typeof(TerrObservationsRecord), nextIndex, recordIndex, false);
-			if (children.Count > 0)
+			if (children.Count == 0)
 			{
 				importAsGroup = false;
 			}

@@ -181,7 +181,7 @@ class PointRecord2 : AttributeRecordBase, ICurrentRecord, IItemHandler, ICoordin
 	#endregion
 	#region Queries
 
-	public bool HasMissingComponents()
+	public bool HasAnyCoordinate()
 	{
 		return ((!double.IsNaN(m_ldNorthing.AsDouble)) || (!double.IsNaN(m_ldEasting.AsDouble)) || (!double.IsNaN(m_ldHeight.AsDouble)));
 	}

@@ -69,6 +69,14 @@ public class DcImportTests
     }
 
     [Fact]
+    public void CsdReadsTheProjectionKindsAndVariantsTheWriterEmits()
+    {
+        string output = Run("csd", Data("projections.dc"));
+        Assert.DoesNotContain("error", output);
+        Assert.Contains("ProjectionMethod=NEAzimuthObliqueMercator", output);
+    }
+
+    [Fact]
     public void LengthsAndAnglesAreConvertedByTheHeaderUnits()
     {
         RawDataBlock block = Import("units.dc");
@@ -77,6 +85,22 @@ public class DcImportTests
         RDTSObservation face = block.OfType<RDTSObservation>().First();
         Assert.Equal(399 * Math.PI / 200, face.HzCircleReading, 9);
         Assert.Equal(3.048, face.EDMDistance, 9);
+        face = Import("radians.dc").OfType<RDTSObservation>().First();
+        Assert.Equal(6.2674773, face.HzCircleReading, 7);
+    }
+
+    [Fact]
+    public void AFeatureRecordThatEndsTheFileIsImported()
+    {
+        Assert.Contains("point A [Active]: Imported Grid N 60.96 E 30.48 Z 3.048 code PT POLE()", Run("import", Data("feature.dc")));
+    }
+
+    [Fact]
+    public void ATraverseHeaderFollowedByAnotherHeaderKeepsItsStations()
+    {
+        string output = Run("import", Data("traverses.dc"));
+        Assert.Contains("traverse TRAV1: stations A B;", output);
+        Assert.Contains("traverse TRAV2: stations B C;", output);
     }
 
     [Fact]

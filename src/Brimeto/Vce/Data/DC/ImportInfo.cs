@@ -152,7 +152,7 @@ namespace Brimeto.Vce.Data.DC
             {
                 throw new ArgumentException("VCLMSG01057");
             }
-            if (this.Importer == null)
+            if ((this.Importer == null) && (ip.Importer != null))
             {
                 return 1;
             }
