@@ -128,7 +128,8 @@ using Brimeto.SCS900.Data.VclData;
 
 		internal bool HasRtkVectorObservations( CoordinateComponent station )
 		{
-			this.RawDataCache.HasObs( RawDataKey.Observations.RTKVector, station.PointNumber );
+			if ( this.RawDataCache.HasObs( RawDataKey.Observations.RTKVector, station.PointNumber ) == false )
+				return false;
 			return station.IsHorizontalKnown;
 		}
 

@@ -168,7 +168,7 @@ internal class CoordinateComponent : SurveyCoordinate
         {
             if (vStatus == CoordQuality.Parametric)
             {
-                if (m_dataMapper.TryGetBestQuality(PointNumber, CoordSystem.PointInProjectSpace, CoordComponentType.Geographic, out CoordQuality oldStatus))
+                if (m_dataMapper.TryGetBestQuality(PointNumber, CoordSystem.PointInProjectSpace, CoordComponentType.Vertical, out CoordQuality oldStatus))
                 {
                     return false;
                 }

@@ -858,7 +858,7 @@ namespace Brimeto.SCS900.Data.VclData
                     if (fromBlockAttribs.IsHorizontalKnown && toBlockAttribs.IsHorizontalKnown)
                     {
                         double gridAzimuth2;
-                        if (ce.Transformer.ITransformer.ConvertAzimuth(rtsObject2.NormalSectionForwardAzimuth, CoordinateSystemDefinition.AzimuthType.ARC, out gridAzimuth2, CoordinateSystemDefinition.AzimuthType.GRID,
+                        if (ce.Transformer.ITransformer.ConvertAzimuth(reverseAzimuth, CoordinateSystemDefinition.AzimuthType.ARC, out gridAzimuth2, CoordinateSystemDefinition.AzimuthType.GRID,
                             (ICoordinate)fromBlockAttribs.BuildFullCoordinate(), (ICoordinate)toBlockAttribs.BuildFullCoordinate()))
                         {
                             reverseAzimuth = gridAzimuth2;

@@ -73,7 +73,7 @@ namespace Brimeto.SCS900.Data.VclData
             this.compSettings = compSettings;
             this.csd = csd;
             this.azimuthRotation = azimuthRotation;
-            this.isSeaLevelReduction = false;
+            this.isSeaLevelReduction = applySeaLevelReduction;
             this.datumTransGlobal2Local = datumTransGlobal2GPS;
             this.computationDefaultSettings = computationDefaultSettings;
         }

@@ -364,7 +364,7 @@ namespace Brimeto.SCS900.Data.VclData
             Point3D end;
             Polyline pl = new Polyline(_doc, (IVCLPolyseg)null);
             pl.SetColor((color == -1) ? Color.FromArgb(ColorHelper.BlackColor) : Color.FromArgb(color));
-            for (i = 1; i < vertexBuffer.Length; i++)
+            for (i = 1; i < pointCount; i++)
             {
                 start = vertexBuffer[i - 1];
                 end = vertexBuffer[i];
