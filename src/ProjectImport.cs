@@ -25,9 +25,9 @@ class ProjectImport : RecordBase, IItemHandler, ILabeled
 
 		bool imagefile = fImportedFile.Directory.FullName.EndsWith("_images");
 		if (imagefile)
-			this.FMSFileName = fImportedFile.Directory.FullName + this.ProjectName + XorCharTransform.Transform("", 59870);
+			this.FMSFileName = fImportedFile.Directory.FullName + Path.DirectorySeparatorChar + this.ProjectName + XorCharTransform.Transform("", 59870);
 		else
-			this.FMSFileName = fImportedFile.Directory.FullName + "_images" + this.ProjectName + XorCharTransform.Transform("", 59870);
+			this.FMSFileName = fImportedFile.Directory.FullName + "_images" + Path.DirectorySeparatorChar + this.ProjectName + XorCharTransform.Transform("", 59870);
 
 		if (this.FMSConfig.AsString.Trim() != String.Empty)
 			fileTrx.ImportRelatedFile(this);

@@ -56,7 +56,7 @@ internal class ProjectionRecord : CoordinateSystemRecord
 		case ProjectionMethodKind.ObliqueMercator:
 		{
 			PrjObliqueMercator projection = writer.SourceCSD.Projection as PrjObliqueMercator;
-			if (AzimuthType != AzimuthType.GridNorthAzimuth)
+			if (AzimuthType == AzimuthType.GridNorthAzimuth)
 			{
 				RotationAboutOriginParameter.Value = projection.Convergence;
 			}

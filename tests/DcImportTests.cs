@@ -96,6 +96,13 @@ public class DcImportTests
     }
 
     [Fact]
+    public void AProjectRecordNamesItsFileInsideTheImagesFolder()
+    {
+        string folder = Path.GetDirectoryName(Data("related.dc"));
+        Assert.Contains("related file: " + folder + "_images" + Path.DirectorySeparatorChar + "SITE ", Run("import", Data("related.dc")));
+    }
+
+    [Fact]
     public void ATraverseHeaderFollowedByAnotherHeaderKeepsItsStations()
     {
         string output = Run("import", Data("traverses.dc"));
