@@ -487,7 +487,7 @@ internal class RoadAlignment : ShapeObject, IDisposable, IGCAlignment
             return dStation;
 
         double dBackStationTemp = NLConstants.kMissingValue;
-        if (!(ComputeDistanceStation(m_pVclRoadInfo, dBackStation, index, out dBackStationTemp)))
+        if (!(ComputeDistanceStation(m_pVclRoadInfo, dBackStation, index - 1, out dBackStationTemp)))
             return dStation;
         return ComputePreviousStationInterval(dBackStationTemp - 0.01); // subtract 0.01 because the exact equation stations are the same station (back station)
     }
@@ -773,7 +773,8 @@ internal class RoadAlignment : ShapeObject, IDisposable, IGCAlignment
 		if( indxPlace >= 0 )
 		{
             sEquationEntry = sFrom.Substring(indxPlace + 1);
-            index = Convert.ToInt32(sEquationEntry);
+            if (!int.TryParse(sEquationEntry, out index))
+                return NLConstants.kMissingValue;
             sStationEntry = sFrom.Substring(0, sFrom.Length - (sEquationEntry.Length + 1));
 		}
 

@@ -455,7 +455,7 @@ internal class SurveyCoordinate : ICoordinate, ICloneable, IStorableObject
 		}
 	}
 
-	public bool IsPoorlyDefined => IsHorizontalPrecise && (IsElevationPrecise || IsEllipsHeightPrecise);
+	public bool IsPoorlyDefined => !(IsHorizontalPrecise && (IsElevationPrecise || IsEllipsHeightPrecise));
 
 	public ICoordinate LlhCoordinate
 	{

@@ -14,11 +14,13 @@ public class RoadTests
 {
     private static readonly object Plain = StationFormats.Plain;
 
-    private static IGCAlignment Open()
+    private static IGCAlignment Open() => Open(out _);
+
+    private static IGCAlignment Open(out VclDocument document)
     {
         VCLServer server = new VCLServer();
         server.Initialize(new Logger());
-        VclDocument document = new VclDocument(server);
+        document = new VclDocument(server);
         Assert.True(document.OpenDocument(DcImportTests.Data("road.vcl"), true));
         ShapeStore store = new ShapeStore();
         document.LoadShapeObjects(store, null);
@@ -52,6 +54,8 @@ public class RoadTests
         Assert.Equal("1100.000:2", road.ToCustomString(1080.0, true, false, Plain).ToString());
         Assert.Equal(1080.0, road.FromCustomString(road.ToCustomString(1080.0, true, false, Plain).ToString(), Plain), 6);
         Assert.Equal(NLConstants.kMissingValue, road.FromCustomString("1150:3", Plain));
+        Assert.Equal(NLConstants.kMissingValue, road.FromCustomString("1150:", Plain));
+        Assert.Equal(NLConstants.kMissingValue, road.FromCustomString("1150:x", Plain));
 
         IGCXSection section = road.GetXSection(new StationPoint(null, 1130.0));
         Assert.Equal(1130.0, section.Station, 6);
@@ -65,6 +69,14 @@ public class RoadTests
         road.StationInterval = 30.0;
         // from station 1110:2 the next round one is 1140:2 (distance 1120); the tangent point at 1100 comes first
         Assert.Equal(1100.0, road.GetNextStation(new StationPoint(null, 1090.0), false).Station, 6);
+    }
+
+    [Fact]
+    public void SettingAnotherActiveAlignmentClosesThePreviousOne()
+    {
+        RoadAlignment first = (RoadAlignment)Open(out VclDocument document);
+        document.SetActiveRoadAlignment(first.Alignment, true);
+        Assert.False(first.IsOpened());
     }
 
     [Fact]

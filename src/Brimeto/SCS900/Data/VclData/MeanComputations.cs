@@ -715,13 +715,13 @@ namespace Brimeto.SCS900.Data.VclData
                     if (CalculationStatus.CONVERSION_INVALID != ce.Reductions.GridHorizontalDistance_FromGroundHorizontalDistance(ce.Transformer.ITransformer, (ICoordinate)toBlockAttribs, (ICoordinate)fromBlockAttribs, getVecObject2.GroundDistance,
                         getVecObject2.VerticalDistance, out hzlDistance))
                     {
-                        distance += (-1.0) * hzlDistance;
+                        distance += hzlDistance;
                         count++;
                     }
                 }
                 else
                 {
-                    distance += (-1.0) * getVecObject2.GridDistance;
+                    distance += getVecObject2.GridDistance;
                     count++;
                 }
 
@@ -732,7 +732,7 @@ namespace Brimeto.SCS900.Data.VclData
                 }
                 if (!double.IsNaN(getVecObject2.GridAzimuth))
                 {
-                    bearingLink.Add((object)getVecObject2.SerialNumber, (object)ce.Reductions.ConvertAzimuthToBearing(getVecObject2.GridAzimuth));
+                    bearingLink.Add((object)getVecObject2.SerialNumber, (object)ce.Reductions.ConvertAzimuthToBearing(Angle.WholeCircle(getVecObject2.GridAzimuth - 3.1415926535897931)));
                 }
             }
 
@@ -840,7 +840,7 @@ namespace Brimeto.SCS900.Data.VclData
                     if (CalculationStatus.CONVERSION_INVALID != ce.Reductions.CalculateGridHorizontalDistance(ce.Transformer.ITransformer, (ICoordinate)toBlockAttribs, (ICoordinate)fromBlockAttribs, rtsObject2.VerticalAngle,
                         ce.Transformer.ApplySeaLevelReduction, ce.CompSettings.MeanProjectElevation, refractionCoefficient, enableAutomaticRefraction, rtsObject2.SlopeDistance, out hzlDistance))
                     {
-                        distance += (-1.0) * hzlDistance;
+                        distance += hzlDistance;
                         count++;
                     }
                 }

@@ -414,6 +414,7 @@ namespace Brimeto.SCS900.Data.VclData
       this.reservedCache3 = new System.Collections.Hashtable();
       this.observationsToCache = new System.Collections.Hashtable();
       this.observationsFromCache = new System.Collections.Hashtable();
+      this.rawDataBySerial = null;
     }
 
     private IRawDataAccess dataAccess;

@@ -369,6 +369,21 @@ namespace Brimeto.SCS900.Data.VclData
 
             public double CoordinateAzimuthToGridAzimuth(double azimuth)
             {
+                if (this.IsSouthAzimuth)
+                {
+                    azimuth -= Math.PI;
+                }
+
+                if (this.IsSouthGridAxis)
+                {
+                    azimuth = Math.PI - azimuth;
+                }
+
+                if (this.IsWestGridAxis)
+                {
+                    azimuth = -azimuth;
+                }
+
                 return azimuth;
             }
 

@@ -196,6 +196,8 @@ namespace Brimeto.SCS900.Data.VclData
                 return null;
             }
 
+            CloseActiveRoadAlignment();
+
             // Create the new alignment
             m_Alignment = new RoadAlignment(this);
             if (!m_Alignment.Open(vclPolyline))
